@@ -1,0 +1,20 @@
+using System.Runtime.CompilerServices;
+
+using com.torratia.filetransfer.enums;
+using com.torratia.filetransfer.interfaces;
+
+namespace com.torratia.filetransfer.requestobjects
+{
+	/// <summary>
+	/// Request object the transfer engine consumes to delete the file named by Name.
+	/// </summary>
+	public class FileDeleteRequest : RequestBase
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public FileDeleteRequest(string name)
+		{
+			// Name is stored as given; null or empty is not rejected here.
+			Name = name;
+		}
+	}
+}
