@@ -1,0 +1,15 @@
+#!/usr/bin/env bash
+# Builds every part, stand-in and test project, then runs all tests under Mono inside a virtual X display.
+set -euo pipefail
+cd "$(dirname "$0")"
+export MONO_IOMAP=all
+dotnet build BackEnd.slnx -nologo -v q
+runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+set +e
+xvfb-run -a mono "$runner" tests/bin/Debug/BackEnd.Tests.dll -noshadow "$@" | tee /tmp/backend-tests.log
+rc=${PIPESTATUS[0]}
+set -e
+# The plain closing line: N passed, N failed.
+sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/tests: \1 \3 \4 \2/p' /tmp/backend-tests.log | tail -1 |
+  awk '{print $1, $2-$3-$4, "passed,", $3+$5, "failed, " $4, "skipped"}'
+exit $rc
