@@ -15,7 +15,7 @@ namespace com.torratia.common.controls
       [MethodImpl(MethodImplOptions.NoInlining)]
       private bool ValidatePage(WizardPageType pageType)
       {
-         errorProvider.Clear();
+         errorProvider1.Clear();
          bool isValid = true;
          switch (pageType)
          {
@@ -24,30 +24,30 @@ namespace com.torratia.common.controls
                   // Validates only the fields on the given page, clearing earlier errors first. It
                   // marks every failing field rather than stopping at the first, so the user sees
                   // all problems at once.
-                  if (basicNameTextBox.Text.Length == 0)
+                  if (basic_txtName.Text.Length == 0)
                   {
-                     errorProvider.SetError(
-                         basicNameTextBox,
+                     errorProvider1.SetError(
+                         basic_txtName,
                          "Please enter a name for this account");
                      isValid = false;
                   }
 
                   // Outlook accounts take their address and password from Outlook, so only the
                   // name is required in that case.
-                  if (useOutlookCheckBox.Checked == false)
+                  if (basic_chkUseOutlook.Checked == false)
                   {
-                     if (ProcessEmail.IsValidEmailAddress(basicEmailTextBox.Text) == false)
+                     if (ProcessEmail.IsValidEmailAddress(basic_txtEmailAddress.Text) == false)
                      {
-                        errorProvider.SetError(
-                            basicEmailTextBox,
+                        errorProvider1.SetError(
+                            basic_txtEmailAddress,
                             "Please enter a valid email address");
                         isValid = false;
                      }
 
-                     if (basicPasswordTextBox.Text.Length == 0)
+                     if (basic_txtPasswordFirst.Text.Length == 0)
                      {
-                        errorProvider.SetError(
-                            basicPasswordTextBox,
+                        errorProvider1.SetError(
+                            basic_txtPasswordFirst,
                             "Please enter your email password");
                         isValid = false;
                      }
@@ -55,14 +55,14 @@ namespace com.torratia.common.controls
                      {
                         // The mismatch check runs only when a password was entered, so an empty
                         // password gives one error, not two.
-                        if (basicPasswordTextBox.Text != basicConfirmPasswordTextBox.Text)
+                        if (basic_txtPasswordFirst.Text != basic_txtPasswordSecond.Text)
                         {
-                           errorProvider.SetError(
-                               basicPasswordTextBox,
+                           errorProvider1.SetError(
+                               basic_txtPasswordFirst,
                                "Passwords do not match");
 
-                           errorProvider.SetError(
-                               basicConfirmPasswordTextBox,
+                           errorProvider1.SetError(
+                               basic_txtPasswordSecond,
                                "Passwords do not match");
                            isValid = false;
                         }
@@ -72,31 +72,31 @@ namespace com.torratia.common.controls
                break;
             case WizardPageType.Auto:
                {
-                  if (ProcessEmail.IsValidEmailAddress(autoEmailTextBox.Text) == false)
+                  if (ProcessEmail.IsValidEmailAddress(auto_txtEmailAddress.Text) == false)
                   {
-                     errorProvider.SetError(
-                         autoEmailTextBox,
+                     errorProvider1.SetError(
+                         auto_txtEmailAddress,
                          "Please enter a valid email address");
                      isValid = false;
                   }
 
-                  if (autoPasswordTextBox.Text.Length == 0)
+                  if (auto_txtPasswordFirst.Text.Length == 0)
                   {
-                     errorProvider.SetError(
-                         autoPasswordTextBox,
+                     errorProvider1.SetError(
+                         auto_txtPasswordFirst,
                          "Please enter your email password");
                      isValid = false;
                   }
                   else
                   {
-                     if (autoPasswordTextBox.Text != autoConfirmPasswordTextBox.Text)
+                     if (auto_txtPasswordFirst.Text != auto_txtPasswordSecond.Text)
                      {
-                        errorProvider.SetError(
-                            autoPasswordTextBox,
+                        errorProvider1.SetError(
+                            auto_txtPasswordFirst,
                             "Passwords do not match");
 
-                        errorProvider.SetError(
-                            autoConfirmPasswordTextBox,
+                        errorProvider1.SetError(
+                            auto_txtPasswordSecond,
                             "Passwords do not match");
                         isValid = false;
                      }
@@ -105,68 +105,68 @@ namespace com.torratia.common.controls
                break;
             case WizardPageType.Manual:
                {
-                  if (manualNameTextBox.Text.Length == 0)
+                  if (manual_txtName.Text.Length == 0)
                   {
                      isValid = false;
-                     errorProvider.SetError(manualNameTextBox, "Please enter the account name");
+                     errorProvider1.SetError(manual_txtName, "Please enter the account name");
                   }
 
-                  if (ProcessEmail.IsValidEmailAddress(manualEmailTextBox.Text) == false)
+                  if (ProcessEmail.IsValidEmailAddress(manual_txtEmailAddress.Text) == false)
                   {
                      isValid = false;
-                     errorProvider.SetError(manualEmailTextBox, "Please enter a valid email address");
+                     errorProvider1.SetError(manual_txtEmailAddress, "Please enter a valid email address");
                   }
 
-                  if (manualUserIdTextBox.Text.Length == 0)
+                  if (manual_UserName.Text.Length == 0)
                   {
                      isValid = false;
-                     errorProvider.SetError(manualUserIdTextBox, "Please enter the email user name");
+                     errorProvider1.SetError(manual_UserName, "Please enter the email user name");
                   }
 
-                  if (manualPasswordTextBox.Text.Length == 0)
+                  if (manual_Password.Text.Length == 0)
                   {
                      isValid = false;
-                     errorProvider.SetError(manualPasswordTextBox, "Please enter the email password");
+                     errorProvider1.SetError(manual_Password, "Please enter the email password");
                   }
 
-                  if (incomingServerTextBox.Text.Length == 0)
+                  if (manual_txtIncomingServer.Text.Length == 0)
                   {
                      isValid = false;
-                     errorProvider.SetError(incomingServerTextBox, "Please enter the incoming email server address");
+                     errorProvider1.SetError(manual_txtIncomingServer, "Please enter the incoming email server address");
                   }
 
-                  if (incomingPortTextBox.Text.Length == 0)
+                  if (manual_txtIncomingServerPort.Text.Length == 0)
                   {
                      isValid = false;
-                     errorProvider.SetError(incomingPortTextBox, "Please enter the incoming email server port");
+                     errorProvider1.SetError(manual_txtIncomingServerPort, "Please enter the incoming email server port");
                   }
 
-                  if (outgoingServerTextBox.Text.Length == 0)
+                  if (manual_OutgoingServer.Text.Length == 0)
                   {
                      isValid = false;
-                     errorProvider.SetError(outgoingServerTextBox, "Please enter the outgoing email server address");
+                     errorProvider1.SetError(manual_OutgoingServer, "Please enter the outgoing email server address");
                   }
 
-                  if (outgoingPortTextBox.Text.Length == 0)
+                  if (manual_OutgoingServerPort.Text.Length == 0)
                   {
                      isValid = false;
-                     errorProvider.SetError(outgoingPortTextBox, "Please enter the outgoing email server port");
+                     errorProvider1.SetError(manual_OutgoingServerPort, "Please enter the outgoing email server port");
                   }
 
                   // Outgoing credentials are required only when the server needs authentication.
                   // Port boxes are checked only for being non-empty, not for being numeric.
-                  if (outgoingRequiresAuthCheckBox.Checked == true)
+                  if (manual_chkOutgoingRequiresAuthentification.Checked == true)
                   {
-                     if (outgoingUserIdTextBox.Text.Length == 0)
+                     if (manual_OutgoingUsername.Text.Length == 0)
                      {
                         isValid = false;
-                        errorProvider.SetError(outgoingUserIdTextBox, "Please enter the outgoing email server user name");
+                        errorProvider1.SetError(manual_OutgoingUsername, "Please enter the outgoing email server user name");
                      }
 
-                     if (outgoingPasswordTextBox.Text.Length == 0)
+                     if (manual_OutgoingPassword.Text.Length == 0)
                      {
                         isValid = false;
-                        errorProvider.SetError(outgoingPasswordTextBox, "Please enter the outgoing email server password");
+                        errorProvider1.SetError(manual_OutgoingPassword, "Please enter the outgoing email server password");
                      }
                   }
                }
@@ -181,7 +181,7 @@ namespace com.torratia.common.controls
       [MethodImpl(MethodImplOptions.NoInlining)]
       private void NextButton_Click(object sender, EventArgs e)
       {
-         if (MoveToNextPage())
+         if (ShowNextTab())
          {
             WizardPageType currentPage = CurrentTab;
          }
@@ -195,12 +195,17 @@ namespace com.torratia.common.controls
          {
             // Asks all three workers to stop. CancelAsync only sets a flag, so a worker already
             // inside a blocking call may still finish after the form closes.
-            emailSettingsWorker.CancelAsync();
-            networkTestWorker.CancelAsync();
-            sendReceiveWorker.CancelAsync();
+            backgroundWorker2.CancelAsync();
+            backgroundWorker1.CancelAsync();
+            backgroundWorker3.CancelAsync();
             DialogResult = DialogResult.Cancel;
             this.Cursor = Cursors.Default;
             this.Close();
+         }
+         else
+         {
+            // cmdCancel's own DialogResult would close the wizard even on No.
+            DialogResult = DialogResult.None;
          }
       }
 
@@ -209,36 +214,36 @@ namespace com.torratia.common.controls
       {
          // The Next button is hidden on the last page and the Back button on the first. This
          // handler relies on the pages being in wizard order.
-         if (wizardTabControl.SelectedIndex == wizardTabControl.TabPages.Count - 1)
+         if (emailSetupWizard.SelectedIndex == emailSetupWizard.TabPages.Count - 1)
          {
-            nextButton.Visible = false;
+            cmdNext.Visible = false;
          }
          else
          {
-            nextButton.Visible = true;
+            cmdNext.Visible = true;
          }
 
-         if (wizardTabControl.SelectedIndex == 0)
+         if (emailSetupWizard.SelectedIndex == 0)
          {
-            backButton.Visible = false;
+            cmdBack.Visible = false;
          }
          else
          {
-            backButton.Visible = true;
+            cmdBack.Visible = true;
          }
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
       private void EmailWizard_Load(object sender, EventArgs e)
       {
-         wizardTabControl.Top = wizardTabControl.Top - wizardTabControl.ItemSize.Height;
-         wizardTabControl.Height = wizardTabControl.Height + wizardTabControl.ItemSize.Height;
+         emailSetupWizard.Top = emailSetupWizard.Top - emailSetupWizard.ItemSize.Height;
+         emailSetupWizard.Height = emailSetupWizard.Height + emailSetupWizard.ItemSize.Height;
          // Clip the control to the page area plus the strip freed by moving it up, so the tab
          // headers are hidden and pages change only through the wizard buttons. Moving and growing
          // by ItemSize.Height first keeps the page content in its original screen position.
-         wizardTabControl.Region = new Region(new RectangleF(firstTabPage.Left, firstTabPage.Top, firstTabPage.Width, firstTabPage.Height + wizardTabControl.ItemSize.Height));
+         emailSetupWizard.Region = new Region(new RectangleF(tabBasicInfo.Left, tabBasicInfo.Top, tabBasicInfo.Width, tabBasicInfo.Height + emailSetupWizard.ItemSize.Height));
 
-         setupOptionSelector.SelectedIndex = 0;
+         manual_IncomingMailBox.SelectedIndex = 0;
 
          string emailProvider = "IMAP";
 
@@ -254,22 +259,22 @@ namespace com.torratia.common.controls
             }
             if (String.Compare(st.ServerID, "OUTLOOK", true) == 0)
             {
-               useOutlookCheckBox.Visible = true;
+               basic_chkUseOutlook.Visible = true;
                outlookAssembly = EmailServerAssemblyTypes.GetAssembly(st);
             }
 
-            serverTypeComboBox.Items.Add(new ComboBoxItem(st.ServerDescription, st.ServerID));
+            manual_cboAccountType.Items.Add(new ComboBoxItem(st.ServerDescription, st.ServerID));
          }
 
-         if (serverTypeComboBox.Items.Count > 0)
+         if (manual_cboAccountType.Items.Count > 0)
          {
             if (searchSupported)
             {
-               ControlHelper.SelectComboBoxItem(serverTypeComboBox, emailProvider);
+               ControlHelper.SelectComboBoxItem(manual_cboAccountType, emailProvider);
             }
             else
             {
-               serverTypeComboBox.SelectedIndex = 0;
+               manual_cboAccountType.SelectedIndex = 0;
             }
          }
 
@@ -278,51 +283,51 @@ namespace com.torratia.common.controls
          foreach (string enumName in Enum.GetNames(typeof(EmailExtensionBase.EmailReadStatusType)))
          {
             int enumValue = EmailExtensionBase.GetEnumValue(typeof(EmailExtensionBase.EmailReadStatusType), enumName);
-            readStatusComboBox.Items.Add(new ComboBoxItem(enumName, enumValue.ToString()));
+            cboEmailStatus.Items.Add(new ComboBoxItem(enumName, enumValue.ToString()));
          }
 
          processEmail = new ProcessEmail();
-         advancedSettingsPanel.Visible = AllowAdvancedSettings;
+         groupAdvanced.Visible = AllowAdvancedSettings;
          // A non-empty stored address means an existing account is being edited. All pages are
          // filled in from it, and manual setup is pre-checked.
          if (EmailSettings.EmailAddress.Length > 0)
          {
-            existingAccountPanel.Visible = true;
-            basicNameTextBox.Text = EmailSettings.Name;
-            basicEmailTextBox.Text = EmailSettings.EmailAddress;
-            basicPasswordTextBox.Text = EmailSettings.Password;
-            basicConfirmPasswordTextBox.Text = EmailSettings.Password;
-            manualSetupCheckBox.Checked = true;
-            manualEmailTextBox.Text = EmailSettings.EmailAddress;
-            manualNameTextBox.Text = EmailSettings.Name;
-            manualUserIdTextBox.Text = EmailSettings.UserID;
-            manualPasswordTextBox.Text = EmailSettings.Password;
-            incomingServerTextBox.Text = EmailSettings.ServerIncomingAddress;
-            incomingPortTextBox.Text = EmailSettings.ServerIncomingPort.ToString();
-            incomingUseSslCheckBox.Checked = EmailSettings.UseSSL;
-            outgoingServerTextBox.Text = EmailSettings.ServerOutgoingAddress;
-            outgoingPortTextBox.Text = EmailSettings.ServerOutgoingPort.ToString();
-            outgoingRequiresAuthCheckBox.Checked = EmailSettings.OutgoingRequiresAuthentification;
-            outgoingUserIdTextBox.Text = EmailSettings.OutgoingUserID;
-            outgoingPasswordTextBox.Text = EmailSettings.OutgoingPassword;
-            outgoingUseSslCheckBox.Checked = EmailSettings.OutgoingUseSSL;
+            cmdDeleteAccount.Visible = true;
+            basic_txtName.Text = EmailSettings.Name;
+            basic_txtEmailAddress.Text = EmailSettings.EmailAddress;
+            basic_txtPasswordFirst.Text = EmailSettings.Password;
+            basic_txtPasswordSecond.Text = EmailSettings.Password;
+            basic_chkManualSettings.Checked = true;
+            manual_txtEmailAddress.Text = EmailSettings.EmailAddress;
+            manual_txtName.Text = EmailSettings.Name;
+            manual_UserName.Text = EmailSettings.UserID;
+            manual_Password.Text = EmailSettings.Password;
+            manual_txtIncomingServer.Text = EmailSettings.ServerIncomingAddress;
+            manual_txtIncomingServerPort.Text = EmailSettings.ServerIncomingPort.ToString();
+            manual_UseSSL.Checked = EmailSettings.UseSSL;
+            manual_OutgoingServer.Text = EmailSettings.ServerOutgoingAddress;
+            manual_OutgoingServerPort.Text = EmailSettings.ServerOutgoingPort.ToString();
+            manual_chkOutgoingRequiresAuthentification.Checked = EmailSettings.OutgoingRequiresAuthentification;
+            manual_OutgoingUsername.Text = EmailSettings.OutgoingUserID;
+            manual_OutgoingPassword.Text = EmailSettings.OutgoingPassword;
+            manual_OutgoingUseSSL.Checked = EmailSettings.OutgoingUseSSL;
             // A value of -1 means no day limit and is shown as an empty box.
             if (EmailSettings.EmailRetrievalNumberOfDaysBack == -1)
             {
-               daysBackTextBox.Text = "";
+               manual_EmailNumberOfDaysBack.Text = "";
             }
             else
             {
                int numOfDaysBack = 0;
                int.TryParse(EmailSettings.EmailRetrievalNumberOfDaysBack.ToString(), out numOfDaysBack);
-               daysBackTextBox.Text = numOfDaysBack.ToString();
+               manual_EmailNumberOfDaysBack.Text = numOfDaysBack.ToString();
             }
 
-            foreach (ComboBoxItem item in serverTypeComboBox.Items)
+            foreach (ComboBoxItem item in manual_cboAccountType.Items)
             {
                if (String.Compare(item.ItemValue.ToString(), EmailSettings.EmailServerType.ServerID, true) == 0)
                {
-                  serverTypeComboBox.SelectedItem = item;
+                  manual_cboAccountType.SelectedItem = item;
                   break;
                }
             }
@@ -330,66 +335,66 @@ namespace com.torratia.common.controls
             // Jumps past the first page straight to the next page for existing accounts.
             // settingsLoaded is set only after this move, so logic that checks it sees the state
             // before the move.
-            ShowPage(WizardPageType.Basic);
-            MoveToNextPage();
+            SetCurrentTab(WizardPageType.Basic);
+            ShowNextTab();
             settingsLoaded = true;
 
             int status = EmailExtensionBase.GetEnumValue(typeof(EmailExtensionBase.EmailReadStatusType), EmailSettings.EmailReadStatus.ToString());
-            ControlHelper.SelectComboBoxItem(readStatusComboBox, status.ToString());
+            ControlHelper.SelectComboBoxItem(cboEmailStatus, status.ToString());
          }
          else
          {
-            existingAccountPanel.Visible = false;
+            cmdDeleteAccount.Visible = false;
             // A new account starts with the read status whose value is 0.
-            ControlHelper.SelectComboBoxItem(readStatusComboBox, "0");
+            ControlHelper.SelectComboBoxItem(cboEmailStatus, "0");
          }
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
       private void StartNetworkTest()
       {
-         testMessageLabel.Text = "";
-         testMessageLabel.Visible = false;
+         richMessage.Text = "";
+         richMessage.Visible = false;
 
-         testControl.SetupNetworkTest();
+         testControl1.SetupNetworkTest();
          this.Cursor = Cursors.WaitCursor;
          // RunWorkerAsync throws InvalidOperationException if the worker is still busy, for
          // example after a cancel that has not yet finished. Pumping messages here keeps the form
          // responsive while the previous run winds down.
-         while (networkTestWorker.IsBusy)
+         while (backgroundWorker1.IsBusy)
          {
             Application.DoEvents();
          }
-         networkTestWorker.RunWorkerAsync();
+         backgroundWorker1.RunWorkerAsync();
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
       private void StartEmailSettingsSearch()
       {
-         testControl.SetupEmailSettingsTest(String.Format(com.torratia.common.controls.Properties.Resources.GetEmailSettingsSearchFormat(), basicEmailTextBox.Text));
+         testControl1.SetupEmailSettingsTest(String.Format(com.torratia.common.controls.Properties.Resources.GetEmailSettingsSearchFormat(), basic_txtEmailAddress.Text));
 
          this.Cursor = Cursors.WaitCursor;
          // Same wait as in StartNetworkTest: starting a busy worker would throw, so the earlier
          // run must finish first.
-         while (emailSettingsWorker.IsBusy)
+         while (backgroundWorker2.IsBusy)
          {
             Application.DoEvents();
          }
-         emailSettingsWorker.RunWorkerAsync();
+         backgroundWorker2.RunWorkerAsync();
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
       private void StartSendReceiveTest(EmailSettingsEventArgs settings)
       {
          this.Cursor = Cursors.WaitCursor;
-         testControl.SetupSendReceiveEmailTest();
+         testControl1.SetupSendReceiveEmailTest();
          // Same wait as in StartNetworkTest: the worker cannot be restarted until its previous run
          // has completed.
-         while (sendReceiveWorker.IsBusy)
+         while (backgroundWorker3.IsBusy)
          {
             Application.DoEvents();
          }
-         sendReceiveWorker.RunWorkerAsync(settings);
+         backgroundWorker3.RunWorkerAsync(settings);
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
@@ -420,18 +425,18 @@ namespace com.torratia.common.controls
          this.Cursor = Cursors.Default;
          if (result.Passed)
          {
-            testControl.SetNetworkTestResult(com.torratia.common.controls.controls.TestControl.TestResultState.Success);
+            testControl1.SetNetworkTestResult(com.torratia.common.controls.controls.TestControl.TestResultState.Success);
             // The steps are chained. The settings search starts only after the network test
             // passes, and the send/receive test starts only after the search succeeds.
             StartEmailSettingsSearch();
          }
          else
          {
-            testMessageLabel.Visible = true;
-            testMessageLabel.Text = com.torratia.common.controls.Properties.Resources.GetNetworkTestFailedMessage();
-            manualSetupCheckBox.Enabled = true;
-            testControl.SetNetworkTestResult(com.torratia.common.controls.controls.TestControl.TestResultState.Failed);
-            SetNextButtonState(NextButtonStateType.Retry, true, true);
+            richMessage.Visible = true;
+            richMessage.Text = com.torratia.common.controls.Properties.Resources.GetNetworkTestFailedMessage();
+            basic_chkManualSettings.Enabled = true;
+            testControl1.SetNetworkTestResult(com.torratia.common.controls.controls.TestControl.TestResultState.Failed);
+            SetTabStopType(NextButtonStateType.Retry, true, true);
          }
       }
 
@@ -444,19 +449,19 @@ namespace com.torratia.common.controls
          {
             // These text boxes are read from the worker thread. This relies on reading Text
             // without marshalling back to the UI thread.
-            result.Name = basicNameTextBox.Text;
-            if (googleAccountCheckBox.Checked)
+            result.Name = basic_txtName.Text;
+            if (basic_chkGoogleApp.Checked)
             {
-               var address = new System.Net.Mail.MailAddress(basicEmailTextBox.Text);
+               var address = new System.Net.Mail.MailAddress(basic_txtEmailAddress.Text);
                result.EmailAddress = String.Format("{0}@{1}", address.User, "gmail.com");
             }
             else
             {
-               result.EmailAddress = basicEmailTextBox.Text;
+               result.EmailAddress = basic_txtEmailAddress.Text;
             }
 
-            result.Password = basicPasswordTextBox.Text;
-            result.OutgoingPassword = outgoingPasswordTextBox.Text;
+            result.Password = basic_txtPasswordFirst.Text;
+            result.OutgoingPassword = manual_OutgoingPassword.Text;
             processEmail.SearchEmailSettingsAsync(result);
             e.Result = result;
          }
@@ -475,19 +480,19 @@ namespace com.torratia.common.controls
          EmailSettingsEventArgs result = (EmailSettingsEventArgs)e.Result;
          if (result.Found)
          {
-            outgoingServerTextBox.Text = result.ServerOutgoingAddress;
-            outgoingPortTextBox.Text = result.ServerOutgoingPort.ToString();
-            incomingServerTextBox.Text = result.ServerIncomingAddress;
-            incomingPortTextBox.Text = result.ServerIncomingPort.ToString();
-            incomingUseSslCheckBox.Checked = result.UseSSL;
-            outgoingRequiresAuthCheckBox.Checked = result.OutgoingRequiresAuthentification;
-            outgoingUseSslCheckBox.Checked = result.OutgoingUseSSL;
+            manual_OutgoingServer.Text = result.ServerOutgoingAddress;
+            manual_OutgoingServerPort.Text = result.ServerOutgoingPort.ToString();
+            manual_txtIncomingServer.Text = result.ServerIncomingAddress;
+            manual_txtIncomingServerPort.Text = result.ServerIncomingPort.ToString();
+            manual_UseSSL.Checked = result.UseSSL;
+            manual_chkOutgoingRequiresAuthentification.Checked = result.OutgoingRequiresAuthentification;
+            manual_OutgoingUseSSL.Checked = result.OutgoingUseSSL;
 
-            if (googleAccountCheckBox.Checked)
+            if (basic_chkGoogleApp.Checked)
             {
                // Put back the address the user typed, so the rewritten gmail.com address is used
                // only for the lookup.
-               result.EmailAddress = basicEmailTextBox.Text;
+               result.EmailAddress = basic_txtEmailAddress.Text;
             }
 
             // Outgoing credentials are taken to be the same as the incoming ones once settings are
@@ -496,43 +501,43 @@ namespace com.torratia.common.controls
 
             if (result.UserNameIsFullEmailAddress)
             {
-               manualUserIdTextBox.Text = result.EmailAddress;
-               outgoingUserIdTextBox.Text = result.EmailAddress;
+               manual_UserName.Text = result.EmailAddress;
+               manual_OutgoingUsername.Text = result.EmailAddress;
             }
             else
             {
-               manualUserIdTextBox.Text = new System.Net.Mail.MailAddress(result.EmailAddress).User;
-               outgoingUserIdTextBox.Text = new System.Net.Mail.MailAddress(result.EmailAddress).User;
+               manual_UserName.Text = new System.Net.Mail.MailAddress(result.EmailAddress).User;
+               manual_OutgoingUsername.Text = new System.Net.Mail.MailAddress(result.EmailAddress).User;
             }
 
             // Both user IDs come from the incoming user name box. They are copied into the result
             // so that the send/receive test uses the same values shown on the manual page.
-            result.UserID = manualUserIdTextBox.Text;
-            result.OutgoingUserID = manualUserIdTextBox.Text;
+            result.UserID = manual_UserName.Text;
+            result.OutgoingUserID = manual_UserName.Text;
 
-            testControl.SetEmailSettingsTestResult(com.torratia.common.controls.controls.TestControl.TestResultState.Success);
+            testControl1.SetEmailSettingsTestResult(com.torratia.common.controls.controls.TestControl.TestResultState.Success);
             StartSendReceiveTest(result);
          }
          else
          {
-            testControl.SetEmailSettingsTestResult(com.torratia.common.controls.controls.TestControl.TestResultState.Failed);
-            retryHintLabel.Visible = true;
-            manualSetupCheckBox.Enabled = true;
+            testControl1.SetEmailSettingsTestResult(com.torratia.common.controls.controls.TestControl.TestResultState.Failed);
+            panelVerifySettings.Visible = true;
+            basic_chkManualSettings.Enabled = true;
             // The first failed search offers Retry. From the second failure on, the wizard
             // switches to manual setup and lets the user move on. The counter is never reset here,
             // so each later failure also goes to manual setup.
             if (settingsSearchFailureCount > 0)
             {
-               manualSetupCheckBox.Checked = true;
-               testMessageLabel.Text = com.torratia.common.controls.Properties.Resources.GetManualSetupMessage();
-               testMessageLabel.Visible = true;
-               retryHintLabel.Visible = false;
+               basic_chkManualSettings.Checked = true;
+               richMessage.Text = com.torratia.common.controls.Properties.Resources.GetManualSetupMessage();
+               richMessage.Visible = true;
+               panelVerifySettings.Visible = false;
 
-               SetNextButtonState(NextButtonStateType.Next, true, true);
+               SetTabStopType(NextButtonStateType.Next, true, true);
             }
             else
             {
-               SetNextButtonState(NextButtonStateType.Retry, true, true);
+               SetTabStopType(NextButtonStateType.Retry, true, true);
             }
             settingsSearchFailureCount++;
          }

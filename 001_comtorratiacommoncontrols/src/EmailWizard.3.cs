@@ -19,9 +19,9 @@ namespace com.torratia.common.controls
     {
       try
       {
-        btnButton1.Enabled = false;
-        SetLabelControl(lblStatus, "Retrieving Accounts...");
-        Type[] types = _extensionAssembly.GetTypes();
+        cmdOutlookTestSettings.Enabled = false;
+        SetLabelControl(lblOutlookTestResult, "Retrieving Accounts...");
+        Type[] types = outlookAssembly.GetTypes();
 
         foreach (var type in types)
           if (type.BaseType == typeof (EmailExtensionBase))
@@ -36,7 +36,7 @@ namespace com.torratia.common.controls
               // Setting Cancel makes RunWorkerCompleted see Cancelled, which shows the problem
               // message instead of reading Result.
               e.Cancel = true;
-              SetLabelControl(lblStatus, "");
+              SetLabelControl(lblOutlookTestResult, "");
             }
           }
       }
@@ -53,22 +53,22 @@ namespace com.torratia.common.controls
     /// </summary>
     private void RetrieveAccounts_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
-      SetLabelControl(lblStatus, "");
+      SetLabelControl(lblOutlookTestResult, "");
       if (!e.Cancelled)
       {
         var accounts = (List<string>) e.Result;
         foreach (var account in accounts)
         {
-          cbAccounts.Items.Add(new ComboBoxItem(account, account));
+          cboOutlookAccounts.Items.Add(new ComboBoxItem(account, account));
         }
 
         // Preselects the configured address. The button stays disabled until the list is filled.
-        ControlHelper.SelectComboBoxItem(cbAccounts, this.EmailSettings.EmailAddress);
-        btnButton1.Enabled = true;
+        ControlHelper.SelectComboBoxItem(cboOutlookAccounts, this.EmailSettings.EmailAddress);
+        cmdOutlookTestSettings.Enabled = true;
       }
       else
       {
-        SetLabelControl(lblStatus, "Problem retrieving accounts");
+        SetLabelControl(lblOutlookTestResult, "Problem retrieving accounts");
       }
     }
 
@@ -76,9 +76,9 @@ namespace com.torratia.common.controls
     {
       // SelectedIndex is -1 when nothing is selected, and then the stored address is left
       // unchanged.
-      if (cbAccounts.SelectedIndex > -1)
+      if (cboOutlookAccounts.SelectedIndex > -1)
       {
-        var selectedItem = (ComboBoxItem) cbAccounts.Items[cbAccounts.SelectedIndex];
+        var selectedItem = (ComboBoxItem) cboOutlookAccounts.Items[cboOutlookAccounts.SelectedIndex];
         EmailSettings.EmailAddress = selectedItem.ItemValue.ToString();
       }
     }

@@ -139,7 +139,7 @@ namespace com.torratia.common.controls
             this.emailSetupWizard.Size = new Size(713, 452);
             this.emailSetupWizard.TabIndex = 0;
             this.emailSetupWizard.TabStop = false;
-            this.emailSetupWizard.SelectedIndexChanged += new EventHandler(this.emailSetupWizard_SelectedIndexChanged);
+            this.emailSetupWizard.SelectedIndexChanged += new EventHandler(this.WizardTabControl_SelectedIndexChanged);
             // 
             // tabBasicInfo
             // 
@@ -261,7 +261,7 @@ namespace com.torratia.common.controls
             this.basic_chkUseOutlook.Text = "Use Microsoft Outlook for Email";
             this.basic_chkUseOutlook.UseVisualStyleBackColor = true;
             this.basic_chkUseOutlook.Visible = false;
-            this.basic_chkUseOutlook.CheckedChanged += new EventHandler(this.basic_chkUseOutlook_CheckedChanged);
+            this.basic_chkUseOutlook.CheckedChanged += new EventHandler(this.OnUseOutlookChanged);
             this.richTextBox4.BorderStyle = BorderStyle.None;
             this.richTextBox4.Font = new Font("Microsoft Sans Serif", 12f);
             this.richTextBox4.ForeColor = Color.DarkBlue;
@@ -431,14 +431,14 @@ namespace com.torratia.common.controls
             this.manual_EmailNumberOfDaysBack.Name = "manual_EmailNumberOfDaysBack";
             this.manual_EmailNumberOfDaysBack.Size = new Size(0x40, 0x17);
             this.manual_EmailNumberOfDaysBack.TabIndex = 15;
-            this.manual_EmailNumberOfDaysBack.KeyPress += new KeyPressEventHandler(this.manual_EmailNumberOfDaysBack_KeyPress);
+            this.manual_EmailNumberOfDaysBack.KeyPress += new KeyPressEventHandler(this.OnDigitsOnlyKeyPress);
             this.button1.Location = new Point(-67, 0x35);
             this.button1.Name = "button1";
             this.button1.Size = new Size(0x9c, 0x17);
             this.button1.TabIndex = 11;
             this.button1.Text = "Test Account Settings...";
             this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new EventHandler(this.manual_cmdTestAccount_Click);
+            this.button1.Click += new EventHandler(this.OnManualTestClick);
             this.label21.Font = new Font("Microsoft Sans Serif", 9.75f, FontStyle.Bold);
             this.label21.Location = new Point(-104, 0x4f);
             this.label21.Name = "label21";
@@ -482,7 +482,7 @@ namespace com.torratia.common.controls
             this.manual_txtEmailAddress.Name = "manual_txtEmailAddress";
             this.manual_txtEmailAddress.Size = new Size(0xbb, 0x17);
             this.manual_txtEmailAddress.TabIndex = 1;
-            this.manual_txtEmailAddress.KeyDown += new KeyEventHandler(this.textBox_KeyDown);
+            this.manual_txtEmailAddress.KeyDown += new KeyEventHandler(this.OnSettingsKeyDown);
             this.label13.AutoSize = true;
             this.label13.Font = new Font("Microsoft Sans Serif", 10f);
             this.label13.Location = new Point(6, 0x19);
@@ -495,7 +495,7 @@ namespace com.torratia.common.controls
             this.manual_txtName.Name = "manual_txtName";
             this.manual_txtName.Size = new Size(0xbb, 0x17);
             this.manual_txtName.TabIndex = 0;
-            this.manual_txtName.KeyDown += new KeyEventHandler(this.textBox_KeyDown);
+            this.manual_txtName.KeyDown += new KeyEventHandler(this.OnSettingsKeyDown);
             this.label15.AutoSize = true;
             this.label15.Font = new Font("Microsoft Sans Serif", 10f);
             this.label15.Location = new Point(0x162, 0x19);
@@ -535,7 +535,7 @@ namespace com.torratia.common.controls
             this.manual_OutgoingUsername.Name = "manual_OutgoingUsername";
             this.manual_OutgoingUsername.Size = new Size(0xe4, 0x17);
             this.manual_OutgoingUsername.TabIndex = 13;
-            this.manual_OutgoingUsername.KeyDown += new KeyEventHandler(this.textBox_KeyDown);
+            this.manual_OutgoingUsername.KeyDown += new KeyEventHandler(this.OnSettingsKeyDown);
             this.label24.AutoSize = true;
             this.label24.Font = new Font("Microsoft Sans Serif", 10f);
             this.label24.Location = new Point(7, 0xa4);
@@ -557,7 +557,7 @@ namespace com.torratia.common.controls
             this.manual_OutgoingPassword.PasswordChar = '*';
             this.manual_OutgoingPassword.Size = new Size(0xe4, 0x17);
             this.manual_OutgoingPassword.TabIndex = 14;
-            this.manual_OutgoingPassword.KeyDown += new KeyEventHandler(this.textBox_KeyDown);
+            this.manual_OutgoingPassword.KeyDown += new KeyEventHandler(this.OnSettingsKeyDown);
             this.manual_OutgoingUseSSL.AutoSize = true;
             this.manual_OutgoingUseSSL.Location = new Point(274, 0x58);
             this.manual_OutgoingUseSSL.Name = "manual_OutgoingUseSSL";
@@ -570,7 +570,7 @@ namespace com.torratia.common.controls
             this.manual_chkOutgoingRequiresAuthentification.Size = new Size(15, 14);
             this.manual_chkOutgoingRequiresAuthentification.TabIndex = 9;
             this.manual_chkOutgoingRequiresAuthentification.UseVisualStyleBackColor = true;
-            this.manual_chkOutgoingRequiresAuthentification.CheckedChanged += new EventHandler(this.manual_chkOutgoingRequiresAuthentification_CheckedChanged);
+            this.manual_chkOutgoingRequiresAuthentification.CheckedChanged += new EventHandler(this.OnOutgoingAuthenticationChanged);
             this.label7.AutoSize = true;
             this.label7.Font = new Font("Microsoft Sans Serif", 10f);
             this.label7.Location = new Point(7, 86);
@@ -591,8 +591,8 @@ namespace com.torratia.common.controls
             this.manual_OutgoingServerPort.Size = new Size(0x40, 0x17);
             this.manual_OutgoingServerPort.TabIndex = 11;
             this.manual_OutgoingServerPort.Text = "25";
-            this.manual_OutgoingServerPort.KeyDown += new KeyEventHandler(this.textBox_KeyDown);
-            this.manual_OutgoingServerPort.KeyPress += new KeyPressEventHandler(this.port_KeyPress);
+            this.manual_OutgoingServerPort.KeyDown += new KeyEventHandler(this.OnSettingsKeyDown);
+            this.manual_OutgoingServerPort.KeyPress += new KeyPressEventHandler(this.OnDigitsOnlyKeyPress);
             this.label19.AutoSize = true;
             this.label19.Font = new Font("Microsoft Sans Serif", 10f);
             this.label19.Location = new Point(6, 58);
@@ -605,7 +605,7 @@ namespace com.torratia.common.controls
             this.manual_OutgoingServer.Name = "manual_OutgoingServer";
             this.manual_OutgoingServer.Size = new Size(173, 23);
             this.manual_OutgoingServer.TabIndex = 10;
-            this.manual_OutgoingServer.KeyDown += new KeyEventHandler(this.textBox_KeyDown);
+            this.manual_OutgoingServer.KeyDown += new KeyEventHandler(this.OnSettingsKeyDown);
             this.groupIncoming.Controls.Add(this.label26);
             this.groupIncoming.Controls.Add(this.manual_IncomingMailBox);
             this.groupIncoming.Controls.Add(this.label22);
@@ -653,7 +653,7 @@ namespace com.torratia.common.controls
             this.manual_UserName.Name = "manual_UserName";
             this.manual_UserName.Size = new Size(0xbb, 0x17);
             this.manual_UserName.TabIndex = 7;
-            this.manual_UserName.KeyDown += new KeyEventHandler(this.textBox_KeyDown);
+            this.manual_UserName.KeyDown += new KeyEventHandler(this.OnSettingsKeyDown);
             this.label6.AutoSize = true;
             this.label6.Font = new Font("Microsoft Sans Serif", 10f);
             this.label6.Location = new Point(6, 86);
@@ -681,7 +681,7 @@ namespace com.torratia.common.controls
             this.manual_Password.PasswordChar = '*';
             this.manual_Password.Size = new Size(0xbb, 0x17);
             this.manual_Password.TabIndex = 8;
-            this.manual_Password.KeyDown += new KeyEventHandler(this.textBox_KeyDown);
+            this.manual_Password.KeyDown += new KeyEventHandler(this.OnSettingsKeyDown);
             this.label16.AutoSize = true;
             this.label16.Font = new Font("Microsoft Sans Serif", 10f);
             this.label16.Location = new Point(3, 58);
@@ -695,29 +695,29 @@ namespace com.torratia.common.controls
             this.manual_cboAccountType.Name = "manual_cboAccountType";
             this.manual_cboAccountType.Size = new Size(114, 24);
             this.manual_cboAccountType.TabIndex = 3;
-            this.manual_cboAccountType.SelectedIndexChanged += new EventHandler(this.manual_cboAccountType_SelectedIndexChanged);
+            this.manual_cboAccountType.SelectedIndexChanged += new EventHandler(this.OnServerTypeChanged);
             this.manual_txtIncomingServer.Font = new Font("Microsoft Sans Serif", 10f);
             this.manual_txtIncomingServer.Location = new Point(113, 55);
             this.manual_txtIncomingServer.Name = "manual_txtIncomingServer";
             this.manual_txtIncomingServer.Size = new Size(187, 23);
             this.manual_txtIncomingServer.TabIndex = 4;
-            this.manual_txtIncomingServer.KeyDown += new KeyEventHandler(this.textBox_KeyDown);
+            this.manual_txtIncomingServer.KeyDown += new KeyEventHandler(this.OnSettingsKeyDown);
             this.manual_UseSSL.AutoSize = true;
             this.manual_UseSSL.Location = new Point(262, 88);
             this.manual_UseSSL.Name = "manual_UseSSL";
             this.manual_UseSSL.Size = new Size(15, 14);
             this.manual_UseSSL.TabIndex = 6;
             this.manual_UseSSL.UseVisualStyleBackColor = true;
-            this.manual_UseSSL.Click += new EventHandler(this.manual_UseSSL_Click);
-            this.manual_UseSSL.CheckedChanged += new EventHandler(this.manual_UseSSL_CheckedChanged);
+            this.manual_UseSSL.Click += new EventHandler(this.OnOptionChanged);
+            this.manual_UseSSL.CheckedChanged += new EventHandler(this.OnSettingChanged);
             this.manual_txtIncomingServerPort.Font = new Font("Microsoft Sans Serif", 10f);
             this.manual_txtIncomingServerPort.Location = new Point(113, 83);
             this.manual_txtIncomingServerPort.Name = "manual_txtIncomingServerPort";
             this.manual_txtIncomingServerPort.Size = new Size(0x40, 0x17);
             this.manual_txtIncomingServerPort.TabIndex = 5;
             this.manual_txtIncomingServerPort.Text = "143";
-            this.manual_txtIncomingServerPort.KeyDown += new KeyEventHandler(this.textBox_KeyDown);
-            this.manual_txtIncomingServerPort.KeyPress += new KeyPressEventHandler(this.port_KeyPress);
+            this.manual_txtIncomingServerPort.KeyDown += new KeyEventHandler(this.OnSettingsKeyDown);
+            this.manual_txtIncomingServerPort.KeyPress += new KeyPressEventHandler(this.OnDigitsOnlyKeyPress);
             this.label18.AutoSize = true;
             this.label18.Font = new Font("Microsoft Sans Serif", 10f);
             this.label18.Location = new Point(6, 27);
@@ -731,7 +731,7 @@ namespace com.torratia.common.controls
             this.manual_cmdTestAccount.TabIndex = 16;
             this.manual_cmdTestAccount.Text = "Test Account Settings...";
             this.manual_cmdTestAccount.UseVisualStyleBackColor = true;
-            this.manual_cmdTestAccount.Click += new EventHandler(this.manual_cmdTestAccount_Click);
+            this.manual_cmdTestAccount.Click += new EventHandler(this.OnManualTestClick);
             this.tabOutlook.BackColor = SystemColors.Control;
             this.tabOutlook.Controls.Add(this.progressBarOutlookTest);
             this.tabOutlook.Controls.Add(this.richOutlookMessage);
@@ -749,7 +749,7 @@ namespace com.torratia.common.controls
             this.progressBarOutlookTest.Size = new Size(156, 0x17);
             this.progressBarOutlookTest.TabIndex = 48;
             this.progressBarOutlookTest.Visible = false;
-            this.progressBarOutlookTest.Click += new EventHandler(this.progressBarOutlookTest_Click);
+            this.progressBarOutlookTest.Click += new EventHandler(this.OnWindowMessage);
             this.richOutlookMessage.AcceptsTab = true;
             this.richOutlookMessage.BorderStyle = BorderStyle.None;
             this.richOutlookMessage.Font = new Font("Microsoft Sans Serif", 9.75f, FontStyle.Bold);
@@ -773,7 +773,7 @@ namespace com.torratia.common.controls
             this.cmdOutlookTestSettings.TabIndex = 36;
             this.cmdOutlookTestSettings.Text = "Test Outlook...";
             this.cmdOutlookTestSettings.UseVisualStyleBackColor = true;
-            this.cmdOutlookTestSettings.Click += new EventHandler(this.cmdOutlookTestSettings_Click);
+            this.cmdOutlookTestSettings.Click += new EventHandler(this.OnOutlookTestClick);
             this.basic_lblOutlookProfiles.AutoSize = true;
             this.basic_lblOutlookProfiles.Font = new Font("Microsoft Sans Serif", 9.75f, FontStyle.Bold);
             this.basic_lblOutlookProfiles.Location = new Point(0xa8, 0x27);
@@ -787,7 +787,7 @@ namespace com.torratia.common.controls
             this.cboOutlookAccounts.Name = "cboOutlookAccounts";
             this.cboOutlookAccounts.Size = new Size(0xfd, 0x15);
             this.cboOutlookAccounts.TabIndex = 0x22;
-            this.cboOutlookAccounts.SelectedIndexChanged += new EventHandler(this.cboOutlookAccounts_SelectedIndexChanged);
+            this.cboOutlookAccounts.SelectedIndexChanged += new EventHandler(this.cbAccounts_SelectedIndexChanged);
             this.basic_chkManualSettings.AutoSize = true;
             this.basic_chkManualSettings.Location = new Point(0x33, 0x1dd);
             this.basic_chkManualSettings.Name = "basic_chkManualSettings";
@@ -795,7 +795,7 @@ namespace com.torratia.common.controls
             this.basic_chkManualSettings.TabIndex = 6;
             this.basic_chkManualSettings.Text = "Manually configure server settings";
             this.basic_chkManualSettings.UseVisualStyleBackColor = true;
-            this.basic_chkManualSettings.Click += new EventHandler(this.basic_chkManualSettings_Click);
+            this.basic_chkManualSettings.Click += new EventHandler(this.OnOptionChanged);
             this.cmdBack.Font = new Font("Microsoft Sans Serif", 10f, FontStyle.Bold);
             this.cmdBack.Location = new Point(0x19f, 470);
             this.cmdBack.Name = "cmdBack";
@@ -804,7 +804,7 @@ namespace com.torratia.common.controls
             this.cmdBack.Text = "< Back";
             this.cmdBack.UseVisualStyleBackColor = true;
             this.cmdBack.Visible = false;
-            this.cmdBack.Click += new EventHandler(this.cmdBack_Click);
+            this.cmdBack.Click += new EventHandler(this.btnRetry_Click);
             this.cmdNext.Font = new Font("Microsoft Sans Serif", 10f, FontStyle.Bold);
             this.cmdNext.Location = new Point(0x1f1, 470);
             this.cmdNext.Name = "cmdNext";
@@ -813,7 +813,7 @@ namespace com.torratia.common.controls
             this.cmdNext.Tag = "NEXT";
             this.cmdNext.Text = "Next >";
             this.cmdNext.UseVisualStyleBackColor = true;
-            this.cmdNext.Click += new EventHandler(this.cmdNext_Click);
+            this.cmdNext.Click += new EventHandler(this.NextButton_Click);
             this.cmdCancel.DialogResult = DialogResult.Cancel;
             this.cmdCancel.Font = new Font("Microsoft Sans Serif", 10f, FontStyle.Bold);
             this.cmdCancel.Location = new Point(0x257, 470);
@@ -822,20 +822,20 @@ namespace com.torratia.common.controls
             this.cmdCancel.TabIndex = 10;
             this.cmdCancel.Text = "Cancel";
             this.cmdCancel.UseVisualStyleBackColor = true;
-            this.cmdCancel.Click += new EventHandler(this.cmdCancel_Click);
+            this.cmdCancel.Click += new EventHandler(this.CancelButton_Click);
             this.imageList1.ImageStream = (ImageListStreamer) manager.GetObject("imageList1.ImageStream");
             this.imageList1.TransparentColor = Color.Transparent;
             this.imageList1.Images.SetKeyName(0, "check");
             this.imageList1.Images.SetKeyName(1, "error");
             this.backgroundWorker1.WorkerSupportsCancellation = true;
-            this.backgroundWorker1.DoWork += new DoWorkEventHandler(this.backgroundWorker1_DoWork);
-            this.backgroundWorker1.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.backgroundWorker1_RunWorkerCompleted);
+            this.backgroundWorker1.DoWork += new DoWorkEventHandler(this.NetworkTestWorker_DoWork);
+            this.backgroundWorker1.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.NetworkTestWorker_RunWorkerCompleted);
             this.backgroundWorker2.WorkerSupportsCancellation = true;
-            this.backgroundWorker2.DoWork += new DoWorkEventHandler(this.backgroundWorker2_DoWork);
-            this.backgroundWorker2.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.backgroundWorker2_RunWorkerCompleted);
+            this.backgroundWorker2.DoWork += new DoWorkEventHandler(this.EmailSettingsWorker_DoWork);
+            this.backgroundWorker2.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.EmailSettingsWorker_RunWorkerCompleted);
             this.backgroundWorker3.WorkerSupportsCancellation = true;
-            this.backgroundWorker3.DoWork += new DoWorkEventHandler(this.backgroundWorker3_DoWork);
-            this.backgroundWorker3.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.backgroundWorker3_RunWorkerCompleted);
+            this.backgroundWorker3.DoWork += new DoWorkEventHandler(this.OnTestEmailWorkerDoWork);
+            this.backgroundWorker3.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.OnTestEmailWorkerCompleted);
             this.errorProvider1.ContainerControl = this;
             this.cmdDeleteAccount.DialogResult = DialogResult.Cancel;
             this.cmdDeleteAccount.Font = new Font("Microsoft Sans Serif", 10f, FontStyle.Bold);
@@ -847,8 +847,8 @@ namespace com.torratia.common.controls
             this.cmdDeleteAccount.UseVisualStyleBackColor = true;
             this.cmdDeleteAccount.Visible = false;
             this.cmdDeleteAccount.Click += new EventHandler(this.cmdDeleteAccount_Click);
-            this.backgroundWorker4.DoWork += new DoWorkEventHandler(this.backgroundWorker4_DoWork);
-            this.backgroundWorker4.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.backgroundWorker4_RunWorkerCompleted);
+            this.backgroundWorker4.DoWork += new DoWorkEventHandler(this.RetrieveAccounts_DoWork);
+            this.backgroundWorker4.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.RetrieveAccounts_RunWorkerCompleted);
             this.label27.AutoSize = true;
             this.label27.Location = new Point(370, 0x15);
             this.label27.Name = "label27";

@@ -23,16 +23,16 @@ namespace com.torratia.common.controls
 			// straight into a WizardPageType. SetCurrentTab relies on the same mapping in reverse.
 			// With no tab selected the index is -1, and Enum.Parse returns an undefined value
 			// rather than throwing.
-			get { return (WizardPageType)Enum.Parse(typeof(WizardPageType), tcWizard.SelectedIndex.ToString()); }
+			get { return (WizardPageType)Enum.Parse(typeof(WizardPageType), emailSetupWizard.SelectedIndex.ToString()); }
 		}
 		#endregion
 
 		#region Variables
 
-		private ProcessEmail _oEmail;
-		private Int32 _iLoop;
-		private bool _bCanceling = true;
-		private Assembly _oCurrentAssembly;
+		private ProcessEmail processEmail;
+		private Int32 settingsSearchFailureCount;
+		private bool settingsLoaded = true;
+		private Assembly outlookAssembly;
 		private ApplicationTypeEnum _eApplicationType;
 
 		#endregion
@@ -40,101 +40,101 @@ namespace com.torratia.common.controls
 		#region Controls
 
 		private IContainer components;
-		private TabControl tcWizard;
-		private TabPage tpBasic;
-		private TabPage tpAuto;
-		private TextBox txtServer;
-		private Label lblServer;
-		private TextBox txtPassword;
-		private Label lblPassword;
-		private TextBox txtDisplayName;
-		private CheckBox chkAdvancedSettings;
-		private Label lblDisplayName;
-		private Panel pnlSearching;
-		private TextBox txtAutoServer;
-		private Label lblAutoServer;
-		private TextBox txtAutoPassword;
-		private Label lblAutoPassword;
-		private TextBox txtAutoUserID;
-		private Label lblAutoUserID;
-		private Label lblAutoInfo;
-		private TabPage tpManual;
-		private TextBox txtName;
-		private Label lblName;
-		private TextBox txtIncomingPassword;
-		private Label lblIncomingPassword;
-		private TextBox txtIncomingUserID;
-		private Label lblIncomingUserID;
-		private TextBox txtOutGoingServer;
-		private Label lblOutGoingServer;
-		private TextBox txtIncomingServer;
-		private Label lblIncomingServer;
-		private Label lblServerInformation;
-		private TextBox txtManualEmailAddress;
-		private Label lblManualEmailAddress;
-		private Button btnTest;
-		private ComboBox cboTypeManual;
-		private Button btnBack;
-		private Button btnNext;
-		private Button btnCancel;
+		private TabControl emailSetupWizard;
+		private TabPage tabBasicInfo;
+		private Panel groupbasic_EmailAddress;
+		private TextBox basic_txtEmailAddress;
+		private Label label2;
+		private RichTextBox richTextBox1;
+		private RichTextBox richTextBox3;
+		private TextBox basic_txtPasswordSecond;
+		private Label label3;
+		private CheckBox basic_chkGoogleApp;
+		private Label label4;
+		private TextBox basic_txtPasswordFirst;
+		private RichTextBox richTextBox2;
+		private Panel groupBasic_Outlook;
+		private CheckBox basic_chkUseOutlook;
+		private RichTextBox richTextBox4;
+		private TextBox basic_txtName;
+		private Label label1;
+		private TabPage tabAutoSetupVerify;
+		private RichTextBox richMessage;
+		private Panel panelVerifySettings;
+		private TextBox auto_txtPasswordSecond;
+		private Label label10;
+		private TextBox auto_txtPasswordFirst;
+		private Label label11;
+		private TextBox auto_txtEmailAddress;
+		private Label label12;
+		private Label label9;
+		private TestControl testControl1;
+		private TabPage tabManualEntry;
+		private GroupBox groupAdvanced;
+		private ProgressBar progressBar1;
+		private Label label17;
+		private Label label14;
+		private RichTextBox richTextBox5;
+		private TextBox manual_EmailNumberOfDaysBack;
+		private Button button1;
+		private Label label21;
+		private ProgressBar progressBarTestAccount;
+		private RichTextBox richManualMessage;
+		private Label lblTestResult;
+		private GroupBox groupUserINfo;
+		private TextBox manual_txtEmailAddress;
+		private Label label13;
+		private TextBox manual_txtName;
+		private Label label15;
+		private GroupBox groupOutgoing;
+		private Label label23;
+		private TextBox manual_OutgoingUsername;
+		private Label label24;
+		private Label label25;
+		private TextBox manual_OutgoingPassword;
+		private CheckBox manual_OutgoingUseSSL;
+		private CheckBox manual_chkOutgoingRequiresAuthentification;
+		private Label label7;
+		private Label label8;
+		private TextBox manual_OutgoingServerPort;
+		private Label label19;
+		private TextBox manual_OutgoingServer;
+		private GroupBox groupIncoming;
+		private Label label26;
+		private ComboBox manual_IncomingMailBox;
+		private Label label22;
+		private TextBox manual_UserName;
+		private Label label6;
+		private Label label20;
+		private Label label5;
+		private TextBox manual_Password;
+		private Label label16;
+		private ComboBox manual_cboAccountType;
+		private TextBox manual_txtIncomingServer;
+		private CheckBox manual_UseSSL;
+		private TextBox manual_txtIncomingServerPort;
+		private Label label18;
+		private Button manual_cmdTestAccount;
+		private TabPage tabOutlook;
+		private ProgressBar progressBarOutlookTest;
+		private RichTextBox richOutlookMessage;
+		private Label lblOutlookTestResult;
+		private Button cmdOutlookTestSettings;
+		private Label basic_lblOutlookProfiles;
+		private ComboBox cboOutlookAccounts;
+		private CheckBox basic_chkManualSettings;
+		private Button cmdBack;
+		private Button cmdNext;
+		private Button cmdCancel;
 		private ImageList imageList1;
 		private BackgroundWorker backgroundWorker1;
 		private BackgroundWorker backgroundWorker2;
 		private BackgroundWorker backgroundWorker3;
 		private ErrorProvider errorProvider1;
-		private TextBox txtOutGoingServerPort;
-		private Label lblOutGoingServerPort;
-		private TextBox txtIncomingServerPort;
-		private Label lblIncomingServerPort;
-		private TestControl testControl1;
-		private RichTextBox rtbManualInfo;
-		private Label lblManualInfo;
-		private CheckBox chkIncomingSSL;
-		private Label lblTypeManual;
-		private GroupBox grpIncoming;
-		private GroupBox grpOutgoing;
-		private CheckBox chkRequireAuthentication;
-		private GroupBox grpUserInformation;
-		private Label lblError;
-		private RichTextBox txtMessages;
-		private Button btnRetry;
-		private ProgressBar pbSearching;
-		private GroupBox grpIncomingOptions;
-		private Label lblIncomingEmailDaysBack;
-		private TextBox txtIncomingEmailDaysBack;
-		private Label lblDaysBackInfo;
-		private CheckBox chkIncomingOption;
-		private RichTextBox rtbIncomingInfo;
-		private RichTextBox rtbOutgoingInfo;
-		private RichTextBox rtbUserInfo;
-		private CheckBox chkAutoConfigUsingOutlook;
-		private Panel pnlBasic;
-		private TabPage tpOutlook;
-		private ProgressBar pbOutlook;
-		private RichTextBox rtbOutlook;
-		private Label lblOutlook;
-		private Button btnOutlookRetry;
-		private Label lblOutlookAccounts;
-		private ComboBox cboOutlookAccounts;
-		private Panel pnlEmailAddress;
-		private TextBox txtEmailAddress;
-		private Label lblEmailAddress;
-		private RichTextBox rtbSearching;
-		private ProgressBar pbAuto;
-		private RichTextBox rtbAuto;
-		private Button btnAutoRetry;
-		private Label lblAutoStatus;
-		private Label lblOutgoingUserName;
-		private TextBox txtOutgoingUserName;
-		private Label lblOutGoingPassword;
-		private Label lblOutgoingHeader;
-		private TextBox txtOutGoingPassword;
-		private CheckBox chkSSLOutgoing;
+		private Button cmdDeleteAccount;
 		private BackgroundWorker backgroundWorker4;
-		private Label lblEmailReadStatus;
-		private ComboBox cboTypeAuto;
-		private ComboBox cboEmailReadStatus;
-		private Label lblTypeAuto;
+		private Label label27;
+		private ComboBox cboEmailStatus;
 
 		#endregion
 
@@ -143,8 +143,6 @@ namespace com.torratia.common.controls
 		public EmailWizard()
 		{
 			InitializeComponent();
-
-			AddHandlers();
 		}
 
 		/// <summary>
@@ -153,8 +151,6 @@ namespace com.torratia.common.controls
 		public EmailWizard(ApplicationTypeEnum applicationType)
 		{
 			InitializeComponent();
-
-			AddHandlers();
 
 			_eApplicationType = applicationType;
 		}
@@ -168,27 +164,27 @@ namespace com.torratia.common.controls
 		{
 			// Before SetTabStopType has run at least once, the Tag may not hold a
 			// NextButtonStateType, and this cast throws.
-			return (NextButtonStateType)btnNext.Tag;
+			return (NextButtonStateType)cmdNext.Tag;
 		}
 
 		private void SetTabStopType(NextButtonStateType eType, bool bEnabled, bool bVisible)
 		{
 			// The Next button's Tag stores the wizard's state. ShowNextTab reads it back to choose
 			// between Retry, Finish and moving to the Manual page.
-			btnNext.Tag = eType;
-			btnNext.Enabled = bEnabled;
-			btnNext.Visible = bVisible;
+			cmdNext.Tag = eType;
+			cmdNext.Enabled = bEnabled;
+			cmdNext.Visible = bVisible;
 
 			switch (eType)
 			{
 				case NextButtonStateType.Finish:
-					btnNext.Text = "Finish";
+					cmdNext.Text = "Finish";
 					break;
 				case NextButtonStateType.Next:
-					btnNext.Text = "Next >";
+					cmdNext.Text = "Next >";
 					break;
 				case NextButtonStateType.Retry:
-					btnNext.Text = "Retry";
+					cmdNext.Text = "Retry";
 					break;
 			}
 		}
@@ -196,47 +192,47 @@ namespace com.torratia.common.controls
 		private void SetCurrentTab(WizardPageType eTab)
 		{
 			// This cast assumes the index of each tab page equals its WizardPageType value.
-			tcWizard.SelectedIndex = (int)eTab;
-			tcWizard.Refresh();
+			emailSetupWizard.SelectedIndex = (int)eTab;
+			emailSetupWizard.Refresh();
 		}
 
 		#endregion
 
 		private bool ShowNextTab()
 		{
-			lblError.Text = "";
+			label21.Text = "";
 
 			// Past the last page there is nothing to advance to.
-			if (tcWizard.SelectedIndex >= tcWizard.TabPages.Count)
+			if (emailSetupWizard.SelectedIndex >= emailSetupWizard.TabPages.Count)
 			{
 				return false;
 			}
 			switch (CurrentTab)
 			{
 				case WizardPageType.Basic:
-					if (ValidateTab(WizardPageType.Basic))
+					if (ValidatePage(WizardPageType.Basic))
 					{
 						// The Basic entries are copied into both the Auto and the Manual pages
 						// before branching, so whichever page is shown starts prefilled.
-						txtAutoUserID.Text = txtEmailAddress.Text;
-						txtAutoPassword.Text = txtPassword.Text;
-						txtAutoServer.Text = txtServer.Text;
+						auto_txtEmailAddress.Text = basic_txtEmailAddress.Text;
+						auto_txtPasswordFirst.Text = basic_txtPasswordFirst.Text;
+						auto_txtPasswordSecond.Text = basic_txtPasswordSecond.Text;
 
-						txtManualEmailAddress.Text = txtEmailAddress.Text;
-						txtIncomingUserID.Text = txtEmailAddress.Text;
-						txtIncomingPassword.Text = txtPassword.Text;
-						txtName.Text = txtDisplayName.Text;
+						manual_txtEmailAddress.Text = basic_txtEmailAddress.Text;
+						manual_UserName.Text = basic_txtEmailAddress.Text;
+						manual_Password.Text = basic_txtPasswordFirst.Text;
+						manual_txtName.Text = basic_txtName.Text;
 						
-						if (chkAdvancedSettings.Checked)
+						if (basic_chkManualSettings.Checked)
 						{
 							SetCurrentTab(WizardPageType.Manual);
 							SetTabStopType(NextButtonStateType.Finish, true, true);
 						}
-						else if (chkAutoConfigUsingOutlook.Checked)
+						else if (basic_chkUseOutlook.Checked)
 						{
 							// The loop counter is reset so that each new search starts from its
 							// first attempt.
-							_iLoop = 0;
+							settingsSearchFailureCount = 0;
 							backgroundWorker4.RunWorkerAsync();
 
 							SetCurrentTab(WizardPageType.Outlook);
@@ -246,41 +242,41 @@ namespace com.torratia.common.controls
 						}
 						else
 						{
-							_iLoop = 0;
+							settingsSearchFailureCount = 0;
 							// Advanced settings are locked while discovery runs. ShowPreviousTab
 							// unlocks them again.
-							chkAdvancedSettings.Enabled = false;
+							basic_chkManualSettings.Enabled = false;
 							SetCurrentTab(WizardPageType.Auto);
 							SetTabStopType(NextButtonStateType.Next, false, true);
 
-							DiscoverSettings();
+							StartNetworkTest();
 						}
 					}
 					break;
 				case WizardPageType.Auto:
 				case WizardPageType.Manual:
 					// On Retry, any edits made on the Auto page are copied back to the Basic
-					// fields first, so DiscoverSettings searches with the corrected values.
+					// fields first, so StartNetworkTest searches with the corrected values.
 					if (GetTabStopType() == NextButtonStateType.Retry)
 					{
-						txtEmailAddress.Text = txtAutoUserID.Text;
-						txtPassword.Text = txtAutoPassword.Text;
-						txtServer.Text = txtAutoServer.Text;
+						basic_txtEmailAddress.Text = auto_txtEmailAddress.Text;
+						basic_txtPasswordFirst.Text = auto_txtPasswordFirst.Text;
+						basic_txtPasswordSecond.Text = auto_txtPasswordSecond.Text;
 
-						btnNext.Enabled = false;
-						chkAdvancedSettings.Enabled = false;
-						pnlSearching.Visible = false;
+						cmdNext.Enabled = false;
+						basic_chkManualSettings.Enabled = false;
+						panelVerifySettings.Visible = false;
 
-						DiscoverSettings();
+						StartNetworkTest();
 					}
 					else if (GetTabStopType() == NextButtonStateType.Finish)
 					{
 						// When not canceling, the whole settings object is rebuilt from the Manual
 						// page. Otherwise only the days-back and read-status fields are written,
 						// and every other EmailSettings field keeps its earlier value.
-						if (!_bCanceling)
+						if (!settingsLoaded)
 						{
-							if (!ValidateTab(WizardPageType.Manual))
+							if (!ValidatePage(WizardPageType.Manual))
 							{
 								return false;
 							}
@@ -290,8 +286,8 @@ namespace com.torratia.common.controls
 								// returns false. No settings are written.
 								if (System.Windows.Forms.MessageBox.Show("Did you want to test your settings?", "Not Tested", MessageBoxButtons.YesNo) == DialogResult.Yes)
 								{
-									txtMessages.Text = "Please test your settings";
-									txtMessages.Visible = true;
+									richManualMessage.Text = "Please test your settings";
+									richManualMessage.Visible = true;
 									return false;
 								}
 								Int32 iDays = -1;
@@ -304,7 +300,7 @@ namespace com.torratia.common.controls
 								// On failure TryParse sets iDays to 0, which overwrites the value
 								// chosen above, so the fallback is repeated here. For example, "7"
 								// gives 7. "abc" gives -1, or 0 for Desktop.
-								if (!Int32.TryParse(txtIncomingEmailDaysBack.Text, out iDays))
+								if (!Int32.TryParse(manual_EmailNumberOfDaysBack.Text, out iDays))
 								{
 									iDays = -1;
 									if (_eApplicationType == ApplicationTypeEnum.Desktop)
@@ -314,29 +310,29 @@ namespace com.torratia.common.controls
 								}
 
 								EmailSettings.EmailRetrievalNumberOfDaysBack = iDays;
-								// This needs an item selected in cboTypeManual. With SelectedIndex
+								// This needs an item selected in manual_cboAccountType. With SelectedIndex
 								// at -1, the indexer throws.
-								var sTypeManual = ((ComboBoxItem)cboTypeManual.Items[cboTypeManual.SelectedIndex]).ItemValue.ToString();
+								var sTypeManual = ((ComboBoxItem)manual_cboAccountType.Items[manual_cboAccountType.SelectedIndex]).ItemValue.ToString();
 								EmailSettings.EmailServerType = new ServerType(sTypeManual, sTypeManual);
-								EmailSettings.Name = txtName.Text;
-								EmailSettings.EmailAddress = txtManualEmailAddress.Text;
-								EmailSettings.OutgoingPassword = txtOutGoingPassword.Text;
-								EmailSettings.OutgoingRequiresAuthentification = chkRequireAuthentication.Checked;
-								EmailSettings.OutgoingUserID = txtOutgoingUserName.Text;
-								EmailSettings.OutgoingUseSSL = chkSSLOutgoing.Checked;
-								EmailSettings.Password = txtIncomingPassword.Text;
-								EmailSettings.ServerIncomingAddress = txtIncomingServer.Text;
+								EmailSettings.Name = manual_txtName.Text;
+								EmailSettings.EmailAddress = manual_txtEmailAddress.Text;
+								EmailSettings.OutgoingPassword = manual_OutgoingPassword.Text;
+								EmailSettings.OutgoingRequiresAuthentification = manual_chkOutgoingRequiresAuthentification.Checked;
+								EmailSettings.OutgoingUserID = manual_OutgoingUsername.Text;
+								EmailSettings.OutgoingUseSSL = manual_OutgoingUseSSL.Checked;
+								EmailSettings.Password = manual_Password.Text;
+								EmailSettings.ServerIncomingAddress = manual_txtIncomingServer.Text;
 								// If the port text is empty or not numeric, TryParse stores 0 in
 								// the port field.
-								Int32.TryParse(txtIncomingServerPort.Text, out EmailSettings.ServerIncomingPort);
-								EmailSettings.ServerOutgoingAddress = txtOutGoingServer.Text;
-								Int32.TryParse(txtOutGoingServerPort.Text, out EmailSettings.ServerOutgoingPort);
-								EmailSettings.UserID = txtIncomingUserID.Text;
-								EmailSettings.UseSSL = chkIncomingSSL.Checked;
+								Int32.TryParse(manual_txtIncomingServerPort.Text, out EmailSettings.ServerIncomingPort);
+								EmailSettings.ServerOutgoingAddress = manual_OutgoingServer.Text;
+								Int32.TryParse(manual_OutgoingServerPort.Text, out EmailSettings.ServerOutgoingPort);
+								EmailSettings.UserID = manual_UserName.Text;
+								EmailSettings.UseSSL = manual_UseSSL.Checked;
 								// The ItemValue of the selected item must be the name or number of
 								// an EmailReadStatusType member, or Enum.Parse throws.
 								EmailSettings.EmailReadStatus = (EmailExtensionBase.EmailReadStatusType)Enum.Parse(typeof(EmailExtensionBase.EmailReadStatusType), 
-									((ComboBoxItem)cboEmailReadStatus.Items[cboEmailReadStatus.SelectedIndex]).ItemValue.ToString());
+									((ComboBoxItem)cboEmailStatus.Items[cboEmailStatus.SelectedIndex]).ItemValue.ToString());
 
 								DialogResult = DialogResult.OK;
 								Close();
@@ -349,7 +345,7 @@ namespace com.torratia.common.controls
 							{
 								iDays = 0;
 							}
-							if (!Int32.TryParse(txtIncomingEmailDaysBack.Text, out iDays))
+							if (!Int32.TryParse(manual_EmailNumberOfDaysBack.Text, out iDays))
 							{
 								iDays = -1;
 								if (_eApplicationType == ApplicationTypeEnum.Desktop)
@@ -359,7 +355,7 @@ namespace com.torratia.common.controls
 							}
 							EmailSettings.EmailRetrievalNumberOfDaysBack = iDays;
 							EmailSettings.EmailReadStatus = (EmailExtensionBase.EmailReadStatusType)Enum.Parse(typeof(EmailExtensionBase.EmailReadStatusType),
-								((ComboBoxItem)cboEmailReadStatus.Items[cboEmailReadStatus.SelectedIndex]).ItemValue.ToString());
+								((ComboBoxItem)cboEmailStatus.Items[cboEmailStatus.SelectedIndex]).ItemValue.ToString());
 
 							DialogResult = DialogResult.OK;
 							Close();
@@ -384,16 +380,16 @@ namespace com.torratia.common.controls
 		private bool ShowPreviousTab()
 		{
 			// This returns false on the first page, where there is no previous tab.
-			if (tcWizard.SelectedIndex == (int) WizardPageType.Basic)
+			if (emailSetupWizard.SelectedIndex == (int) WizardPageType.Basic)
 			{
 				return false;
 			}
 			else
 			{
 				// The advanced option stays disabled if Outlook import was chosen.
-				if (!chkAutoConfigUsingOutlook.Checked)
+				if (!basic_chkUseOutlook.Checked)
 				{
-					chkAdvancedSettings.Enabled = true;
+					basic_chkManualSettings.Enabled = true;
 				}
 				Cursor = Cursors.Default;
 				switch (CurrentTab)
@@ -403,7 +399,7 @@ namespace com.torratia.common.controls
 					case WizardPageType.Outlook:
 						// Going back always clears Advanced, so the next Next press starts from
 						// the automatic or Outlook choice again.
-						chkAdvancedSettings.Checked = false;
+						basic_chkManualSettings.Checked = false;
 						SetTabStopType(NextButtonStateType.Next, true, true);
 						SetCurrentTab(WizardPageType.Basic);
 						break;
@@ -423,9 +419,14 @@ namespace com.torratia.common.controls
 			backgroundWorker1.CancelAsync();
 			backgroundWorker3.CancelAsync();
 
-			pnlSearching.Visible = false;
+			panelVerifySettings.Visible = false;
 
 			ShowPreviousTab();
+		}
+
+		private void cmdDeleteAccount_Click(object sender, EventArgs e)
+		{
+			processEmail.DeleteEmailAccount(EmailAccountID);
 		}
 
 		#endregion

@@ -50,10 +50,11 @@ namespace com.torratia.common.controls
                   if (File.Exists(Path.Combine(ZipHelper.GetTempPath(clientID),
                     fileName)))
                   {
+                    // Name holds the full path of the deferred file, so the target takes only its file name.
                     File.Copy(Path.Combine(ZipHelper.GetTempPath(clientID),
                       fileName),
                       Path.Combine(targetDir,
-                      fileName), true);
+                      Path.GetFileName(fileName)), true);
                     File.Delete(Path.Combine(ZipHelper.GetTempPath(clientID),
                       fileName));
                   }
@@ -408,7 +409,8 @@ namespace com.torratia.common.controls
                   FileVersionInfo fileVersion = FileVersionInfo.GetVersionInfo(Path.Combine(folder, fileName));
                   Version v1 = new Version(version);
                   Version v2 = new Version(fileVersion.FileVersion);
-                  if (v1.CompareTo(v2) == -1 || version.Length == 0)
+                  // Only a package file newer than the installed one replaces it.
+                  if (v1.CompareTo(v2) == 1 || version.Length == 0)
                   {
                     string err = "";
                     bool hadToDefer = false;

@@ -405,7 +405,7 @@ namespace com.torratia.emaillibrary
             string optionName = UserSelectedFilterItem.GetFilterObjectName(userSelectedFilterItem.FilterObjectID);
             ComparisonEnum comparison = UserSelectedFilterItem.GetComparisonEnum(userSelectedFilterItem.FilterObjectID, userSelectedFilterItem.FilterObjectOperatorID);
 			// The filter value is lowercased once here for the text, number and priority cases.
-			// The content-type and date cases read the raw Value instead.
+			// The date case reads the raw Value instead.
 			String filterValueAsString = userSelectedFilterItem.Value.ToLower();
 
             //	Handle all filters
@@ -448,12 +448,8 @@ namespace com.torratia.emaillibrary
 
 				case FilterListEnum.AttachmentContentType:
                     string value1 = (string)emailObject;
-                    // A content type matches only on case-insensitive equality. The chosen
-                    // comparison operator is ignored, so "does not contain" still tests for
-                    // equality.
-                    if (String.Compare(value1, userSelectedFilterItem.Value, true) == 0)
-                        return true;
-                    break;
+                    // A content type is compared ignoring case, with the chosen operator.
+                    return CompareSubstringMatch(value1, filterValueAsString, comparison);
 
 				case FilterListEnum.Date:
 					DateTime valueDateTime;
@@ -526,18 +522,6 @@ namespace com.torratia.emaillibrary
             {
                 if (filter.Enabled)
                 {
-                    //  initialize the filter values to true
-                    bool subjectMatch = true;
-                    bool toMatch = true;
-                    bool toOrCCMatch = true;
-                    bool ccMatch = true;
-                    bool fromMatch = true;
-                    bool sizeMatch = true;
-                    bool ageMatch = true;
-                    bool attachmentContentTypeMatch = true;
-                    bool attachmentNameMatch = true;
-                    bool dateMatch = true;
-                    bool priorityMatch = true;
                    
                     // MatchAllMessages filters are added without evaluating any items or actions;
                     // HeaderFiltersOnly depends on this, which is why it reports that the body is
@@ -603,6 +587,18 @@ namespace com.torratia.emaillibrary
                         {
                             // this is a flag that checks to see if there is a filter match
                             userSelectedFilterItem.MatchFound = false;
+                            //  initialize the filter values to true
+                            bool subjectMatch = true;
+                            bool toMatch = true;
+                            bool toOrCCMatch = true;
+                            bool ccMatch = true;
+                            bool fromMatch = true;
+                            bool sizeMatch = true;
+                            bool ageMatch = true;
+                            bool attachmentContentTypeMatch = true;
+                            bool attachmentNameMatch = true;
+                            bool dateMatch = true;
+                            bool priorityMatch = true;
                             switch ((FilterListEnum)userSelectedFilterItem.FilterObjectID)
                             {
                                 case FilterListEnum.Subject:
@@ -723,10 +719,6 @@ namespace com.torratia.emaillibrary
                                     throw new Exception("Size not supported in EmailFilters");
                             }
 
-                            // The eleven flags are set once per filter and never reset between
-                            // items. Once one item fails, every later item in the same filter is
-                            // also marked unmatched, even if it matched on its own. Example: with
-                            // items [From fails, Subject matches], both end with MatchFound false.
                             if ((subjectMatch == true) &&
                                 (toMatch == true) &&
                                 (toOrCCMatch == true) &&

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 
 using com.torratia.emaillibrary;
-using com.torratia.emaillibrary.Persist;
+using static com.torratia.emaillibrary.Persist;
 
 namespace com.torratia.emaillistener
 {

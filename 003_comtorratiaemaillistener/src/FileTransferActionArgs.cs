@@ -1,6 +1,6 @@
 using System;
 using com.torratia.emaillibrary;
-using com.torratia.emaillibrary.Persist;
+using static com.torratia.emaillibrary.Persist;
 
 namespace com.torratia.emaillistener
 {

@@ -380,6 +380,8 @@ namespace com.torratia.emaillistener
                 }
 
                 MonitorExtensionHandler meh = new MonitorExtensionHandler(this);
+                AttachmentExtensionHandler atteh = new AttachmentExtensionHandler(this);
+                SecurityExtensionHandler seh = new SecurityExtensionHandler(this);
 
             }
             catch (Exception err)
@@ -1884,7 +1886,7 @@ namespace com.torratia.emaillistener
                         string newVersion = "";
                         try
                         {
-                            if (updateClient.NewVersionAvailable(plugInAttribute.ID, plugInAttribute.UpdatePath, out updatePath, out newVersion))
+                            if (updateClient.NewVersionAvailable(plugInAttribute.ID, plugInAttribute.Version, out updatePath, out newVersion))
                             {
                                 // The update path and new version are written onto the loaded
                                 // plug-in entry itself, as well as being returned in the list.

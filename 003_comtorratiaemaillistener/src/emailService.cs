@@ -94,6 +94,9 @@ namespace com.torratia.emaillistener
             CommonProcessEmail.ActionExtensionReply += new ActionExtensionReplyEvent(CommonProcessEmail_ActionExtensionReply);
             CommonProcessEmail.EmailWarning += new EmailWarningHandler(CommonProcessEmail_EmailWarning);
             CommonProcessEmail.EmailIncomingTrace +=new EmailTraceHandler(CommonProcessEmail_EmailIncomingTrace);
+            // Builds the extension handlers, which load the plug-ins from
+            // ExtensionHandlerBase.PlugInFolderPath.
+            CommonProcessEmail.Initialize(this.ServiceName);
 
             #endregion
             #endregion

@@ -54,7 +54,7 @@ namespace com.torratia.extension.encryption.attachment
                         s.Close();
                     }
 
-                    if (e.AttachmentDirection == AttachmentEventArgs.AttachmentAction.Out)
+                    if (e.AttachmentDirection == AttachmentEventArgs.AttachmentAction.Encrypt)
                     {
                         try
                         {

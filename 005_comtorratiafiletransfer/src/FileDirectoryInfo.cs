@@ -31,6 +31,7 @@ namespace com.torratia.filetransfer
         Ram,
         Removable,
         EmailAttachment,
-        Unknown
+        Unknown,
+        PipeDelimited
     }
 }

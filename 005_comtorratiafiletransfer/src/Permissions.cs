@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using com.torratia.filetransfer.custom.data;
 using com.torratia.logginghandler;
-using com.torratia.emaillistener.Licensing;
+using static com.torratia.emaillistener.Licensing;
 
 namespace com.torratia.filetransfer
 {
@@ -65,7 +65,7 @@ namespace com.torratia.filetransfer
         {
             try
             {
-                if (licenseState == LicenseStateEnum.NotLicensed)
+                if (licenseState == LicenseStateEnum.Unlicensed)
                     return false;
 
                 PropertyData.EmailAddressRow[] aemailAddresses = FindEmailAddressRows(fromEmailAddress, emailAccountID);
@@ -398,6 +398,7 @@ namespace com.torratia.filetransfer
         {
             try
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(PermissionOptions));
                 sData = new PropertyData();
                 if (!System.IO.File.Exists(PermissionOptions))
                 {

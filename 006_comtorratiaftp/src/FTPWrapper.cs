@@ -317,7 +317,7 @@ namespace com.torratia.ftp
             try
             {
 
-                string infobucketFileName = guid + "_attachmentInfo.txt";
+                string infobucketFileName = guid + "_AttachmentInfo.txt";
                 if (!WINFile.Exists(Path.Combine(filePath, infobucketFileName)))
                 {
                     errorMessage = string.Format("Attachment File not found:{0}-exiting method", infobucketFileName);
@@ -439,7 +439,7 @@ namespace com.torratia.ftp
             try
             {
 
-                string infobucketFileName = guid + "_attachmentInfo.txt";
+                string infobucketFileName = guid + "_AttachmentInfo.txt";
                 if (!WINFile.Exists(Path.Combine(filePath, infobucketFileName)))
                 {
                     errorMessage = string.Format("Attachment File not found:{0}-exiting method", infobucketFileName);
@@ -973,7 +973,7 @@ namespace com.torratia.ftp
                         float progress = (float)i / (float)count;
                         int progressValue = (int)(progress * 100);
 
-                        this.FTPProgressEvent(FileTransferModeType.Receive, progressValue);
+                        this.FTPProgressEvent(FileTransferModeType.Download, progressValue);
 
                     }
                 }
@@ -981,7 +981,7 @@ namespace com.torratia.ftp
 
             if (this.FTPProgressEvent != null)
             {
-                this.FTPProgressEvent(FileTransferModeType.Receive, 100);
+                this.FTPProgressEvent(FileTransferModeType.Download, 100);
             }
 
             return true;
@@ -1132,7 +1132,7 @@ namespace com.torratia.ftp
                     float progress = (float)number / (float)files.Length;
                     int progressValue = (int)(progress * 100);
 
-                    this.FTPProgressEvent(FileTransferModeType.Send, progressValue);
+                    this.FTPProgressEvent(FileTransferModeType.Upload, progressValue);
 
                 }
 
@@ -1141,7 +1141,7 @@ namespace com.torratia.ftp
 
             if (this.FTPProgressEvent != null)
             {
-                this.FTPProgressEvent(FileTransferModeType.Send, 100);
+                this.FTPProgressEvent(FileTransferModeType.Upload, 100);
 
             }
 

@@ -1014,6 +1014,12 @@ namespace com.torratia.google
                         string str2 = "";
                         // Parts are saved under the temp path, which the join below reads from.
                         str2 = GetPathInDirectory(ZipHelper.GetTempPath(), doc.Title);
+                        // As in RetrieveFiles, a title with no extension gets ".txt", the
+                        // extension the join looks the parts up with.
+                        if (new FileInfo(str2).Extension.Length == 0)
+                        {
+                            str2 += ".txt";
+                        }
                         Trace.WriteLine("Retrieving: " + doc.Title);
                         Stream responseStream = (Stream)null;
                         int num = numberRetriesOnDocumentUpload;
@@ -1238,7 +1244,7 @@ namespace com.torratia.google
                         // reports 75.
                         float percent = (float)ctr / (float)docs.Length;
                         int prog = (int)(percent *100);
-                        this.CloudProgressEvent(com.torratia.fileuploaddownload.common.FileTransferModeType.Aquire, prog);
+                        this.CloudProgressEvent(com.torratia.fileuploaddownload.common.FileTransferModeType.Download, prog);
                     }
                 }
 
@@ -1247,9 +1253,9 @@ namespace com.torratia.google
                     //Create the Local File
                     List<KeyValuePair<string, string>> finalFilesTemp = new List<KeyValuePair<string, string>>();
                     errorMessage = "";
-                    // The join reads from localCacheDirectory, although the downloads above went
-                    // to the temp path when that argument was empty.
-                    JoinFilesFromBase64StringParts(localCacheDirectory,mpid,true,out finalFilesTemp, encryptionKey, out errorMessage);
+                    // The join reads from the folder the downloads above went to: the temp path
+                    // when localCacheDirectory is empty.
+                    JoinFilesFromBase64StringParts(localCacheDirectory.Length == 0 ? ZipHelper.GetTempPath() : localCacheDirectory,mpid,true,out finalFilesTemp, encryptionKey, out errorMessage);
                     if(errorMessage.Length > 0)
                     { return false; }
 
@@ -1319,10 +1325,10 @@ namespace com.torratia.google
             files = new List<KeyValuePair<string, string>>();
             try
             {
-                // The description file is expected in filePath under the name
-                // "<guid>_attachmentInfo.txt". If it is missing, the method returns false with a
+                // The description file is expected in filePath under the name it is written with,
+                // "<guid>_AttachmentInfo.txt". If it is missing, the method returns false with a
                 // message, before anything is joined.
-                string expression = guid + "_attachmentInfo.txt";
+                string expression = guid + "_AttachmentInfo.txt";
                 if (!File.Exists(Path.Combine(filePath, expression)))
                 {
                     errorMessage = string.Format("Attachment File not found:{0}-exiting method", (object)expression);
@@ -1419,11 +1425,15 @@ namespace com.torratia.google
                     catch
                     { }
 
-                    if (encryptionKey.Length > 0)
+                    // The decrypted output reuses the name of the concatenation file, which was
+                    // deleted above. Without a key the decoded file itself is the zip, so the
+                    // unzip step below reads newFile in both cases.
+                    if (encryptionKey.Length == 0)
                     {
-                        // The decrypted output reuses the name of the concatenation file, which
-                        // was deleted above. The unzip step then always reads from newFile,
-                        // whether or not a key was given.
+                        newFile = outFile;
+                    }
+                    else
+                    {
                         if (!EncryptionHelper.DecryptFile(outFile, newFile, encryptionKey, out errorMessage))
                         {
                             try
@@ -1592,7 +1602,7 @@ namespace com.torratia.google
                         // reports 0, 100 and 200.
                         float percent = (float)ctr / (float)files.Length;
                         int prog = (int)(percent * 100);
-                        this.FileProgressEvent(com.torratia.fileuploaddownload.common.FileTransferModeType.Deliver, prog);
+                        this.FileProgressEvent(com.torratia.fileuploaddownload.common.FileTransferModeType.Upload, prog);
                     }
                     ctr++;
                 }
@@ -1669,14 +1679,14 @@ namespace com.torratia.google
                     // separately after the loop.
                     float percent = (float)ctr / (float)files.Length;
                     int prog = (int)(percent * 100);
-                    this.CloudProgressEvent(com.torratia.fileuploaddownload.common.FileTransferModeType.Deliver , prog);
+                    this.CloudProgressEvent(com.torratia.fileuploaddownload.common.FileTransferModeType.Upload, prog);
                 }
                 ctr++;
             }
             if (this.CloudProgressEvent != null)
             {
                 
-                    this.CloudProgressEvent(com.torratia.fileuploaddownload.common.FileTransferModeType.Deliver, 100);
+                    this.CloudProgressEvent(com.torratia.fileuploaddownload.common.FileTransferModeType.Upload, 100);
             }
 
             return true;
@@ -1954,9 +1964,9 @@ namespace com.torratia.google
                     }
                     else
                     {
-                        // ParentFolders is matched against the parent's name here. The overload
-                        // below matches it against the parent's Title.
-                        if (folder.ParentFolders.Contains(parentFolderName))
+                        // ParentFolders holds the parents' links, so it is matched against the link
+                        // of every folder with the parent's name.
+                        if (FindFolder(parentFolderName).Any(parent => folder.ParentFolders.Contains(parent.Self)))
                         {
                             loadFolder = folder;
                             break;
@@ -2002,9 +2012,9 @@ namespace com.torratia.google
 
                 foreach (Document folder in folders)
                 {
-                    // A parent with a null Title stands for the root, so only folders with no
-                    // parents match.
-                    if (parentFolder.Title == null)
+                    // A null parent, or one with a null Title, stands for the root, so only
+                    // folders with no parents match.
+                    if (parentFolder == null || parentFolder.Title == null)
                     {
                         if (folder.ParentFolders.Count == 0)
                         {
@@ -2014,7 +2024,8 @@ namespace com.torratia.google
                     }
                     else
                     {
-                        if (folder.ParentFolders.Contains(parentFolder.Title))
+                        // ParentFolders holds the parents' links.
+                        if (folder.ParentFolders.Contains(parentFolder.Self))
                         {
                             loadFolder = folder;
                             break;

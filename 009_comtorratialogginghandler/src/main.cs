@@ -155,6 +155,11 @@ namespace com.torratia.logginghandler
             Logger.WriteEntry(message, severity);
         }
 
+        public static void Write(string message, string category)
+        {
+            Write(message, category, 0, 0, TraceEventType.Information);
+        }
+
         public static void Write(string message, string category, int priority, int eventId, TraceEventType severity)
         {
             // Only the two e-mail categories are skipped; the comparison is exact and

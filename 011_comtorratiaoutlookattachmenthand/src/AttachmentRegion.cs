@@ -1131,7 +1131,7 @@ namespace com.torratia.outlookattachmenthandler
             // An exception thrown in DoWork arrives here as e.Error, and its message becomes the
             // failure text.
             if (e.Error != null) {
-                Globals.OutlookAttachmentHandlerAddin.MessageBoxInternal(e.Error.Message, "Connection Test");
+                Globals.ThisAddIn.MessageBoxInternal(e.Error.Message, "Connection Test");
                 return;
             }
 
@@ -1139,10 +1139,10 @@ namespace com.torratia.outlookattachmenthandler
             switch (oResult)
             {
                 case FileOperationEnum.GOOGLE: 
-                    Globals.OutlookAttachmentHandlerAddin.MessageBoxInternal("Login Successful", "Google Docs Login Test");
+                    Globals.ThisAddIn.MessageBoxInternal("Login Successful", "Google Docs Login Test");
                     break;
                 case FileOperationEnum.FTP:
-                    Globals.OutlookAttachmentHandlerAddin.MessageBoxInternal("Login Successful", "FTP Login Test");
+                    Globals.ThisAddIn.MessageBoxInternal("Login Successful", "FTP Login Test");
                     break;
             }
         }
@@ -1165,7 +1165,7 @@ namespace com.torratia.outlookattachmenthandler
                         throw new System.Exception(strError);
                     break;
                 case FileOperationEnum.FTP:
-                    com.torratia.ftp.FTPWrapper ftp = Globals.OutlookAttachmentHandlerAddin.CreateFTPUploadWrapper(out strError);
+                    com.torratia.ftp.FTPWrapper ftp = Globals.ThisAddIn.CreateFTPUploadWrapper(out strError);
 
                     // The wrapper is released before the error is checked, so a failed connection
                     // does not leave it open.

@@ -588,7 +588,7 @@ namespace com.torratia.outlookattachmenthandler
 
                         //we dont need the attachments, so we wont give the attachment directory
                         String errorMsg = "";
-                        com.torratia.OutlookProvider.OutlookEmailWrapper outlookEmailWrapper = new com.torratia.OutlookProvider.OutlookEmailWrapper(mailItem);
+                        OutlookProvider.OutlookEmailWrapper outlookEmailWrapper = new OutlookProvider.OutlookEmailWrapper(mailItem);
 
 
 

@@ -19,8 +19,6 @@ namespace com.torratia.outlookattachmenthandler
     using Microsoft.Office.Tools.Outlook;
     using com.torratia.filetransfer;
     using com.torratia.filetransfer.requestobjects;
-    using com.torratia.filetransfer.downloadobjects;
-    using com.torratia.filetransfer.uploadobjects;
     using System.ComponentModel;
     using com.torratia.fileuploaddownload;
     using OutlookAttachmentHandler.Properties;
@@ -70,9 +68,9 @@ namespace com.torratia.outlookattachmenthandler
                 {
                     existingAttachmentRequest = true;
                     
-                    if (this.MECEOOMOINPNGHHDIHOKICEHLPEJBAEABOFO != null)
+                    if (this.AbortFTPProcessingEvent != null)
                     {
-                        this.MECEOOMOINPNGHHDIHOKICEHLPEJBAEABOFO(this);
+                        this.AbortFTPProcessingEvent(this);
                     }
                 }
 
@@ -137,7 +135,7 @@ namespace com.torratia.outlookattachmenthandler
                     }
                                         
                     AttachmentRegion attachmentRegion = null;
-                    foreach (Microsoft.Office.Tools.Outlook.IFormRegion obj in Globals.OutlookFormRegions)
+                    foreach (Microsoft.Office.Tools.Outlook.IFormRegion obj in Globals.FormRegions)
                     {
                         if (obj is AttachmentRegion)
                         {
@@ -150,21 +148,21 @@ namespace com.torratia.outlookattachmenthandler
                     {
                         // Credentials are only checked when there is something to transfer,
                         // whether files chosen in the region or attachments collected above.
-                        if (attachmentRegion.SelectedFiles.Length > 0 || attachmentsList.Count > 0)
+                        if (attachmentRegion.GetFilePaths().Length > 0 || attachmentsList.Count > 0)
                         {
-                            if (this.HNDJDAGEJFBPMBAMMAAPLMNODILDKJOAGPJD != null)
+                            if (this.ResetUploadProgressBars != null)
                             {
-                                this.HNDJDAGEJFBPMBAMMAAPLMNODILDKJOAGPJD(this, new System.EventArgs());
+                                this.ResetUploadProgressBars(this, new System.EventArgs());
                             }
 
                             // The operation is captured here because the worker chosen further
                             // down is picked from this field, not from the region.
-                            NEFJDMOAMKBHLNBANGLHNFCAHDFDEFLFPCFH = attachmentRegion.SelectedFileOperation;
+                            _fileOperation = attachmentRegion.GetFileOperationMode();
 
                             // Download goes through the Google document account, Upload through
                             // the FTP server. Any other value skips credential checks and uses the
                             // third worker.
-                            if (attachmentRegion.SelectedFileOperation == FileOperationEnum.Download)
+                            if (attachmentRegion.GetFileOperationMode() == FileOperationEnum.Download)
                             {
                                 string errorResult = "";
                                 if (Settings.Default.GoogleEmailAddress.Length == 0)
@@ -177,13 +175,13 @@ namespace com.torratia.outlookattachmenthandler
 
                                 // The address typed in the region replaces the saved one and is
                                 // saved straight away, so it is filled in next time.
-                                if (attachmentRegion.GoogleEmailAddress != Settings.Default.GoogleEmailAddress)
+                                if (attachmentRegion.GetGoogleEmailAddress() != Settings.Default.GoogleEmailAddress)
                                 {
-                                    Settings.Default.GoogleEmailAddress = attachmentRegion.GoogleEmailAddress;
+                                    Settings.Default.GoogleEmailAddress = attachmentRegion.GetGoogleEmailAddress();
                                     Settings.Default.Save();
                                 }
 
-                                if (!Login(attachmentRegion.GoogleEmailAddress, Settings.Default.GooglePassword, out errorResult))
+                                if (!Login(attachmentRegion.GetGoogleEmailAddress(), Settings.Default.GooglePassword, out errorResult))
                                 {
                                     MessageBox.Show(errorResult, "Google Docs Authentication",
                                         MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -193,16 +191,16 @@ namespace com.torratia.outlookattachmenthandler
 
                                 // A key entered in the region replaces the default key from
                                 // Permissions. An empty region key keeps the default.
-                                if (attachmentRegion.GoogleEncryptionKey.Length > 0)
+                                if (attachmentRegion.GetEncryptionKey().Length > 0)
                                 {
-                                    decryptionKey = attachmentRegion.GoogleEncryptionKey;
+                                    decryptionKey = attachmentRegion.GetEncryptionKey();
                                 }
                             }
-                            else if (attachmentRegion.SelectedFileOperation == FileOperationEnum.Upload)
+                            else if (attachmentRegion.GetFileOperationMode() == FileOperationEnum.Upload)
                             {
-                                if (attachmentRegion.CassiniEncryptionKey.Length > 0)
+                                if (attachmentRegion.GetFTPEncryptionKey().Length > 0)
                                 {
-                                    decryptionKey = attachmentRegion.CassiniEncryptionKey;
+                                    decryptionKey = attachmentRegion.GetFTPEncryptionKey();
                                 }
 
                                 string errorResult = "";
@@ -232,7 +230,7 @@ namespace com.torratia.outlookattachmenthandler
                         // Once files are chosen in the region, every existing attachment that
                         // exists on disk is added as well. All attachments are then removed, so
                         // nothing large travels with the mail itself.
-                        if (attachmentRegion.SelectedFiles.Length > 0)
+                        if (attachmentRegion.GetFilePaths().Length > 0)
                         {
                             if (ComposeWindowOnly)
                             {
@@ -243,7 +241,7 @@ namespace com.torratia.outlookattachmenthandler
                                 this.ShowStatusPane = true;
                             }
 
-                            foreach (string filePath in attachmentRegion.SelectedFiles)
+                            foreach (string filePath in attachmentRegion.GetFilePaths())
                             {
                                 if (System.IO.File.Exists(filePath))
                                 {
@@ -279,7 +277,7 @@ namespace com.torratia.outlookattachmenthandler
                             putRequest.TransferType = FileDirectoryType.PipeDelimited;
                             putRequest.IncludeSize = false;
                             putRequest.OverWrite = false;
-                            EGNMEMLGOJEFGCGPGKKKJOHAACNAOLBJIDNA.AddFilePutRequest(putRequest);
+                            _requestBuilder.AddFilePutRequest(putRequest);
                         }
 
                         // A copy is sent in place of the original. The original send is cancelled
@@ -310,39 +308,39 @@ namespace com.torratia.outlookattachmenthandler
                         eventArgs.AttachmentFilePathList = attachmentsList;
                         eventArgs.EncryptionKey = decryptionKey;
 
-                        if (NEFJDMOAMKBHLNBANGLHNFCAHDFDEFLFPCFH == FileOperationEnum.Download)
+                        if (_fileOperation == FileOperationEnum.Download)
                         {
                             // RunWorkerAsync throws while a worker is busy. A fresh worker is
                             // created so a second send can start while an earlier transfer is
                             // still running.
-                            if (PMCLNPHCHFFNMFJJACOHFCPLIIJLHEJHGGKN.IsBusy)
+                            if (_sendWorker.IsBusy)
                             {
-                                PMCLNPHCHFFNMFJJACOHFCPLIIJLHEJHGGKN = this.CreateBackgroundWorker();
+                                _sendWorker = this.SendWorker();
                             }
-                            PMCLNPHCHFFNMFJJACOHFCPLIIJLHEJHGGKN.RunWorkerAsync(eventArgs);
+                            _sendWorker.RunWorkerAsync(eventArgs);
                         }
-                        else if (NEFJDMOAMKBHLNBANGLHNFCAHDFDEFLFPCFH == FileOperationEnum.Upload)
+                        else if (_fileOperation == FileOperationEnum.Upload)
                         {
-                            if (OEBHBKIENGFHHLGJOKMPNKNPMBACHPPACNIF.IsBusy)
+                            if (_uploadWorker.IsBusy)
                             {
-                                OEBHBKIENGFHHLGJOKMPNKNPMBACHPPACNIF = this.CreateBackgroundWorker3();
+                                _uploadWorker = this.UploadWorker();
                             }
-                            OEBHBKIENGFHHLGJOKMPNKNPMBACHPPACNIF.RunWorkerAsync(eventArgs);
+                            _uploadWorker.RunWorkerAsync(eventArgs);
                         }
                         else
                         {
-                            if (LPAACEBLGNNLMDPBNJCLNJLBAMFKKDKBFBBA.IsBusy)
+                            if (_partWorker.IsBusy)
                             {
-                                LPAACEBLGNNLMDPBNJCLNJLBAMFKKDKBFBBA = this.CreateBackgroundWorker2();
+                                _partWorker = this.AuxiliaryWorker();
                             }
-                            LPAACEBLGNNLMDPBNJCLNJLBAMFKKDKBFBBA.RunWorkerAsync(eventArgs);
+                            _partWorker.RunWorkerAsync(eventArgs);
                         }
 
                         if (!ComposeWindowOnly)
                         {
                             // The compose window is closed without saving, because the copy
                             // carries the message on and the original was cancelled.
-                            this.OMKHGPPJIPMJNDJOLKCEHMHJEAGFLCGMKPDJ.ActiveInspector().Close(Microsoft.Office.Interop.Outlook.OlInspectorClose.olDiscard);
+                            this.Application.ActiveInspector().Close(Microsoft.Office.Interop.Outlook.OlInspectorClose.olDiscard);
                         }
 
                     }
@@ -373,7 +371,7 @@ namespace com.torratia.outlookattachmenthandler
                 // elsewhere are picked up. It returns null when the ID is not found or the read
                 // fails.
                 FTPServers servers = new FTPServers();
-                servers.ReadXml(HCJNMCEHNIHPPMFJINCHPBNBEAHEJKBIIGBO);
+                servers.ReadXml(ftpServersFilePath);
                 return servers.Server.FindByID(serverId);
             }
             catch (System.Exception ex)
@@ -409,14 +407,14 @@ namespace com.torratia.outlookattachmenthandler
             {
                 // The provider is created before the empty-credential check, so it is replaced
                 // even when the login is rejected for missing data.
-                EDNIGCKFKPKKANJHFPICPOKJEDLDFFHKJLAB = Create(out errorMessage);
+                _googleWrapper = GetGoogleWrapper(out errorMessage);
                 if (username.Length == 0 || password.Length == 0)
                 {
                     errorMessage = "Missing Google Login Data";
                     return false;
                 }
 
-                if (!EDNIGCKFKPKKANJHFPICPOKJEDLDFFHKJLAB.Login(username, password, out errorMessage))
+                if (!_googleWrapper.Login(username, password, out errorMessage))
                 {
                     return false;
                 }
@@ -483,11 +481,11 @@ namespace com.torratia.outlookattachmenthandler
             try
             {
                 // The default Inbox is the fallback when no account folder matches.
-                mapiFolder = GNCIODENOIOEPDPOELGDFMDJODDKCMFBENCF.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox);
+                mapiFolder = Namespace.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox);
                  
                 bool loopBreaker = false;
                 //Searching through all accounts for the account of interest.
-                foreach (Outlook.Account acc in GNCIODENOIOEPDPOELGDFMDJODDKCMFBENCF.Accounts)
+                foreach (Outlook.Account acc in Namespace.Accounts)
                 {
                     if(loopBreaker)
                         break;
@@ -535,14 +533,14 @@ namespace com.torratia.outlookattachmenthandler
             Outlook.MAPIFolder mapiFolder = null;
             try
             {
-                mapiFolder = GNCIODENOIOEPDPOELGDFMDJODDKCMFBENCF.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox);
+                mapiFolder = Namespace.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox);
 
                 // An empty address skips the search and returns the default Inbox.
                 if (SmtpAddress.Length > 0)
                 {
                     bool loopBreaker = false;
                     //Searching through all accounts for the account of interest.
-                    foreach (Outlook.Account acc in GNCIODENOIOEPDPOELGDFMDJODDKCMFBENCF.Accounts)
+                    foreach (Outlook.Account acc in Namespace.Accounts)
                     {
                         if (loopBreaker)
                             break;
@@ -587,14 +585,14 @@ namespace com.torratia.outlookattachmenthandler
             Outlook.MAPIFolder mapiFolder = null;
             try
             {
-                mapiFolder = GNCIODENOIOEPDPOELGDFMDJODDKCMFBENCF.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderOutbox);
+                mapiFolder = Namespace.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderOutbox);
 
                 // An empty address skips the search and returns the default Outbox.
                 if (SmtpAddress.Length > 0)
                 {
                     bool loopBreaker = false;
                     //Searching through all accounts for the account of interest.
-                    foreach (Outlook.Account acc in GNCIODENOIOEPDPOELGDFMDJODDKCMFBENCF.Accounts)
+                    foreach (Outlook.Account acc in Namespace.Accounts)
                     {
                         if (loopBreaker)
                             break;

@@ -24,7 +24,7 @@ using com.torratia.filetransfer;
 using com.torratia.filetransfer.custom;
 using com.torratia.filetransfer.custom.requestobjects;
 using com.torratia.logginghandler;
-using com.torratia.common.controls.data.FTPServers;
+using static com.torratia.common.controls.data.FTPServers;
 using com.torratia.outlook.email;
 using System.Net.Mail;
 using Chilkat;
@@ -256,7 +256,7 @@ namespace com.torratia.outlookattachmenthandler
             // Get a list of Outlook profiles (Account objects).
             try
             {
-                foreach (Outlook.Account account in outlookNameSpace.Accounts)
+                foreach (Outlook.Account account in Namespace.Accounts)
                 {
                     if (string.Compare(account.SmtpAddress, emailAddress, true) == 0)
                         return account;
@@ -275,7 +275,7 @@ namespace com.torratia.outlookattachmenthandler
             string GoogleEmailAddress = OutlookAttachmentHandler.Properties.Settings.Default.GoogleEmailAddress;
             string GooglePassword = FileTransfer.Decrypt(OutlookAttachmentHandler.Properties.Settings.Default.GooglePassword);
             string errMsg = "";
-            if (!googleDrive.Login(GoogleEmailAddress, GooglePassword, out errMsg))
+            if (!_googleWrapper.Login(GoogleEmailAddress, GooglePassword, out errMsg))
             {
                 throw new Exception(errMsg);
             }
@@ -292,7 +292,7 @@ namespace com.torratia.outlookattachmenthandler
                 string[] errorMessages = null;
                 string UID = "";
                 string[] FilePartNames = null;
-                if (!googleDrive.SaveFileParts(allAttachments.ToArray(), Common.UploadGoogleCacheDirectory, googlePartSize, ref UID, encryptionKey, out FilePartNames, out errorMessages))
+                if (!_googleWrapper.SaveFileParts(allAttachments.ToArray(), Common.UploadGoogleCacheDirectory, googlePartSize, ref UID, encryptionKey, out FilePartNames, out errorMessages))
                 {
                     errMsg = "";
                     foreach (string curErrorMsg in errorMessages)
@@ -332,11 +332,11 @@ namespace com.torratia.outlookattachmenthandler
                 TorraTiaAttachment torraTiaAttachment = new TorraTiaAttachment(UID,
                                                                                         "",
                                                                                         0,
-                                                                                        googleDrive.Username,
-                                                                                        googleDrive.Password,
+                                                                                        _googleWrapper.Username,
+                                                                                        _googleWrapper.Password,
                                                                                         allAttachments.ToArray());
                 torraTiaAttachment.FilePartNames = FilePartNames;
-                torraTiaAttachment.FileOperationType = FileOperationEnum.Upload;
+                torraTiaAttachment.FileOperationType = FileOperationEnum.GoogleDocs;
                 if (encryptionKey != Permissions.EncryptionKey)
                     torraTiaAttachment.EncryptionKey = encryptionKey;
 
@@ -348,7 +348,7 @@ namespace com.torratia.outlookattachmenthandler
                 }
 
                 outlookMailItem.SaveAs(emlFilePath, Outlook.OlSaveAsType.olMSG);
-                outlookMailItem.Move(outlookNameSpace.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderDeletedItems));
+                outlookMailItem.Move(Namespace.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderDeletedItems));
 
                 // close the window without the user needing to first cancel any changes
                 Outlook.Inspector mailInspector = outlookMailItem.GetInspector;
@@ -384,7 +384,7 @@ namespace com.torratia.outlookattachmenthandler
 
                 torraTiaMailMessage.Subject = outlookMailItem.Subject + " - ";
                 
-                torraTiaMailMessage.ClientID = GlobalClientID;
+                torraTiaMailMessage.ClientID = ID;
 
                 // 
                 // BODY
@@ -402,7 +402,7 @@ namespace com.torratia.outlookattachmenthandler
                 if (otherAttachments != null)
                 {
                     // ENCRYPT THE ATTACHMENTS FIRST
-                    attachmentEventArgs = new AttachmentEventArgs(AttachmentEventArgs.AttachmentAction.Encrypted);
+                    attachmentEventArgs = new AttachmentEventArgs(AttachmentEventArgs.AttachmentAction.Encrypt);
                     foreach (AttachmentFilePathObject attachmentFilePath in otherAttachments)
                     {
                         // process the file
@@ -433,13 +433,13 @@ namespace com.torratia.outlookattachmenthandler
 
                     if (chunkingError)
                     {
-                        foreach (FilePutRequest filePutRequest in requestBuilder.FilePutRequests)
+                        foreach (FilePutRequest filePutRequest in _requestBuilder.FilePutRequests)
                         {
-                            filePutRequest.Result = ResultType.Error;
+                            filePutRequest.Result = ResultType.Failed;
                             filePutRequest.Response = error;
                         }
                         
-                        requestBuilder.Clear();
+                        _requestBuilder.Clear();
                         return;
                     }
                                             
@@ -448,8 +448,8 @@ namespace com.torratia.outlookattachmenthandler
                     string HeaderCID=System.Guid.NewGuid().ToString();
                     FileTransfer.SplitOversizeAttachments(RequestSourceType.OutlookEmailHandler, "", torraTiaMailMessage, Constants.OutlookFileTransferSubject, OutlookAttachmentHandler.Properties.Settings.Default.MaximumAttachmentSize, out torraTiaEmails, HeaderCID, true);
 
-                    if (SplitAttachmentsComplete != null)
-                        SplitAttachmentsComplete(this, torraTiaEmails.Count);
+                    if (TotalEmailsEvent != null)
+                        TotalEmailsEvent(this, torraTiaEmails.Count);
 
 
                     torraTiaMailMessage.WriteBodyToBase();
@@ -587,7 +587,7 @@ namespace com.torratia.outlookattachmenthandler
                     throw new Exception("Error attaching Instruction Attachments to First Email", ex);
                 }
 
-                requestBuilder.Clear();
+                _requestBuilder.Clear();
             }
             catch (Exception ex)
             {
@@ -603,26 +603,26 @@ namespace com.torratia.outlookattachmenthandler
         public void ProcessCloudDownload(TorraTiaAttachment torraTiaAttachment, string downloadDirectory)
         {
             this.ShowStatusPane=true;
-            mCloudDownloadBackgroundWorker = this.CreateCloudDownloadBackgroundWorker();
+            _downloadWorker = this.GetGoogleDownloadWorker();
 
             DownloadWorkerEventArgs mDownloadWorkerEventArgs = new DownloadWorkerEventArgs();
             mDownloadWorkerEventArgs.TorraTiaAttachmentDetails = torraTiaAttachment;
             mDownloadWorkerEventArgs.DownloadDirectory = downloadDirectory;
 
-            mCloudDownloadBackgroundWorker.RunWorkerAsync(mDownloadWorkerEventArgs);
+            _downloadWorker.RunWorkerAsync(mDownloadWorkerEventArgs);
         }
 
         public void ProcessFTPDownload(ServerRow ftpServerRow, TorraTiaAttachment torraTiaAttachment, string downloadDirectory)
         {
             this.ShowStatusPane = true;
-            mDownloadBackgroupWorker = this.CreateDownloadBackgroundWorker();
+            backgroundWorker1 = this.GetDownloadWorker();
 
             DownloadWorkerEventArgs mDownloadWorkerEventArgs = new DownloadWorkerEventArgs();
             mDownloadWorkerEventArgs.FTPServerRow = ftpServerRow;
             mDownloadWorkerEventArgs.TorraTiaAttachmentDetails = torraTiaAttachment;
             mDownloadWorkerEventArgs.DownloadDirectory = downloadDirectory;
 
-            mDownloadBackgroupWorker.RunWorkerAsync(mDownloadWorkerEventArgs);
+            backgroundWorker1.RunWorkerAsync(mDownloadWorkerEventArgs);
         }
         
         #endregion
@@ -655,19 +655,19 @@ namespace com.torratia.outlookattachmenthandler
         [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
         public ThisAddIn() : base("AddIn", "ThisAddIn")
         {
-            fileOperationType = FileOperationEnum.Upload;
+            _fileOperation = FileOperationEnum.Upload;
             ftpServersFilePath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "TorraTia.com\\FTPServers.xml");
             defaultEncryptionKey = Permissions.EncryptionKey;
-            requestBuilder = new RequestBuilder();
-            GlobalClientID = "YOUR_CLIENT_ID";
-            uploadWorkers = new List<BackgroundWorker>();
-            uploadTimer = new System.Windows.Forms.Timer();
-            downloadTimer = new System.Windows.Forms.Timer();
-            statusTimer = new System.Windows.Forms.Timer();
-            downloadWorkers = new List<BackgroundWorker>();
+            _requestBuilder = new RequestBuilder();
+            ID = "YOUR_CLIENT_ID";
+            _uploadWorkers = new List<BackgroundWorker>();
+            _uploadTimer = new System.Windows.Forms.Timer();
+            _downloadTimer = new System.Windows.Forms.Timer();
+            _statusTimer = new System.Windows.Forms.Timer();
+            _downloadWorkers = new List<BackgroundWorker>();
             googlePartSize = 500000L;
             maximumEmailSize = 2000000L;
-            licensing = new Licensing();
+            AddinLicense = new Licensing();
             missing = System.Type.Missing;
         }
 

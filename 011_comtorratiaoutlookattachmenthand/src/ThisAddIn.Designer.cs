@@ -13,14 +13,14 @@ namespace com.torratia.outlookattachmenthandler {
     public sealed partial class ThisAddIn : Microsoft.Office.Tools.Outlook.OutlookAddIn, Microsoft.VisualStudio.Tools.Office.IOfficeEntryPoint, Microsoft.VisualStudio.Tools.Applications.Runtime.IEntryPoint {
 
         private BackgroundWorker GetGoogleDownloadWorker() {
-            if (DownloadWorker != null) {
-                return DownloadWorker;
+            if (_downloadWorker != null) {
+                return _downloadWorker;
             }
             BackgroundWorker newWorker = new BackgroundWorker();
             newWorker.WorkerSupportsCancellation = true;
             newWorker.WorkerReportsProgress = true;
             newWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(GoogleDownloadWorker_DoWork);
-            newWorker.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(GoogleDownloadWorker_ProgressChanged);
+            newWorker.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(DownloadWorker_ProgressChanged);
             newWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(GoogleDownloadWorker_RunWorkerCompleted);
             return newWorker;
         }
@@ -41,36 +41,36 @@ namespace com.torratia.outlookattachmenthandler {
                         if (UploadFileExceptionEvent != null) {
                             UploadFileExceptionEvent(this, "", new Exception("Error Downloading Files"));
                         }
-                        this.ShowMessage("Error Downloading Files");
+                        this.MessageBoxError("Error Downloading Files");
                         return;
                     }
                 }
                 else {
                     if (e.Cancelled) {
-                        this.ShowMessage("Canceled");
+                        this.MessageBoxError("Canceled");
                         return;
                     }
                 }
-                this.ShowMessage("Download Complete");
+                this.MessageBoxError("Download Complete");
             }
             catch (Exception ex) {
                 Logger.Write(ex.ToString(), System.Diagnostics.TraceEventType.Error);
-                this.ShowMessage("Error Downloading Files");
+                this.MessageBoxError("Error Downloading Files");
             }
         }
         
         [System.Diagnostics.DebuggerNonUserCode()]
         private void GoogleDownloadWorker_DoWork(object sender, DoWorkEventArgs e) {
-            if (DownloadStartedEvent != null) {
-                DownloadStartedEvent(this, new EventArgs());
+            if (ResetDownloadProgressBars != null) {
+                ResetDownloadProgressBars(this, new EventArgs());
             }
             OutlookAttachmentHandler.DownloadWorkerEventArgs oArgs = ((OutlookAttachmentHandler.DownloadWorkerEventArgs)(e.Argument));
             com.torratia.filetransfer.custom.TorraTiaAttachment objTorraTiaAttachmentDetails = oArgs.TorraTiaAttachmentDetails;
             string strDownLoadFolder = oArgs.DownloadDirectory;
             string msg = "";
-            objGoogle = GetGoogleWrapper(out msg);
-            objGoogle.CloudProgressEvent += new com.torratia.fileuploaddownload.common.FileProgressEventHandler(ObjFTP_FTPProgressEvent);
-            if ((objGoogle.Login(oArgs.TorraTiaAttachmentDetails.UserName, oArgs.TorraTiaAttachmentDetails.Password, out msg) == false)) {
+            _googleWrapper = GetGoogleWrapper(out msg);
+            _googleWrapper.CloudProgressEvent += new com.torratia.fileuploaddownload.common.FileProgressEventHandler(ObjFTP_FTPProgressEvent);
+            if ((_googleWrapper.Login(oArgs.TorraTiaAttachmentDetails.UserName, oArgs.TorraTiaAttachmentDetails.Password, out msg) == false)) {
                 Logger.Write(msg, System.Diagnostics.TraceEventType.Error);
                 throw new System.SystemException("Unable to connect to Google Docs");
             }
@@ -82,7 +82,7 @@ namespace com.torratia.outlookattachmenthandler {
                 strEncryptionKey = objTorraTiaAttachmentDetails.EncryptionKey;
             }
             System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>> PathFilesDict = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>>();
-            if ((objGoogle.RetrieveFiles("", objTorraTiaAttachmentDetails.MultiPartID, com.torratia.emaillistener.Common.DownloadCacheDirectory, strDownLoadFolder, "", true, out PathFilesDict, strEncryptionKey, out msg) == false)) {
+            if ((_googleWrapper.RetrieveFiles("", objTorraTiaAttachmentDetails.MultiPartID, com.torratia.emaillistener.Common.DownloadCacheDirectory, strDownLoadFolder, "", true, out PathFilesDict, strEncryptionKey, out msg) == false)) {
                 throw new System.SystemException(msg);
             }
         }
@@ -122,13 +122,13 @@ namespace com.torratia.outlookattachmenthandler {
                         if (UploadFileExceptionEvent != null) {
                             UploadFileExceptionEvent(this, "", new Exception("Error Downloading Files"));
                         }
-                        this.ShowMessage("Error Downloading Files");
+                        this.MessageBoxError("Error Downloading Files");
                         return;
                     }
                 }
                 else {
                     if (e.Cancelled) {
-                        this.ShowMessage("Canceled");
+                        this.MessageBoxError("Canceled");
                         return;
                     }
                 }
@@ -144,15 +144,15 @@ namespace com.torratia.outlookattachmenthandler {
         }
         
         private void ObjFTP_FTPProgressEvent(com.torratia.fileuploaddownload.common.FileTransferModeType eEventType, int iCount) {
-            if (ProgressEvent != null) {
-                ProgressEvent(eEventType, iCount);
+            if (FTPProgressEvent != null) {
+                FTPProgressEvent(eEventType, iCount);
             }
         }
         
         [System.Diagnostics.DebuggerNonUserCode()]
         private void DownloadWorker_DoWork(object sender, DoWorkEventArgs e) {
-            if (DownloadStartedEvent != null) {
-                DownloadStartedEvent(this, new EventArgs());
+            if (ResetDownloadProgressBars != null) {
+                ResetDownloadProgressBars(this, new EventArgs());
             }
             OutlookAttachmentHandler.DownloadWorkerEventArgs oArgs = ((OutlookAttachmentHandler.DownloadWorkerEventArgs)(e.Argument));
             com.torratia.filetransfer.custom.TorraTiaAttachment objTorraTiaAttachmentDetails = oArgs.TorraTiaAttachmentDetails;
@@ -249,8 +249,8 @@ namespace com.torratia.outlookattachmenthandler {
             newWorker.WorkerReportsProgress = true;
             newWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(BackgroundWorker1_DoWork);
             newWorker.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(BackgroundWorker1_ProgressChanged);
-            newWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(BackgroundWorker1_RunWorkerCompleted);
-            CurrentWorkers.Add(newWorker);
+            newWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(backgroundWorker1_RunWorkerCompleted);
+            _uploadWorkers.Add(newWorker);
             return newWorker;
         }
         
@@ -331,7 +331,7 @@ namespace com.torratia.outlookattachmenthandler {
                             objMailItem.Send();
                             System.IO.File.Delete(sTempFile);
                             if (ComposeWindowOnly) {
-                                Microsoft.Office.Interop.Outlook.MAPIFolder objSentFolder = this.GetSentMailOutbox(AutoGenSmtpAccount.SmtpAddress);
+                                Microsoft.Office.Interop.Outlook.MAPIFolder objSentFolder = this.GetOutboxFolderBySmtpAddress(emailAccount.SmtpAddress);
                                 while ((objSentFolder.Items.Count > 0)) {
                                     bool bLookForward = false;
                                     foreach (Microsoft.Office.Interop.Outlook.MailItem oFutureMail in objSentFolder.Items) {
@@ -347,14 +347,14 @@ namespace com.torratia.outlookattachmenthandler {
                                         break;
                                     }
                                     System.Threading.Thread.Sleep(1000);
-                                    if ((IsCancelled == true)) {
+                                    if ((_cancelProcessing == true)) {
                                         break;
                                     }
                                 }
                                 ProcessingAndSending.CloseForm();
                                 this.Application.ActiveInspector().Close(Microsoft.Office.Interop.Outlook.OlInspectorClose.olDiscard);
-                                objFTP.Dispose();
-                                objFTP = null;
+                                _ftpWrapper.Dispose();
+                                _ftpWrapper = null;
                             }
                         }
                     }
@@ -375,10 +375,10 @@ namespace com.torratia.outlookattachmenthandler {
         
         private com.torratia.google.GoogleWrapper GetGoogleWrapper(out string msg) {
             msg = "";
-            if ((objGoogle != null)) {
-                return objGoogle;
+            if ((_googleWrapper != null)) {
+                return _googleWrapper;
             }
-            objGoogle = new com.torratia.google.GoogleWrapper();
+            _googleWrapper = new com.torratia.google.GoogleWrapper();
             try {
                 string sGoogleEmailAddress = OutlookAttachmentHandler.Properties.Settings.Default.GoogleEmailAddress;
                 string sGooglePassword = "";
@@ -386,22 +386,22 @@ namespace com.torratia.outlookattachmenthandler {
                     sGooglePassword = com.torratia.filetransfer.FileTransfer.Decrypt(OutlookAttachmentHandler.Properties.Settings.Default.GooglePassword);
                 }
                 if ((sGoogleEmailAddress.Length > 0 && sGooglePassword.Length > 0)) {
-                    objGoogle.Login(sGoogleEmailAddress, sGooglePassword, out msg);
+                    _googleWrapper.Login(sGoogleEmailAddress, sGooglePassword, out msg);
                 }
-                objGoogle.UploadFileEvent += new com.torratia.fileuploaddownload.common.UploadFileEventHandler(ObjGoogle_UploadFileEvent);
-                objGoogle.UploadFileExceptionEvent += new com.torratia.fileuploaddownload.common.UploadFileExceptionEventHandler(ObjGoogle_UploadFileExceptionEvent);
-                objGoogle.UploadFileTotalPartsCountEvent += new com.torratia.fileuploaddownload.common.UploadFileTotalPartsCountEventHandler(ObjGoogle_UploadFileTotalPartsCountEvent);
-                objGoogle.CloudProgressEvent += new com.torratia.fileuploaddownload.common.FileProgressEventHandler(ObjGoogle_ProgressEvent);
+                _googleWrapper.UploadFileEvent += new com.torratia.fileuploaddownload.common.UploadFileEventHandler(ObjFTP_UploadFileEvent);
+                _googleWrapper.UploadFileExceptionEvent += new com.torratia.fileuploaddownload.common.UploadFileExceptionEventHandler(ObjGoogle_UploadFileExceptionEvent);
+                _googleWrapper.UploadFileTotalPartsCountEvent += new com.torratia.fileuploaddownload.common.UploadFileTotalPartsCountEventHandler(ObjGoogle_UploadFileTotalPartsCountEvent);
+                _googleWrapper.CloudProgressEvent += new com.torratia.fileuploaddownload.common.FileProgressEventHandler(ObjGoogle_ProgressEvent);
             }
             catch (Exception ex) {
                 msg = ex.ToString();
             }
-            return objGoogle;
+            return _googleWrapper;
         }
         
         private void ObjGoogle_ProgressEvent(com.torratia.fileuploaddownload.common.FileTransferModeType eEventType, int iCount) {
-            if (ProgressEvent != null) {
-                ProgressEvent(eEventType, iCount);
+            if (FTPProgressEvent != null) {
+                FTPProgressEvent(eEventType, iCount);
             }
         }
     }

@@ -30,7 +30,7 @@ using com.torratia.extension.encryption.attachment;
 using Google.GData.Client;
 using System.Reflection;
 using com.torratia.outlook.email;
-using com.torratia.outlookprovider;
+using OutlookProvider;
 using com.torratia.common.controls;
 
 namespace com.torratia.outlookattachmenthandler {

@@ -381,6 +381,15 @@ namespace OutlookProvider
         }
 
         /// <summary>
+        /// Gets the email at the given position (1-based) of the Inbox
+        /// </summary>
+        public OutlookEmailWrapper GetEmail(int messageNum)
+        {
+            Microsoft.Office.Interop.Outlook.Items items = GetOutlookFolder("").Items;
+            return new OutlookEmailWrapper((Outlook.MailItem)items[messageNum]);
+        }
+
+        /// <summary>
         /// Sends a test email
         /// </summary>
         /// <param name="wrapper"></param>

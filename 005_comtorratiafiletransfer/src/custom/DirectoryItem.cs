@@ -167,7 +167,7 @@ namespace com.torratia.filetransfer.custom
 				{
 				 	txtDirectory.Text = folder.SelectedPath;
 					DirectoryPath = txtDirectory.Text;
-					_security.SetDirectoryPath(DirectoryID, DirectoryPath, cbIsHome.Checked);
+					_security.SaveCurrentDirectory(DirectoryID, DirectoryPath, cbIsHome.Checked);
 				 }
 					
 			} catch (Exception xc) {
@@ -198,7 +198,7 @@ namespace com.torratia.filetransfer.custom
 				if (MessageBox.Show("Are you sure you want to remove this Directory?", "Remove Directory", MessageBoxButtons.YesNo) == 
 				    DialogResult.Yes)
 				{
-					_security.RemoveDirectory(this);
+					_security.DelDirectory(this);
 				}
 				
 			} catch (Exception xc) {
@@ -226,7 +226,7 @@ namespace com.torratia.filetransfer.custom
 		{ 
 			try {
 				DirectoryPath = txtDirectory.Text;
-				_security.SetDirectoryPath(DirectoryID, DirectoryPath, cbIsHome.Checked);
+				_security.SaveCurrentDirectory(DirectoryID, DirectoryPath, cbIsHome.Checked);
 			} catch (Exception xc) {
 				Logger.Write(xc.ToString(), Categories.EXCEPTION_CATEGORY, 0, 0, TraceEventType.Error);
 			}

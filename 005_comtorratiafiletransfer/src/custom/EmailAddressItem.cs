@@ -34,7 +34,7 @@ namespace com.torratia.filetransfer.custom
 		{
 			if (MessageBox.Show("Are you sure you want to remove this Email Address?", "Remove Email Address", MessageBoxButtons.YesNo) == DialogResult.Yes)
 			{
-				_security.RemoveEmailAddress(this);
+				_security.DelEmailAddress(this);
 			}
 		} 
     
@@ -53,7 +53,7 @@ namespace com.torratia.filetransfer.custom
 			// Leaving the box commits the text to the host under this row's ID, even if the text
 			// did not change.
 			EmailAddress = txtEmailAddress.Text;
-			_security.SaveEmailAddress(EmailAddressID, EmailAddress);
+			_security.SaveCurrentEmailAddress(EmailAddressID, EmailAddress);
 		}
 
     public bool Selected
@@ -74,7 +74,7 @@ namespace com.torratia.filetransfer.custom
       {
 				// The host is told first so that other rows clear their highlight before this row
 				// shows its own.
-				_security.OnEmailAddressSelected(this);
+				_security.SelectEmailAddress(this);
         this.BackColor = SystemColors.Highlight;
 			}
       else

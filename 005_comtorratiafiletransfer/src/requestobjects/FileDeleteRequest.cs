@@ -1,7 +1,5 @@
 using System.Runtime.CompilerServices;
 
-using com.torratia.filetransfer.enums;
-using com.torratia.filetransfer.interfaces;
 
 namespace com.torratia.filetransfer.requestobjects
 {

@@ -179,13 +179,13 @@ namespace com.torratia.filetransfer.custom.windows
         /// </summary>
         private int CurrentEmailAccountID
         {
-            get { return int.Parse(((ComboBoxItem)_cboAccounts.SelectedItem).Value.ToString()); }
+            get { return int.Parse(((ComboBoxItem)_cboAccounts.SelectedItem).ItemValue.ToString()); }
             set
             {
                 for (int i = 0; i < _cboAccounts.Items.Count; i++)
                 {
                     ComboBoxItem item = (ComboBoxItem)_cboAccounts.Items[i];
-                    if (int.Parse(item.Value.ToString()) == value)
+                    if (int.Parse(item.ItemValue.ToString()) == value)
                     {
                         _cboAccounts.SelectedIndex = i;
                         return;
@@ -332,7 +332,7 @@ namespace com.torratia.filetransfer.custom.windows
                     for (int i = 0; i < _cboAccounts.Items.Count; i++)
                     {
                         ComboBoxItem item = (ComboBoxItem)_cboAccounts.Items[i];
-                        if (int.Parse(item.Value.ToString()) == SelectedEmailAccountID)
+                        if (int.Parse(item.ItemValue.ToString()) == SelectedEmailAccountID)
                         {
                             _cboAccounts.SelectedIndex = i;
                             break;
@@ -561,7 +561,7 @@ namespace com.torratia.filetransfer.custom.windows
 
             ComboBoxItem item = (ComboBoxItem)checkedList.Items[e.Index];
 
-            int permissionID = int.Parse(item.Value.ToString());
+            int permissionID = int.Parse(item.ItemValue.ToString());
 
             PropertyData.EmailAddressPermissionsRow emailAddressPermission =
                 _PropertyData.EmailAddressPermissions.FindByDirectoryIDPermissionID(CurrentDirectoryID, permissionID);
@@ -617,7 +617,7 @@ namespace com.torratia.filetransfer.custom.windows
             {
                 ComboBoxItem item = (ComboBoxItem)checkBoxList.Items[i];
 
-                int permissionID = int.Parse(item.Value.ToString());
+                int permissionID = int.Parse(item.ItemValue.ToString());
 
                 PropertyData.EmailAddressPermissionsRow emailAddressPermission =
                     _PropertyData.EmailAddressPermissions.FindByDirectoryIDPermissionID(directoryID, permissionID);
@@ -1156,7 +1156,7 @@ namespace com.torratia.filetransfer.custom.windows
                     {
                         foreach (ComboBoxItem accountItem in _cboAccounts.Items)
                         {
-                            if (int.Parse(accountItem.Value.ToString()) == emailRow.EmailAccountID)
+                            if (int.Parse(accountItem.ItemValue.ToString()) == emailRow.EmailAccountID)
                             {
                                 break;
                             }
@@ -1187,7 +1187,7 @@ namespace com.torratia.filetransfer.custom.windows
                 {
                     foreach (ComboBoxItem accountItem in _cboAccounts.Items)
                     {
-                        if (int.Parse(accountItem.Value.ToString()) == emailRow.EmailAccountID)
+                        if (int.Parse(accountItem.ItemValue.ToString()) == emailRow.EmailAccountID)
                         {
                             break;
                         }

@@ -1,0 +1,15 @@
+namespace com.torratia.emaillistener
+{
+    using System.IO;
+
+    public partial class ActionExtensionHandler
+    {
+        /// <summary>
+        /// A file renamed to fit "*action.dll" is loaded like a new one.
+        /// </summary>
+        private void OnCharrename(object source, RenamedEventArgs e)
+        {
+            ExtensionFromFile(e.FullPath);
+        }
+    }
+}

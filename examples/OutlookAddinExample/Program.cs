@@ -1,0 +1,127 @@
+// Example host for the Outlook add-in (011). It does Outlook's part on the Outlook stand-in: it
+// starts ThisAddIn, opens a new mail in a compose window with the add-in's compose region, and
+// opens the newest Inbox mail carrying a .torratia attachment with the add-in's read region.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Net;
+using System.Windows.Forms;
+using Microsoft.Office.Tools.Outlook;
+using com.torratia.outlookattachmenthandler;
+using Outlook = Microsoft.Office.Interop.Outlook;
+
+static class Program
+{
+    [STAThread]
+    static void Main()
+    {
+        Outlook.ApplicationClass outlook = new Outlook.ApplicationClass();
+        ThisAddIn addIn = new ThisAddIn();
+        addIn.InternalInitialize(outlook);
+
+        List<Form> windows = new List<Form>();
+        windows.Add(new InspectorWindow(outlook, addIn, (Outlook.MailItem)outlook.CreateItem(Outlook.OlItemType.olMailItem), Outlook.OlFormRegionMode.olFormRegionCompose));
+        Outlook.MailItem received = null;
+        foreach (Outlook.MailItem item in outlook.GetNamespace("MAPI").GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox).Items)
+        {
+            foreach (Outlook.Attachment attachment in item.Attachments)
+            {
+                if (attachment.FileName.Contains(".torratia") && (received == null || item.ReceivedTime > received.ReceivedTime))
+                    received = item;
+            }
+        }
+        if (received != null)
+            windows.Add(new InspectorWindow(outlook, addIn, received, Outlook.OlFormRegionMode.olFormRegionRead));
+
+        int open = windows.Count;
+        foreach (Form window in windows)
+        {
+            window.FormClosed += delegate { if (--open == 0) Application.ExitThread(); };
+            window.Show();
+        }
+        Application.Run();
+        addIn.InternalShutdown();
+    }
+}
+
+/// <summary>An inspector window: the mail's fields and, below them, the regions the add-in shows for it.</summary>
+class InspectorWindow : Form
+{
+    readonly Outlook.Application outlook;
+    readonly ThisAddIn addIn;
+    readonly Outlook.MailItem mail;
+    readonly Outlook.Inspector inspector;
+    readonly TextBox to = new TextBox(), subject = new TextBox(), body = new TextBox();
+    bool sent;
+
+    public InspectorWindow(Outlook.Application outlook, ThisAddIn addIn, Outlook.MailItem mail, Outlook.OlFormRegionMode mode)
+    {
+        this.outlook = outlook;
+        this.addIn = addIn;
+        this.mail = mail;
+        inspector = mail.GetInspector;
+        bool compose = mode == Outlook.OlFormRegionMode.olFormRegionCompose;
+        Text = (mail.Subject.Length > 0 ? mail.Subject : "Untitled") + (compose ? " - Message" : " - Message (read)");
+        ClientSize = new Size(800, 520);
+
+        Panel fields = new Panel { Dock = DockStyle.Fill };
+        string[] labels = { compose ? "To:" : "From:", "Subject:" };
+        TextBox[] boxes = { to, subject };
+        to.Text = compose ? mail.To : mail.SenderEmailAddress;
+        subject.Text = mail.Subject;
+        for (int i = 0; i < 2; i++)
+        {
+            fields.Controls.Add(new Label { Text = labels[i], Location = new Point(8, 12 + i * 28), AutoSize = true });
+            boxes[i].SetBounds(80, 9 + i * 28, 700, 20);
+            boxes[i].ReadOnly = !compose;
+            fields.Controls.Add(boxes[i]);
+        }
+        body.Multiline = true;
+        body.ReadOnly = !compose;
+        body.ScrollBars = ScrollBars.Vertical;
+        body.Text = mail.Body;
+        body.SetBounds(8, 68, 772, 120);
+        body.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Bottom;
+        fields.Controls.Add(body);
+        if (compose)
+        {
+            Button send = new Button { Text = "Send", Location = new Point(8, 194) };
+            send.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
+            send.Click += Send_Click;
+            fields.Controls.Add(send);
+            // Outlook tells the window whether the send went ahead once the add-in has seen it.
+            outlook.ItemSend += delegate(object item, ref bool cancel) { if (item == mail) sent = !cancel; };
+        }
+
+        IList<IFormRegion> regions = addIn.OpenFormRegions(inspector, mail, mode);
+        foreach (IFormRegion region in regions)
+        {
+            Control control = (Control)region;
+            control.Dock = DockStyle.Bottom;
+            Controls.Add(control);
+        }
+        Controls.Add(fields);
+        fields.BringToFront();
+        Activated += delegate { inspector.Activate(); };
+        FormClosed += delegate { addIn.CloseFormRegions(inspector); };
+    }
+
+    void Send_Click(object sender, EventArgs e)
+    {
+        mail.To = to.Text;
+        mail.Subject = subject.Text;
+        mail.HTMLBody = "<html><body><p>" + WebUtility.HtmlEncode(body.Text) + "</p></body></html>";
+        sent = false;
+        try
+        {
+            mail.Send();
+        }
+        catch (Exception ex)
+        {
+            MessageBox.Show(this, ex.Message, "Send", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            return;
+        }
+        if (sent || outlook.ActiveInspector() != inspector)
+            Close();
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using System.Windows.Forms;
+using com.torratia.emaillistener;
+using com.torratia.filetransfer;
+using com.torratia.filetransfer.custom.data;
+using com.torratia.filetransfer.custom.windows;
+
+namespace SecurityPropertiesExample
+{
+    /// <summary>
+    /// Shows the file-transfer permissions window for the accounts in the service's data file,
+    /// with the plug-ins loaded the way the service loads them, then prints what Permissions
+    /// answers from the saved files. Arguments: [data file] [plug-in folder].
+    /// </summary>
+    static class Example
+    {
+        [STAThread]
+        static void Main(string[] args)
+        {
+            string dataFile = args.Length > 0 ? args[0] : com.torratia.emaillistener.Program.DataFilePath;
+            ProcessEmail host = new ProcessEmail();
+            host.Initialize("Email Service", args.Length > 1 ? args[1] : ExtensionHandlerBase.PlugInFolderPath);
+
+            PropertiesWindowBase window = host.PropertiesWindows[0];
+            window.EmailData = com.torratia.emaillistener.Program.LoadManagerDataSet(dataFile);
+            Console.WriteLine(window.Text + ": " + window.ShowDialog());
+
+            Permissions.LoadData();
+            Licensing licensing = FileTransfer.ValidateLicense(host.ApplicationName, SecurityProperties.ID);
+            foreach (PropertyData.EmailAddressRow row in Permissions.FileTransferData.EmailAddress.Rows)
+            {
+                string home = Permissions.GetHomeDirectory(row.EmailAddress, row.EmailAccountID);
+                Console.WriteLine("account {0} sender {1}: home '{2}', get allowed ({3}): {4}", row.EmailAccountID, row.EmailAddress, home,
+                    licensing.LicenseState, Permissions.HavePermission("get", FileDirectoryType.File, row.EmailAddress, row.EmailAccountID, home, licensing.LicenseState));
+            }
+        }
+    }
+}
