@@ -6,7 +6,7 @@ export MONO_IOMAP=all
 dotnet build BackEnd.slnx -nologo -v q
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 set +e
-xvfb-run -a mono "$runner" tests/bin/Debug/BackEnd.Tests.dll -noshadow "$@" | tee /tmp/backend-tests.log
+xvfb-run -a mono "$runner" tests/bin/Debug/BackEnd.Tests.dll -noshadow -parallel none "$@" | tee /tmp/backend-tests.log
 rc=${PIPESTATUS[0]}
 set -e
 # The plain closing line: N passed, N failed.

@@ -310,7 +310,7 @@ namespace BackEnd.Tests
             persist.WriteXml(xml);
             var read = new Persist();
             read.ReadXml(xml);
-            Assert.Equal(2, read.EmailAccounts.FindByID(2).ID);
+            Assert.Equal(1, read.EmailAccounts.FindByID(1).ID);
 
             EmailFilters filters = new EmailFilters(read, 1);
             Assert.Equal(new[] { "filter0", "filter1", "filter2" }, filters.Select(f => f.FilterName));

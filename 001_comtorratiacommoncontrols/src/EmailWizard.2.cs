@@ -202,11 +202,6 @@ namespace com.torratia.common.controls
             this.Cursor = Cursors.Default;
             this.Close();
          }
-         else
-         {
-            // cmdCancel's own DialogResult would close the wizard even on No.
-            DialogResult = DialogResult.None;
-         }
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]

@@ -814,7 +814,6 @@ namespace com.torratia.common.controls
             this.cmdNext.Text = "Next >";
             this.cmdNext.UseVisualStyleBackColor = true;
             this.cmdNext.Click += new EventHandler(this.NextButton_Click);
-            this.cmdCancel.DialogResult = DialogResult.Cancel;
             this.cmdCancel.Font = new Font("Microsoft Sans Serif", 10f, FontStyle.Bold);
             this.cmdCancel.Location = new Point(0x257, 470);
             this.cmdCancel.Name = "cmdCancel";

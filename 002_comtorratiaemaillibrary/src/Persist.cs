@@ -37,7 +37,7 @@ namespace com.torratia.emaillibrary
                 _newRow = newRow;
                 DataColumn id = Columns.Add("ID", typeof(int));
                 id.AutoIncrement = true;
-                id.AutoIncrementSeed = 1;
+                id.AutoIncrementSeed = 0;
                 PrimaryKey = new DataColumn[] { id };
                 // columns holds name, type, default value triples.
                 for (int i = 0; i < columns.Length; i += 3)

@@ -9,6 +9,6 @@ namespace com.torratia.emaillistener
     /// </summary>
     public class ExtensionHandlerBase
     {
-        public static string PlugInFolderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PlugIns");
+        public static string PlugInFolderPath = Path.Combine(Path.GetDirectoryName(typeof(ExtensionHandlerBase).Assembly.Location), "PlugIns");
     }
 }

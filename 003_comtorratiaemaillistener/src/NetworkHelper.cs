@@ -15,7 +15,7 @@ namespace com.torratia.emaillistener
         /// <summary>
         /// The provider list, EmailProviders.xml beside the program.
         /// </summary>
-        public static string EmailProvidersPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EmailProviders.xml");
+        public static string EmailProvidersPath = Path.Combine(Path.GetDirectoryName(typeof(NetworkHelper).Assembly.Location), "EmailProviders.xml");
 
         /// <summary>
         /// Passes when a network interface is up. When TORRATIA_NETWORK_TEST_HOST names a

@@ -29,6 +29,7 @@ namespace com.torratia.emaillistener
             Emailsettings = new EmailSettingsEventArgs();
             ErrorMessage = "";
             EncryptionKey = "";
+            EmailRecipients = new String[0];
             Message = message;
             ReplyTemplateName = replyTemplateName;
         }

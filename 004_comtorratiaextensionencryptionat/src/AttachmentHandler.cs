@@ -77,7 +77,6 @@ namespace com.torratia.extension.encryption.attachment
                             }
                             else
                             {
-                                item.ContentStream.Position = 0;
                                 ms.Write(newBuffer, 0, newBuffer.Length);
                                 item.ContentStream = ms;
                                 item.ContentStream.Position = 0;
@@ -112,7 +111,6 @@ namespace com.torratia.extension.encryption.attachment
                             }
                             else
                             {
-                                item.ContentStream.Position = 0;
                                 ms.Write(newBuffer, 0, newBuffer.Length);
                                 item.ContentStream = ms;
                                 item.ContentStream.Position = 0;

@@ -191,7 +191,7 @@ namespace com.torratia.outlookattachmenthandler
             string UID = "";
             string[] filePartNames;
             string[] errorMessages;
-            if (!_ftpWrapper.SaveFileParts(files.ToArray(), Common.UploadFTPCacheDirectory, maximumEmailSize, ref UID, args.EncryptionKey, true, out filePartNames, out errorMessages))
+            if (!_ftpWrapper.SaveFileParts(files.ToArray(), Common.UploadFTPCacheDirectory, maximumEmailSize, ref UID, args.EncryptionKey, false, out filePartNames, out errorMessages))
             {
                 throw new SystemException(String.Join(Environment.NewLine, errorMessages));
             }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using com.torratia.common.controls;
 using com.torratia.emaillistener;
@@ -17,7 +18,14 @@ namespace EmailWizardExample
         {
             string plugIns = args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
                 "..", "..", "..", "..", "003_comtorratiaemaillistener", "bin", "Debug", "PlugIns");
-            new ProcessEmail(false).Initialize("EmailWizardExample", Path.GetFullPath(plugIns));
+            plugIns = Path.GetFullPath(plugIns);
+            // The plug-ins' own references lie beside the service, one folder up.
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+            {
+                string path = Path.Combine(Path.GetDirectoryName(plugIns), new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(path) ? Assembly.LoadFrom(path) : null;
+            };
+            new ProcessEmail(false).Initialize("EmailWizardExample", plugIns);
 
             EmailWizard wizard = new EmailWizard(ApplicationTypeEnum.Desktop);
             DialogResult result = wizard.ShowDialog();

@@ -1,6 +1,7 @@
 // Example host for the Outlook add-in (011). It does Outlook's part on the Outlook stand-in: it
 // starts ThisAddIn, opens a new mail in a compose window with the add-in's compose region, and
-// opens the newest Inbox mail carrying a .torratia attachment with the add-in's read region.
+// opens the newest Inbox mail carrying a .torratia attachment with the add-in's read region;
+// its small main window stays open while mail goes out in the background.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -19,8 +20,27 @@ static class Program
         ThisAddIn addIn = new ThisAddIn();
         addIn.InternalInitialize(outlook);
 
-        List<Form> windows = new List<Form>();
-        windows.Add(new InspectorWindow(outlook, addIn, (Outlook.MailItem)outlook.CreateItem(Outlook.OlItemType.olMailItem), Outlook.OlFormRegionMode.olFormRegionCompose));
+        // Outlook's main window: it stays open while mail is sent in the background.
+        Form main = new Form { Text = "Outlook", ClientSize = new Size(260, 44), StartPosition = FormStartPosition.Manual, Location = new Point(840, 10) };
+        Button newMail = new Button { Text = "New Mail", Location = new Point(10, 10), Width = 110 };
+        Button openReceived = new Button { Text = "Open .torratia", Location = new Point(130, 10), Width = 120 };
+        newMail.Click += delegate { new InspectorWindow(outlook, addIn, (Outlook.MailItem)outlook.CreateItem(Outlook.OlItemType.olMailItem), Outlook.OlFormRegionMode.olFormRegionCompose).Show(); };
+        openReceived.Click += delegate
+        {
+            Outlook.MailItem received = NewestTorraTiaMail(outlook);
+            if (received != null)
+                new InspectorWindow(outlook, addIn, received, Outlook.OlFormRegionMode.olFormRegionRead).Show();
+        };
+        main.Controls.Add(newMail);
+        main.Controls.Add(openReceived);
+        main.Shown += delegate { newMail.PerformClick(); openReceived.PerformClick(); };
+        Application.Run(main);
+        addIn.InternalShutdown();
+    }
+
+    /// <summary>The newest Inbox mail that carries a .torratia attachment, or null.</summary>
+    static Outlook.MailItem NewestTorraTiaMail(Outlook.Application outlook)
+    {
         Outlook.MailItem received = null;
         foreach (Outlook.MailItem item in outlook.GetNamespace("MAPI").GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox).Items)
         {
@@ -30,17 +50,7 @@ static class Program
                     received = item;
             }
         }
-        if (received != null)
-            windows.Add(new InspectorWindow(outlook, addIn, received, Outlook.OlFormRegionMode.olFormRegionRead));
-
-        int open = windows.Count;
-        foreach (Form window in windows)
-        {
-            window.FormClosed += delegate { if (--open == 0) Application.ExitThread(); };
-            window.Show();
-        }
-        Application.Run();
-        addIn.InternalShutdown();
+        return received;
     }
 }
 
@@ -81,12 +91,10 @@ class InspectorWindow : Form
         body.ScrollBars = ScrollBars.Vertical;
         body.Text = mail.Body;
         body.SetBounds(8, 68, 772, 120);
-        body.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Bottom;
         fields.Controls.Add(body);
         if (compose)
         {
             Button send = new Button { Text = "Send", Location = new Point(8, 194) };
-            send.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
             send.Click += Send_Click;
             fields.Controls.Add(send);
             // Outlook tells the window whether the send went ahead once the add-in has seen it.

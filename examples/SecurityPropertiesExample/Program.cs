@@ -10,20 +10,23 @@ namespace SecurityPropertiesExample
     /// <summary>
     /// Shows the file-transfer permissions window for the accounts in the service's data file,
     /// with the plug-ins loaded the way the service loads them, then prints what Permissions
-    /// answers from the saved files. Arguments: [data file] [plug-in folder].
+    /// answers from the saved files. Arguments: [data file] [plug-in folder], by default the
+    /// service's data file and the PlugIns folder beside the built service.
     /// </summary>
     static class Example
     {
         [STAThread]
         static void Main(string[] args)
         {
-            string dataFile = args.Length > 0 ? args[0] : com.torratia.emaillistener.Program.DataFilePath;
+            string dataFile = args.Length > 0 && args[0].Length > 0 ? args[0] : com.torratia.emaillistener.Program.DataFilePath;
             ProcessEmail host = new ProcessEmail();
-            host.Initialize("Email Service", args.Length > 1 ? args[1] : ExtensionHandlerBase.PlugInFolderPath);
+            host.Initialize("Email Service", args.Length > 1 ? args[1] : System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+                "..", "..", "..", "..", "003_comtorratiaemaillistener", "bin", "Debug", "PlugIns"));
 
             PropertiesWindowBase window = host.PropertiesWindows[0];
             window.EmailData = com.torratia.emaillistener.Program.LoadManagerDataSet(dataFile);
             Console.WriteLine(window.Text + ": " + window.ShowDialog());
+            window.Dispose();
 
             Permissions.LoadData();
             Licensing licensing = FileTransfer.ValidateLicense(host.ApplicationName, SecurityProperties.ID);
