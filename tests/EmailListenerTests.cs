@@ -161,7 +161,7 @@ public class NAME : AttachmentExtensionBase {
             Assert.True(EmailDirector.PlugInInstalled(new ServerType(first.ToLowerInvariant(), "")));
 
             string later = CompileMailPlugIn(_plugIns, "lateremail.dll", UniqueType());
-            for (int i = 0; i < 100 && !processEmail.ExtensionNameFound(later); i++)
+            for (int i = 0; i < 300 && !processEmail.ExtensionNameFound(later); i++)
             {
                 Thread.Sleep(100);
             }

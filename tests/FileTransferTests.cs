@@ -192,6 +192,49 @@ public class TestMail : EmailExtensionBase {
             Assert.Contains("bob@example.com", reply.EmailMessage.GetTo(0));
         }
 
+        [Fact]
+        public void Service_SendsTheTemplateRepliesLeftInItsQueue_ThroughTheOutlookPlugIn()
+        {
+            string store = Path.Combine(_dir, "store"), sent = Path.Combine(store, "Sent"), queue = ZipHelper.GetTempPath("Email Service");
+            Directory.CreateDirectory(Path.Combine(store, "Inbox"));
+            File.WriteAllText(Path.Combine(store, "accounts.txt"), "me@example.com\n");
+            Environment.SetEnvironmentVariable("OUTLOOK_STORE", store);
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(_dir, "events"));
+            // A mail plug-in that sends nothing leaves the replies of both templates in the service's queue.
+            string mailType = "T" + Guid.NewGuid().ToString("N");
+            ProcessEmail host = Host(mailType);
+            host.ApplicationName = "Email Service";
+            Persist persist = new Persist();
+            Persist.EmailAccountsRow account = (Persist.EmailAccountsRow)persist.EmailAccounts.NewRow();
+            account.EmailAddress = "me@example.com";
+            account.EmailServerType = mailType;
+            account.EmailReadStatus = "UnRead";
+            persist.EmailAccounts.Rows.Add(account);
+            foreach (string template in new[] { "FileTransfer Reply", "FileTransfer Web Reply" })
+            {
+                Persist.FiltersRow filter = (Persist.FiltersRow)persist.Filters.Rows.Add(null, account.ID, template, true, 0, 0);
+                persist.FilterMatchChoices.Rows.Add(null, filter.ID, (int)FilterListEnum.Subject, (int)ComparisonEnum.contains, "Send files");
+                persist.ActionMatchChoices.Rows.Add(null, filter.ID, (int)ActionValues.ActionListEnum.Template, template, "");
+            }
+            int read;
+            string error;
+            Assert.True(host.CheckEmail(ref persist, account.ID, false, false, out read, out error), error);
+
+            // The service's poll, on a pool thread as its timer raises it, sends them through the OUTLOOK plug-in.
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "com.torratia.outlook.email.dll"), Path.Combine(_dir, "PlugIns", "com.torratia.outlook.email.dll"));
+            account.EmailServerType = "OUTLOOK";
+            Program.ManagerDataSet = persist;
+            emailService service = new emailService();
+            MethodInfo tick = typeof(emailService).GetMethod("Timer_Tick", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(object), typeof(System.Timers.ElapsedEventArgs) }, null);
+            System.Threading.Tasks.Task.Run(() => tick.Invoke(service, new object[] { null, null })).Wait();
+            Func<string[]> subjects = () => Directory.Exists(sent) ? Directory.GetFiles(sent).Select(f => MimeKit.MimeMessage.Load(f).Subject).OrderBy(s => s).ToArray() : new string[0];
+            for (int i = 0; i < 100 && (subjects().Length < 2 || Directory.GetFiles(queue, "*.msg").Length > 0); i++)
+                System.Threading.Thread.Sleep(100);
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
+            Assert.Equal(new[] { Constants.FileTransferReplySubject, Constants.FileTransferWebReplySubject }, subjects());
+            Assert.Empty(Directory.GetFiles(queue, "*.msg"));
+        }
+
         ReplyArgs ReplyWithAttachments(string template, long maximumAttachmentSize, params string[] files)
         {
             TorraTiaMailMessage message = new TorraTiaMailMessage(new TorraTiaMailMessage("bob@example.com", "me@example.com", "Send files", "", "").CreateReply());
@@ -218,7 +261,7 @@ public class TestMail : EmailExtensionBase {
             SavedEmail main = queued.Single(m => m.EmailMessage.Subject == Constants.FileTransferReplySubject);
             SavedEmail[] parts = queued.Where(m => m != main).OrderBy(m => m.EmailMessage.Subject).ToArray();
             Assert.Equal(3, parts.Length);
-            Assert.Equal(string.Format("{0}:MultiPart:{1}:1:3", Constants.FileTransferSubject, args.MultiPartID), parts[0].EmailMessage.Subject);
+            Assert.Contains(string.Format("content=\"{0}:MultiPart:{1}_Part_1_3\"", Constants.FileTransferSubject, args.MultiPartID), parts[0].EmailMessage.GetHtmlBody());
             Assert.Contains("bob@example.com", parts[0].EmailMessage.GetTo(0));
 
             // The part files, in order, are the two attachments one after the other (no key for e-mail requests).

@@ -75,17 +75,19 @@ namespace BackEnd.Tests
             return regions;
         }
 
-        /// <summary>Runs the action, closing each message box it shows; returns their texts.</summary>
-        static List<string> AnswerMessageBoxes(Action action)
+        static List<string> answered;
+
+        /// <summary>Runs the action, answering each message box it shows (Cancel unless told); returns their texts.</summary>
+        static List<string> AnswerMessageBoxes(Action action, DialogResult answer = DialogResult.Cancel)
         {
-            List<string> texts = new List<string>();
+            List<string> texts = answered = new List<string>();
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += delegate
             {
                 foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox")).ToList())
                 {
                     texts.Add(String.Join("|", form.GetType().GetFields(Any).Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(form))));
-                    form.Close();
+                    form.DialogResult = answer;
                 }
             };
             timer.Start();
@@ -99,6 +101,67 @@ namespace BackEnd.Tests
             string path = Path.Combine(AddinHost.Store, Guid.NewGuid().ToString("N") + ".bin");
             File.WriteAllBytes(path, new byte[size]);
             return path;
+        }
+
+        /// <summary>A new mail to the profile's own address, its compose region open with the file chosen and the delivery set.</summary>
+        static object Compose(string subject, string file, string delivery, out Outlook.MailItem mail, out Form window)
+        {
+            mail = (Outlook.MailItem)AddinHost.Outlook.CreateItem(Outlook.OlItemType.olMailItem);
+            mail.To = "me@example.test";
+            mail.Subject = subject;
+            mail.HTMLBody = "<html><head></head><body><p>hello</p></body></html>";
+            object region = Open(mail, Outlook.OlFormRegionMode.olFormRegionCompose, out window).Single();
+            if (file != null)
+                Call(region, "AddFile", file);
+            ComboBox target = (ComboBox)Field(region, "cboUploadTarget");
+            target.SelectedItem = target.Items.Cast<ComboBoxItem>().First(i => (string)i.ItemValue == delivery);
+            return region;
+        }
+
+        /// <summary>Pumps the window messages, through which the add-in's workers report back, until the condition holds (30 s at most).</summary>
+        static void WaitFor(Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(30);
+            while (!condition() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(100);
+            }
+        }
+
+        static Outlook.MailItem[] Inbox(string subject)
+        {
+            return AddinHost.Outlook.GetNamespace("MAPI").GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox).Items.Cast<Outlook.MailItem>().Where(m => m.Subject.StartsWith(subject)).OrderBy(m => m.Subject).ToArray();
+        }
+
+        /// <summary>Sends the mail as the example host does (its window closes once the add-in took it) and waits for count mails of the subject in the Inbox.</summary>
+        static Outlook.MailItem[] SendAndReceive(Outlook.MailItem mail, Form window, int count, DialogResult answer = DialogResult.Cancel)
+        {
+            AnswerMessageBoxes(mail.Send, answer);
+            window.Close();
+            WaitFor(() => Inbox(mail.Subject).Length >= count);
+            return Inbox(mail.Subject);
+        }
+
+        /// <summary>What the read region's Download does once the folder is chosen: the add-in's download into a new folder, whose files come back.</summary>
+        static string[] Download(Outlook.MailItem received)
+        {
+            Form window;
+            object read = Open(received, Outlook.OlFormRegionMode.olFormRegionRead, out window).Single();
+            TorraTiaAttachment attachment = (TorraTiaAttachment)Field(read, "sbea");
+            string folder = Path.Combine(AddinHost.Store, Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            bool ftp = attachment.FileOperationType == FileOperationEnum.FTP;
+            Assert.Contains("Download Complete", AnswerMessageBoxes(delegate
+            {
+                if (ftp)
+                    AddinHost.AddIn.ProcessFTPDownload((FTPServers.ServerRow)Field(read, "SelectedServer"), attachment, folder);
+                else
+                    AddinHost.AddIn.ProcessCloudDownload(attachment, folder);
+                WaitFor(() => answered.Count > 0);
+            }).Select(m => m.Split('|')[0]));
+            window.Close();
+            return Directory.GetFiles(folder);
         }
 
         [Fact]
@@ -226,6 +289,146 @@ namespace BackEnd.Tests
             Form none;
             Assert.Empty(Open((Outlook.MailItem)AddinHost.Outlook.CreateItem(Outlook.OlItemType.olMailItem), Outlook.OlFormRegionMode.olFormRegionRead, out none));
             none.Close();
+        }
+
+        [Fact]
+        public void SendAsEmailPartsSendsEncryptedPartMailsAndAnInstructionThatTheScanFindsComplete()
+        {
+            AddinHost.Settings["MaximumAttachmentSize"] = 500000L;
+            string subject = "Parts " + Guid.NewGuid().ToString("N");
+            Outlook.MailItem mail;
+            Form window;
+            Compose(subject, NewFile(1200000), "EMAIL", out mail, out window);
+            Outlook.MailItem[] received = SendAndReceive(mail, window, 5);
+            Assert.Equal(new[] { " - Instruction", " - Part 1", " - Part 2", " - Part 3", " - Part 4" }, received.Select(m => m.Subject.Substring(subject.Length)));
+            Assert.Contains(received[0].Attachments.Cast<Outlook.Attachment>(), a => a.FileName == "request.zip");
+            Assert.EndsWith("_Part_1_4.txt", received[1].Attachments.Cast<Outlook.Attachment>().Single().FileName);
+
+            IncomingMultiParts dialog = new IncomingMultiParts(AddinHost.AddIn);
+            dialog.Show();
+            Func<string> scan = delegate
+            {
+                bool done = false;
+                IncomingMultiParts.CheckForMultiPartsCompleteEvent onDone = delegate { done = true; };
+                dialog.CheckForMultiPartsComplete += onDone;
+                dialog.InitiateCheckingForMultiParts(AddinHost.Outlook.GetNamespace("MAPI").GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox).Items, ProcessInitiatedTypeEnum.User);
+                WaitFor(() => done);
+                dialog.CheckForMultiPartsComplete -= onDone;
+                return (string)dialog.MultiPartsGrid().Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[1].Value == subject).Cells[3].Value;
+            };
+            Assert.Equal("Ready", scan());
+            received[3].Delete();
+            Assert.Equal("Not Ready", scan());
+            dialog.Close();
+        }
+
+        [Fact]
+        public void SendThroughGoogleDocsThenDownloadFromTheReceivedMailWithTheSendersKeyOnly()
+        {
+            AddinHost.Settings["GoogleEmailAddress"] = "me@gmail.example";
+            AddinHost.Settings["GooglePassword"] = com.torratia.filetransfer.FileTransfer.Encrypt("pw");
+            string file = NewFile(0);
+            File.WriteAllText(file, new string('g', 700000));
+            Outlook.MailItem mail;
+            Form window;
+            object region = Compose("Google " + Guid.NewGuid().ToString("N"), file, "GOOGLE", out mail, out window);
+            ((TextBox)Field(region, "txtGoogleEncryptionKey")).Text = "k3y";
+            Outlook.MailItem received = SendAndReceive(mail, window, 1).Single();
+            Assert.Contains("delivered by the TorraTia Attachment Handler", received.HTMLBody);
+            Assert.Contains("<p>hello</p>", received.HTMLBody);
+
+            object read = Open(received, Outlook.OlFormRegionMode.olFormRegionRead, out window).Single();
+            ((TextBox)Field(read, "txtEncryptionKey")).Text = "wrong";
+            Assert.Contains(AnswerMessageBoxes(() => Call(read, "cmdDownload_Click", null, EventArgs.Empty)), m => m.Contains("The encryption key entered does not match the key used by the sender."));
+            window.Close();
+            Assert.Equal(File.ReadAllText(file), File.ReadAllText(Download(received).Single(f => Path.GetFileName(f) == Path.GetFileName(file))));
+        }
+
+        [Fact]
+        public void SendThroughFtpThenDownloadFromTheReceivedMail()
+        {
+            FTPServers servers = new FTPServers();
+            FTPServers.ServerRow row = servers.Server.NewServerRow();
+            row.ID = 7;
+            row.DisplayName = "Test FTP";
+            row.Host = "127.0.0.1";
+            row.Port = server.Port;
+            row.ServerType = "FTP";
+            row.LogonType = "Normal";
+            row.UserID = "tester";
+            row.Password = com.torratia.filetransfer.FileTransfer.Encrypt("secret");
+            row.Account = "";
+            row.RootDirectory = "/";
+            servers.Server.AddServerRow(row);
+            string serversFile = Path.Combine(AddinHost.Store, "FTPServers.xml");
+            servers.WriteXml(serversFile);
+            typeof(ThisAddIn).GetField("ftpServersFilePath", Any).SetValue(AddinHost.AddIn, serversFile);
+            AddinHost.Settings["LastFTPServerSelectedID"] = 7;
+            string file = NewFile(0);
+            File.WriteAllText(file, new string('f', 3000000));
+            Outlook.MailItem mail;
+            Form window;
+            Compose("FTP " + Guid.NewGuid().ToString("N"), file, "FTP", out mail, out window);
+            Outlook.MailItem received = SendAndReceive(mail, window, 1).Single();
+            Assert.Contains("delivered by the TorraTia Attachment Handler", received.HTMLBody);
+            Assert.NotEmpty(Directory.GetFiles(server.Root, "*_Part_1_*", SearchOption.AllDirectories));
+            Assert.Equal(File.ReadAllText(file), File.ReadAllText(Download(received).Single(f => Path.GetFileName(f) == Path.GetFileName(file))));
+        }
+
+        [Fact]
+        public void UpdateCheckOffersTheNewerVersionTheUpdateServiceKnows()
+        {
+            string list = Path.Combine(AddinHost.Store, "updates.txt");
+            File.WriteAllText(list, "YOUR_CLIENT_ID 99.0 http://127.0.0.1:9/TorraTiaOutlook2007Plugin.exe");
+            Environment.SetEnvironmentVariable("TORRATIA_UPDATE_LIST", list);
+            List<string> messages = AnswerMessageBoxes(delegate
+            {
+                Call(AddinHost.AddIn, "StartEventValidationService");
+                WaitFor(() => answered.Count > 0);
+            }, DialogResult.No);
+            Environment.SetEnvironmentVariable("TORRATIA_UPDATE_LIST", null);
+            Assert.Contains(messages, m => m.StartsWith("An updated version is available: 99.0,"));
+        }
+
+        [Fact]
+        public void OversizeAttachmentsGoAsEmailPartsWhenTheUserAgrees()
+        {
+            AddinHost.Settings["MaximumAttachmentSize"] = 100000L;
+            string directory = Environment.CurrentDirectory;
+            Outlook.MailItem mail;
+            Form window;
+            Compose("Oversize " + Guid.NewGuid().ToString("N"), null, "EMAIL", out mail, out window);
+            string file = NewFile(300000);
+            mail.Attachments.Add(file, Outlook.OlAttachmentType.olByValue, 0, Path.GetFileName(file));
+            // The add-in takes over the attachments that it finds as files by their names.
+            Environment.CurrentDirectory = AddinHost.Store;
+            try
+            {
+                Outlook.MailItem[] received = SendAndReceive(mail, window, 6, DialogResult.Yes);
+                Assert.EndsWith(" - Instruction", received[0].Subject);
+                Assert.Equal(6, received.Length);
+                Assert.DoesNotContain(received.SelectMany(m => m.Attachments.Cast<Outlook.Attachment>()), a => a.FileName == Path.GetFileName(file));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = directory;
+            }
+        }
+
+        [Fact]
+        public void BlockedAttachmentTypeIsAskedAboutAndLeftOnTheMailWhenDeclined()
+        {
+            Outlook.MailItem mail;
+            Form window;
+            Compose("Blocked " + Guid.NewGuid().ToString("N"), null, "EMAIL", out mail, out window);
+            string file = Path.Combine(AddinHost.Store, "setup.exe");
+            File.WriteAllBytes(file, new byte[1000]);
+            mail.Attachments.Add(file, Outlook.OlAttachmentType.olByValue, 0, "setup.exe");
+            List<string> messages = AnswerMessageBoxes(mail.Send, DialogResult.No);
+            window.Close();
+            Assert.Contains(messages, m => m.Contains("An attachment was detected that is normally blocked by most email servers."));
+            WaitFor(() => Inbox(mail.Subject).Length > 0);
+            Assert.Equal("setup.exe", Inbox(mail.Subject).Single().Attachments.Cast<Outlook.Attachment>().Single().FileName);
         }
     }
 }

@@ -317,7 +317,7 @@ namespace com.torratia.emaillibrary
                     }
                     // Leftover body text outside the divs is kept as one "ORIGINAL" part, but only
                     // if it holds more than line breaks.
-                    if (bodyContent.Replace("\r\n", "").Length > 0 && bodyContent.Length > 0)
+                    if (bodyContent.Replace("\r", "").Replace("\n", "").Length > 0 && bodyContent.Length > 0)
                     {
                         AddBodyPart("ORIGINAL", bodyContent);
                     }

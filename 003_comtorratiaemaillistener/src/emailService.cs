@@ -144,6 +144,9 @@ namespace com.torratia.emaillistener
                 // CheckEmail runs synchronously; the totals and error message it returns are not
                 // used.
                 CommonProcessEmail.CheckEmail(ref Program.ManagerDataSet, CurrentEmailAccountID, false, false, out _total, out _errorMessage);
+                // ProcessEmail's Windows Forms timer never ticks in the service (no message loop),
+                // so the poll retries the saved mail that a send still running left in the queue.
+                CommonProcessEmail.SendEmailsFromDiskAsync();
                 // If CheckEmail throws, this line is skipped, the flag stays true, and every later
                 // tick returns early.
                 IsCheckingEmail = false;

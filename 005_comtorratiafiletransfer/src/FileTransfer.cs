@@ -137,8 +137,10 @@ namespace com.torratia.filetransfer
         /// When the attachments together exceed maximumAttachmentSize (0 = no limit), they are
         /// joined, encrypted with the key if one is given, and cut into parts of at most that
         /// size, as Base64 text (.txt) when base64Parts is set or as they are (.zip) otherwise.
-        /// Each part goes into a copy of the message, {subject}:MultiPart:{id}:{n}:{total}; the message
-        /// itself then carries only {id}_AttachmentInfo.txt, listing the files and the parts.
+        /// Each part goes into a copy of the message ("{message subject}Part {n}", header
+        /// {subject}:MultiPart:{id}_Part_{n}_{total}); the message itself then carries, beside its own
+        /// attached parts, only {id}_AttachmentInfo.txt, listing the files and the parts, and the
+        /// header {subject}:MultiPart:{id}_AttachmentInfo.
         /// </summary>
         public static void SplitOversizeAttachments(RequestSourceType requestSource, string encryptionKey, TorraTiaMailMessage message, string subject, long maximumAttachmentSize, out List<TorraTiaMailMessage> messageParts, string multiPartID, bool base64Parts)
         {
@@ -195,17 +197,17 @@ namespace com.torratia.filetransfer
                 TorraTiaMailMessage mail = new TorraTiaMailMessage();
                 mail.SetFromMimeText(message.GetMime());
                 mail.DropAttachments();
-                mail.Subject = string.Format("{0}:{1}:{2}:{3}:{4}", subject, MessageType.Values.MultiPart, multiPartID, i + 1, parts.Length);
-                mail.HeaderData = mail.Subject;
+                mail.Subject = message.Subject + "Part " + (i + 1);
+                mail.HeaderData = string.Format("{0}:{1}:{2}", subject, MessageType.Values.MultiPart, Path.GetFileNameWithoutExtension(partName));
                 mail.AttachmentFilePathList.Add(new AttachmentFilePathObject(parts[i], partName));
                 messageParts.Add(mail);
             }
             string info = ZipHelper.GetTempFileName(".txt");
             File.WriteAllText(info, Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(document.OuterXml)));
 
-            message.DropAttachments();
             attachments.Clear();
             attachments.Add(new AttachmentFilePathObject(info, multiPartID + "_AttachmentInfo.txt"));
+            message.HeaderData = string.Format("{0}:{1}:{2}_AttachmentInfo", subject, MessageType.Values.MultiPart, multiPartID);
         }
     }
 }

@@ -400,7 +400,10 @@ namespace com.torratia.outlookattachmenthandler
                     // Cell values follow the designer column order; IsMailPartItemChecked reads
                     // column 0 (checkbox) and column 7 (hidden GUID), and the RowsAdded handler
                     // reads column 3 (status), so reordering columns breaks those lookups.
-                    MultiPartsGrid().Rows.Add(
+                    // Mono's Rows.Add(values) raises RowsAdded before it sets the values, so the
+                    // row is filled first and then added.
+                    DataGridViewRow row = new DataGridViewRow();
+                    row.CreateCells(MultiPartsGrid(),
                             false,
                             multiPart.Subject,
                             multiPart.SenderEmailAddress,
@@ -410,6 +413,7 @@ namespace com.torratia.outlookattachmenthandler
                             multiPart.InstructionEmailFound,
                             multiPart.GUID
                         );
+                    MultiPartsGrid().Rows.Add(row);
 
                 }
 

@@ -181,7 +181,9 @@ namespace com.torratia.outlookattachmenthandler
                                     Settings.Default.Save();
                                 }
 
-                                if (!Login(attachmentRegion.GetGoogleEmailAddress(), Settings.Default.GooglePassword, out errorResult))
+                                // The stored password is kept encrypted; an empty one stays empty for Login's check.
+                                string googlePassword = Settings.Default.GooglePassword.Length > 0 ? FileTransfer.Decrypt(Settings.Default.GooglePassword) : "";
+                                if (!Login(attachmentRegion.GetGoogleEmailAddress(), googlePassword, out errorResult))
                                 {
                                     MessageBox.Show(errorResult, "Google Docs Authentication",
                                         MessageBoxButtons.OK, MessageBoxIcon.Warning);

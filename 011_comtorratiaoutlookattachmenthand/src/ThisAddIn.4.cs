@@ -41,6 +41,7 @@ namespace com.torratia.outlookattachmenthandler
         {
             this.Application.ItemSend += new Outlook.ApplicationEvents_11_ItemSendEventHandler(ButtonMailCompose_Click);
             ClassLoaded = true;
+            StartEventValidationService();
         }
 
         private void InitializeControls()

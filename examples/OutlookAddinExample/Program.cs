@@ -16,12 +16,13 @@ static class Program
     [STAThread]
     static void Main()
     {
+        // Outlook's main window, made before the add-in starts so that its answers (the update
+        // check) come on the window's thread; it stays open while mail is sent in the background.
+        Form main = new Form { Text = "Outlook", ClientSize = new Size(390, 44), StartPosition = FormStartPosition.Manual, Location = new Point(710, 10) };
         Outlook.ApplicationClass outlook = new Outlook.ApplicationClass();
         ThisAddIn addIn = new ThisAddIn();
         addIn.InternalInitialize(outlook);
 
-        // Outlook's main window: it stays open while mail is sent in the background.
-        Form main = new Form { Text = "Outlook", ClientSize = new Size(260, 44), StartPosition = FormStartPosition.Manual, Location = new Point(840, 10) };
         Button newMail = new Button { Text = "New Mail", Location = new Point(10, 10), Width = 110 };
         Button openReceived = new Button { Text = "Open .torratia", Location = new Point(130, 10), Width = 120 };
         newMail.Click += delegate { new InspectorWindow(outlook, addIn, (Outlook.MailItem)outlook.CreateItem(Outlook.OlItemType.olMailItem), Outlook.OlFormRegionMode.olFormRegionCompose).Show(); };
@@ -31,8 +32,17 @@ static class Program
             if (received != null)
                 new InspectorWindow(outlook, addIn, received, Outlook.OlFormRegionMode.olFormRegionRead).Show();
         };
+        // The add-in's scan of the Inbox for multipart mail.
+        Button multiParts = new Button { Text = "Multipart mail", Location = new Point(260, 10), Width = 120 };
+        multiParts.Click += delegate
+        {
+            IncomingMultiParts dialog = new IncomingMultiParts(addIn);
+            dialog.Shown += delegate { dialog.InitiateCheckingForMultiParts(outlook.GetNamespace("MAPI").GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox).Items, ProcessInitiatedTypeEnum.User); };
+            dialog.ShowDialog(main);
+        };
         main.Controls.Add(newMail);
         main.Controls.Add(openReceived);
+        main.Controls.Add(multiParts);
         main.Shown += delegate { newMail.PerformClick(); openReceived.PerformClick(); };
         Application.Run(main);
         addIn.InternalShutdown();
@@ -118,7 +128,7 @@ class InspectorWindow : Form
     {
         mail.To = to.Text;
         mail.Subject = subject.Text;
-        mail.HTMLBody = "<html><body><p>" + WebUtility.HtmlEncode(body.Text) + "</p></body></html>";
+        mail.HTMLBody = "<html><head></head><body><p>" + WebUtility.HtmlEncode(body.Text) + "</p></body></html>";
         sent = false;
         try
         {

@@ -19,9 +19,16 @@ namespace SecurityPropertiesExample
         static void Main(string[] args)
         {
             string dataFile = args.Length > 0 && args[0].Length > 0 ? args[0] : com.torratia.emaillistener.Program.DataFilePath;
-            ProcessEmail host = new ProcessEmail();
-            host.Initialize("Email Service", args.Length > 1 ? args[1] : System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+            string plugIns = System.IO.Path.GetFullPath(args.Length > 1 ? args[1] : System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
                 "..", "..", "..", "..", "003_comtorratiaemaillistener", "bin", "Debug", "PlugIns"));
+            // The plug-ins' own references (OutlookProvider for the Outlook plug-in) lie beside the service, one folder up.
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+            {
+                string path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(plugIns), new System.Reflection.AssemblyName(e.Name).Name + ".dll");
+                return System.IO.File.Exists(path) ? System.Reflection.Assembly.LoadFrom(path) : null;
+            };
+            ProcessEmail host = new ProcessEmail();
+            host.Initialize("Email Service", plugIns);
 
             PropertiesWindowBase window = host.PropertiesWindows[0];
             window.EmailData = com.torratia.emaillistener.Program.LoadManagerDataSet(dataFile);

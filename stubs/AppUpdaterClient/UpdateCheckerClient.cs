@@ -32,8 +32,10 @@ namespace com.torratia.appupdaterclient
             return new Version(newVersion) > current;
         }
 
+        /// <summary>Answers on the caller's synchronization context (a window's thread), as a web-service proxy does.</summary>
         public void NewVersionAvailableAsync(string id, string version)
         {
+            AsyncOperation operation = AsyncOperationManager.CreateOperation(null);
             ThreadPool.QueueUserWorkItem(delegate
             {
                 string updatePath = "", newVersion = "";
@@ -48,10 +50,13 @@ namespace com.torratia.appupdaterclient
                     error = ex;
                 }
 
-                if (NewVersionAvailableEvent != null)
+                operation.PostOperationCompleted(delegate
                 {
-                    NewVersionAvailableEvent(this, new NewVersionAvailableCompletedEventArgs(result, newVersion, updatePath, error));
-                }
+                    if (NewVersionAvailableEvent != null)
+                    {
+                        NewVersionAvailableEvent(this, new NewVersionAvailableCompletedEventArgs(result, newVersion, updatePath, error));
+                    }
+                }, null);
             });
         }
     }
