@@ -198,6 +198,8 @@ public class TestMail : EmailExtensionBase {
             string store = Path.Combine(_dir, "store"), sent = Path.Combine(store, "Sent"), queue = ZipHelper.GetTempPath("Email Service");
             Directory.CreateDirectory(Path.Combine(store, "Inbox"));
             File.WriteAllText(Path.Combine(store, "accounts.txt"), "me@example.com\n");
+            foreach (string left in Directory.GetFiles(queue))
+                File.Delete(left);
             Environment.SetEnvironmentVariable("OUTLOOK_STORE", store);
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(_dir, "events"));
             // A mail plug-in that sends nothing leaves the replies of both templates in the service's queue.
