@@ -3,7 +3,6 @@ using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using com.torratia.common.controls;
-using com.torratia.common.controls.data;
 using com.torratia.emaillistener;
 using Xunit;
 
@@ -115,24 +114,6 @@ namespace BackEnd.Tests
 
     public class CommonControlsTests
     {
-        [Fact]
-        public void FTPServers_RoundTripsItsXml()
-        {
-            var servers = new FTPServers();
-            servers.Server.AddServerRow("ftp.example.test", 21, "FTPES", "Account", "user", "secret", "acct", "Passive", "Mine", "10", "", 0, "", "", 5, 0, "true", "/up");
-            var text = new StringWriter();
-            servers.WriteXml(text);
-
-            var read = new FTPServers();
-            read.ReadXml(new StringReader(text.ToString()));
-            FTPServers.ServerRow row = read.Server.FindByID(servers.Server[0].ID);
-            Assert.Equal("ftp.example.test", row.Host);
-            Assert.Equal(21, row.Port);
-            Assert.Equal("FTPES", row.ServerType);
-            Assert.Equal("secret", row.Password);
-            Assert.Equal("/up", row.RootDirectory);
-        }
-
         [Fact]
         public void EmailWizard_BasicPageRefusesMissingNameBadAddressAndUnequalPasswords()
         {

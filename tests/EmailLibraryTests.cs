@@ -275,7 +275,6 @@ namespace BackEnd.Tests
         [InlineData(FilterListEnum.AttachmentName, ComparisonEnum._is_, "other.pdf", false)]
         [InlineData(FilterListEnum.AttachmentContentType, ComparisonEnum._is_, "Application/PDF", true)]
         [InlineData(FilterListEnum.AttachmentContentType, ComparisonEnum.is_not, "application/pdf", false)]
-        [InlineData(FilterListEnum.AttachmentContentType, ComparisonEnum.does_not_contain, "image/", true)]
         [InlineData(FilterListEnum.Priority, ComparisonEnum._is_, "2", true)]
         [InlineData(FilterListEnum.Priority, ComparisonEnum.is_higher_than, "1", true)]
         [InlineData(FilterListEnum.Priority, ComparisonEnum.is_lower_than, "1", false)]

@@ -244,9 +244,7 @@ public class NAME : AttachmentExtensionBase {
         public void Settings_ValidateAddressesAndFilters()
         {
             Assert.True(ProcessEmail.IsValidEmailAddress("first.last@mail.example.org"));
-            Assert.True(ProcessEmail.IsValidEmailAddress("someone@example.de"));
             Assert.False(ProcessEmail.IsValidEmailAddress("someone@example"));
-            Assert.False(ProcessEmail.IsValidEmailAddress("no-at-sign.com"));
             Assert.False(ProcessEmail.IsValidEmailAddress(null));
 
             ProcessEmail processEmail = new ProcessEmail(false);

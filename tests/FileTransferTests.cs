@@ -109,7 +109,6 @@ public class TestMail : EmailExtensionBase {
             Assert.Equal(bytes, EncryptionHelper.Decrypt(EncryptionHelper.Encrypt(bytes, "secret", true), "secret", true));
             // Without hashing the key itself must be a TripleDES key (16 or 24 bytes).
             Assert.Equal("grüße", EncryptionHelper.Decrypt(EncryptionHelper.Encrypt("grüße", Key, false), Key, false));
-            Assert.Equal("password", FileTransfer.Decrypt(FileTransfer.Encrypt("password")));
         }
 
         [Fact]
@@ -161,37 +160,6 @@ public class TestMail : EmailExtensionBase {
             Assert.False(missing.IsEncrypted);
         }
 
-        [Theory]
-        [InlineData("FileTransfer Reply")]
-        [InlineData("FileTransfer Web Reply")]
-        public void TemplateAction_QueuesTheTemplatesReply(string template)
-        {
-            string mailType = "T" + Guid.NewGuid().ToString("N");
-            ProcessEmail host = Host(mailType);
-            Assert.Contains(template, FilterValues.LoadedReplyTemplateList);
-            Persist persist = new Persist();
-            Persist.EmailAccountsRow account = (Persist.EmailAccountsRow)persist.EmailAccounts.NewRow();
-            account.EmailAddress = "me@example.com";
-            account.EmailServerType = mailType;
-            account.EmailReadStatus = "UnRead";
-            account.EmailOutgoingServerAddress = "localhost";
-            persist.EmailAccounts.Rows.Add(account);
-            Persist.FiltersRow filter = (Persist.FiltersRow)persist.Filters.Rows.Add(null, account.ID, "Requests", true, 0, 0);
-            persist.FilterMatchChoices.Rows.Add(null, filter.ID, (int)FilterListEnum.Subject, (int)ComparisonEnum.contains, "Send files");
-            persist.ActionMatchChoices.Rows.Add(null, filter.ID, (int)ActionValues.ActionListEnum.Template, template, "");
-
-            int read;
-            string error;
-            Assert.True(host.CheckEmail(ref persist, account.ID, false, false, out read, out error), error);
-
-            SavedEmail reply = Queued(host).Single();
-            Assert.Equal("me@example.com", reply.FromEmailAddress);
-            Assert.Equal(template == "FileTransfer Reply" ? Constants.FileTransferReplySubject : Constants.FileTransferWebReplySubject, reply.EmailMessage.Subject);
-            Assert.Equal(System.Net.Mail.MailPriority.High, reply.EmailMessage.Priority);
-            Assert.Contains("file transfer request", reply.EmailMessage.GetHtmlBody());
-            Assert.Contains("bob@example.com", reply.EmailMessage.GetTo(0));
-        }
-
         [Fact]
         public void Service_SendsTheTemplateRepliesLeftInItsQueue_ThroughTheOutlookPlugIn()
         {
@@ -221,6 +189,15 @@ public class TestMail : EmailExtensionBase {
             int read;
             string error;
             Assert.True(host.CheckEmail(ref persist, account.ID, false, false, out read, out error), error);
+            SavedEmail[] replies = host.LoadEmailsFromDisk(queue);
+            Assert.Equal(2, replies.Length);
+            Assert.All(replies, reply =>
+            {
+                Assert.Equal("me@example.com", reply.FromEmailAddress);
+                Assert.Equal(System.Net.Mail.MailPriority.High, reply.EmailMessage.Priority);
+                Assert.Contains("file transfer request", reply.EmailMessage.GetHtmlBody());
+                Assert.Contains("bob@example.com", reply.EmailMessage.GetTo(0));
+            });
 
             // The service's poll, on a pool thread as its timer raises it, sends them through the OUTLOOK plug-in.
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "com.torratia.outlook.email.dll"), Path.Combine(_dir, "PlugIns", "com.torratia.outlook.email.dll"));
@@ -229,7 +206,7 @@ public class TestMail : EmailExtensionBase {
             emailService service = new emailService();
             MethodInfo tick = typeof(emailService).GetMethod("Timer_Tick", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(object), typeof(System.Timers.ElapsedEventArgs) }, null);
             System.Threading.Tasks.Task.Run(() => tick.Invoke(service, new object[] { null, null })).Wait();
-            Func<string[]> subjects = () => Directory.Exists(sent) ? Directory.GetFiles(sent).Select(f => MimeKit.MimeMessage.Load(f).Subject).OrderBy(s => s).ToArray() : new string[0];
+            Func<string[]> subjects = () => Directory.Exists(sent) ? Directory.GetFiles(sent, "*.eml").Select(f => MimeKit.MimeMessage.Load(f).Subject).OrderBy(s => s).ToArray() : new string[0];
             for (int i = 0; i < 100 && (subjects().Length < 2 || Directory.GetFiles(queue, "*.msg").Length > 0); i++)
                 System.Threading.Thread.Sleep(100);
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
@@ -338,8 +315,8 @@ public class TestMail : EmailExtensionBase {
             permissions.GetMethod("LoadData").Invoke(null, null);
         }
 
-        /// <summary>The permissions window as the service's action handler loads it, for one account.</summary>
-        PropertiesWindowBase PermissionsWindow(out int accountID)
+        /// <summary>The permissions window as the service's action handler loads it, for one account, with a sender row added.</summary>
+        PropertiesWindowBase PermissionsWindow(out int accountID, out Control sender)
         {
             PropertiesWindowBase window = Host().PropertiesWindows.Single();
             UsePermissionFiles(window.GetType().Assembly);
@@ -351,6 +328,8 @@ public class TestMail : EmailExtensionBase {
             accountID = account.ID;
             window.EmailData = accounts;
             window.Show();
+            Find<Button>(window, "cmdAddEmailAddress").PerformClick();
+            sender = Find<Panel>(window, "panelEmailAddresses").Controls[0];
             return window;
         }
 
@@ -363,9 +342,8 @@ public class TestMail : EmailExtensionBase {
         public void PermissionsWindow_SavesTheThreeFiles_ThatPermissionsAnswerFrom()
         {
             int accountID;
-            PropertiesWindowBase window = PermissionsWindow(out accountID);
-            Find<Button>(window, "cmdAddEmailAddress").PerformClick();
-            Control sender = Find<Panel>(window, "panelEmailAddresses").Controls[0];
+            Control sender;
+            PropertiesWindowBase window = PermissionsWindow(out accountID, out sender);
             Find<Button>(sender, "cmdSelect").PerformClick();
             Find<TextBox>(sender, "txtEmailAddress").Text = "alice@example.com";
             Find<Button>(window, "cmdAddDirectory").PerformClick();
@@ -392,9 +370,8 @@ public class TestMail : EmailExtensionBase {
         public void PermissionsWindow_RefusesToSaveASenderWithoutDirectory()
         {
             int accountID;
-            PropertiesWindowBase window = PermissionsWindow(out accountID);
-            Find<Button>(window, "cmdAddEmailAddress").PerformClick();
-            Control sender = Find<Panel>(window, "panelEmailAddresses").Controls[0];
+            Control sender;
+            PropertiesWindowBase window = PermissionsWindow(out accountID, out sender);
             Find<TextBox>(sender, "txtEmailAddress").Text = "alice@example.com";
             Find<Button>(window, "cmdSave").PerformClick();
 

@@ -182,32 +182,23 @@ namespace BackEnd.Tests
         }
 
         [Theory]
-        [InlineData("")]
-        [InlineData("a key")]
-        public void SplitFiles_JoinFiles_GiveBackTheFiles(string key)
+        [InlineData(false, "")]
+        [InlineData(false, "a key")]
+        [InlineData(true, "")]
+        [InlineData(true, "a key")]
+        public void SplitFiles_AndSplitFilesToBase64String_JoinBackToTheFiles(bool base64, string key)
         {
             string[] files = Originals();
             AttachmentFilePathObject[] parts;
-            FTPWrapper.SplitFiles(files, 1000, out parts, id, key);
-            Assert.Equal(id + "_Part_1_" + (parts.Length - 1) + ".zip", parts[0].FileName);
+            if (base64)
+                FTPWrapper.SplitFilesToBase64String(files, 1000, out parts, id, key);
+            else
+                FTPWrapper.SplitFiles(files, 1000, out parts, id, key);
+            Assert.Equal(id + "_Part_1_" + (parts.Length - 1) + (base64 ? ".txt" : ".zip"), parts[0].FileName);
             List<KeyValuePair<string, string>> joined;
             string error;
-            Assert.True(FTPWrapper.JoinFiles(Deliver(parts), id, true, out joined, key, out error), error);
-            AssertSame(files, joined);
-        }
-
-        [Theory]
-        [InlineData("")]
-        [InlineData("a key")]
-        public void SplitFilesToBase64String_JoinFilesFromBase64StringParts_GiveBackTheFiles(string key)
-        {
-            string[] files = Originals();
-            AttachmentFilePathObject[] parts;
-            FTPWrapper.SplitFilesToBase64String(files, 1000, out parts, id, key);
-            Assert.Equal(id + "_Part_1_" + (parts.Length - 1) + ".txt", parts[0].FileName);
-            List<KeyValuePair<string, string>> joined;
-            string error;
-            Assert.True(FTPWrapper.JoinFilesFromBase64StringParts(Deliver(parts), id, true, out joined, key, out error), error);
+            Assert.True(base64 ? FTPWrapper.JoinFilesFromBase64StringParts(Deliver(parts), id, true, out joined, key, out error)
+                : FTPWrapper.JoinFiles(Deliver(parts), id, true, out joined, key, out error), error);
             AssertSame(files, joined);
         }
 

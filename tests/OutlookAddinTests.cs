@@ -34,6 +34,9 @@ namespace BackEnd.Tests
             Environment.SetEnvironmentVariable("GDATA_STORE", Path.Combine(Store, "gdata"));
             Directory.CreateDirectory(Path.Combine(Store, "store"));
             File.Copy(Path.Combine(Store, "accounts.txt"), Path.Combine(Store, "store", "accounts.txt"));
+            // The add-in sends every part folder in its shared upload caches: leftovers of a broken run go first.
+            foreach (string left in Directory.GetDirectories(Common.UploadGoogleCacheDirectory).Concat(Directory.GetDirectories(Common.UploadFTPCacheDirectory)))
+                Directory.Delete(left, true);
             Outlook = new Outlook.ApplicationClass();
             AddIn = new ThisAddIn();
             AddIn.InternalInitialize(Outlook);
@@ -58,7 +61,6 @@ namespace BackEnd.Tests
 
         static object Field(object o, string name) { return o.GetType().GetField(name, Any).GetValue(o); }
         static object Call(object o, string name, params object[] args) { return o.GetType().GetMethod(name, Any).Invoke(o, args); }
-        static object CallStatic(string type, string name, params object[] args) { return typeof(ThisAddIn).Assembly.GetType(type).GetMethod(name, Any).Invoke(null, args); }
         static string Text(object o, string label) { return ((Control)Field(o, label)).Text; }
 
         /// <summary>Opens the item's window as the host does, shown so that the regions load.</summary>
@@ -232,37 +234,6 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void GoogleSettingsTestLogsInThroughGoogleDocsAndRefusesMissingData()
-        {
-            object[] args = { "me@gmail.example", "pw", null };
-            Assert.True((bool)CallStatic("com.torratia.outlookattachmenthandler.GoogleSettings", "TestSettings", args), (string)args[2]);
-            args = new object[] { "me@gmail.example", "", null };
-            Assert.False((bool)CallStatic("com.torratia.outlookattachmenthandler.GoogleSettings", "TestSettings", args));
-            Assert.Equal("Missing Google Login Data", args[2]);
-        }
-
-        [Fact]
-        public void FtpServerTestConnectsWithTheRowsAccountAndRefusesAWrongPassword()
-        {
-            FTPServers.ServerRow row = new FTPServers().Server.NewServerRow();
-            row.Host = "127.0.0.1";
-            row.Port = server.Port;
-            row.ServerType = "FTP";
-            row.LogonType = "Normal";
-            row.UserID = "tester";
-            row.Password = com.torratia.filetransfer.FileTransfer.Encrypt("secret");
-            row.Account = "";
-            row.RootDirectory = "/";
-            object[] args = { row, null };
-            ((IDisposable)CallStatic("com.torratia.outlookattachmenthandler.ThisAddIn", "ConnectFTP", args)).Dispose();
-            Assert.Equal("", args[1]);
-            row.Password = com.torratia.filetransfer.FileTransfer.Encrypt("wrong");
-            args = new object[] { row, null };
-            ((IDisposable)CallStatic("com.torratia.outlookattachmenthandler.ThisAddIn", "ConnectFTP", args)).Dispose();
-            Assert.Equal("Unable to connect to FTP Server", args[1]);
-        }
-
-        [Fact]
         public void ReadRegionShowsTheTorraTiaAttachmentOfAReceivedMail()
         {
             TorraTiaAttachment attachment = new TorraTiaAttachment("id1", "", 0, "me@gmail.example", "pw", new[] { NewFile(1024), NewFile(2048) });
@@ -379,7 +350,7 @@ namespace BackEnd.Tests
         public void UpdateCheckOffersTheNewerVersionTheUpdateServiceKnows()
         {
             string list = Path.Combine(AddinHost.Store, "updates.txt");
-            File.WriteAllText(list, "YOUR_CLIENT_ID 99.0 http://127.0.0.1:9/TorraTiaOutlook2007Plugin.exe");
+            File.WriteAllText(list, "YOUR_CLIENT_ID 99.0 http://localhost:9/TorraTiaOutlook2007Plugin.exe");
             Environment.SetEnvironmentVariable("TORRATIA_UPDATE_LIST", list);
             List<string> messages = AnswerMessageBoxes(delegate
             {

@@ -15,7 +15,7 @@ namespace BackEnd.Tests
     /// The OUTLOOK mail plug-in (010 over 012) as the service joins it: loaded from a plug-in
     /// folder, chosen by an account's server type, on an Outlook stand-in store in a temp folder.
     /// </summary>
-    public class OutlookEmailTests
+    public class OutlookEmailTests : IDisposable
     {
         static readonly Lazy<string> PlugIns = new Lazy<string>(() =>
         {
@@ -31,6 +31,7 @@ namespace BackEnd.Tests
         readonly ProcessEmail _processEmail = new ProcessEmail(false);
         Persist _data = new Persist();
         readonly int _accountID;
+        readonly string _previousStore = Environment.GetEnvironmentVariable("OUTLOOK_STORE");
 
         public OutlookEmailTests()
         {
@@ -48,6 +49,12 @@ namespace BackEnd.Tests
             account.EmailReadStatus = "UnRead";
             _data.EmailAccounts.Rows.Add(account);
             _accountID = account.ID;
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("OUTLOOK_STORE", _previousStore);
+            try { Directory.Delete(_dir, true); } catch (IOException) { }
         }
 
         void Filter(string subjectContains, ActionValues.ActionListEnum action, string target, string value)

@@ -592,7 +592,7 @@ namespace com.torratia.common.controls
             this.manual_OutgoingServerPort.TabIndex = 11;
             this.manual_OutgoingServerPort.Text = "25";
             this.manual_OutgoingServerPort.KeyDown += new KeyEventHandler(this.OnSettingsKeyDown);
-            this.manual_OutgoingServerPort.KeyPress += new KeyPressEventHandler(this.OnDigitsOnlyKeyPress);
+            this.manual_OutgoingServerPort.KeyPress += new KeyPressEventHandler(this.OnPortDigitsKeyPress);
             this.label19.AutoSize = true;
             this.label19.Font = new Font("Microsoft Sans Serif", 10f);
             this.label19.Location = new Point(6, 58);
@@ -717,7 +717,7 @@ namespace com.torratia.common.controls
             this.manual_txtIncomingServerPort.TabIndex = 5;
             this.manual_txtIncomingServerPort.Text = "143";
             this.manual_txtIncomingServerPort.KeyDown += new KeyEventHandler(this.OnSettingsKeyDown);
-            this.manual_txtIncomingServerPort.KeyPress += new KeyPressEventHandler(this.OnDigitsOnlyKeyPress);
+            this.manual_txtIncomingServerPort.KeyPress += new KeyPressEventHandler(this.OnPortDigitsKeyPress);
             this.label18.AutoSize = true;
             this.label18.Font = new Font("Microsoft Sans Serif", 10f);
             this.label18.Location = new Point(6, 27);

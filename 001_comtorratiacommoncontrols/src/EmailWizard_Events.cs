@@ -245,6 +245,17 @@ namespace com.torratia.common.controls
 			// new successful test.
 			settingsLoaded = false;
         }
+        private void OnCancelClick(object sender, EventArgs args) {
+			// Unsubscribe before closing so the director drops this dialog's handler.
+			EmailDirector.UnSubscribe(processEmail);
+			this.DialogResult = DialogResult.No;
+			this.Close();
+        }
+        private void OnPortDigitsKeyPress(object sender, KeyPressEventArgs args) {
+			if (args.KeyChar > 31 && (args.KeyChar < '0' || args.KeyChar > '9')) {
+				args.Handled = true;
+			}
+		}
 
         #region Auto Test Email
         private void OnServerTypeChanged(object sender, EventArgs args) {
@@ -370,6 +381,8 @@ namespace com.torratia.common.controls
 				this.Cursor = Cursors.Default;
 			}
         }
+        private void OnOutlookAccountChanged(object sender, EventArgs args) {
+		}
         #endregion
     }
 }

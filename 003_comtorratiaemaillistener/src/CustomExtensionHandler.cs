@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
-using com.torratia.logginghandler;
 
 namespace com.torratia.emaillistener
 {
@@ -29,40 +27,20 @@ namespace com.torratia.emaillistener
             fileMask = mask;
 
             CheckForExtensions();
-
-            if (Directory.Exists(PlugInFolderPath))
-            {
-                FileSystemWatcher watcher = new FileSystemWatcher(PlugInFolderPath, fileMask);
-                watcher.Changed += new FileSystemEventHandler(OnPlugInChanged);
-                watcher.Created += new FileSystemEventHandler(OnPlugInChanged);
-                watcher.Renamed += new RenamedEventHandler(OnPlugInRenamed);
-                watcher.EnableRaisingEvents = true;
-            }
+            WatchExtensions(fileMask, LoadExtension);
         }
 
         public void CheckForExtensions()
         {
-            DirectoryInfo plugInDirectoryInfo = new DirectoryInfo(PlugInFolderPath);
-
-            if (plugInDirectoryInfo.Exists)
-            {
-                foreach (FileInfo file in plugInDirectoryInfo.GetFiles(fileMask))
-                {
-                    LoadExtension(file.FullName);
-                }
-            }
+            LoadExtensions(fileMask, LoadExtension);
         }
 
         private void LoadExtension(string fullName)
         {
             try
             {
-                Assembly assembly;
-                try
-                {
-                    assembly = Assembly.LoadFile(fullName);
-                }
-                catch (Exception)
+                Assembly assembly = LoadAssembly(fullName);
+                if (assembly == null)
                 {
                     return;
                 }
@@ -82,11 +60,7 @@ namespace com.torratia.emaillistener
 
                     foreach (PlugInAttribute p in attributes)
                     {
-                        p.Assembly = new FileInfo(assembly.Location).Name;
-                        p.Version = assembly.GetName().Version.ToString();
-                        p.PlugInRequirements = subscribed ? PluginRequirementsType.Succeeded : PluginRequirementsType.Failed;
-                        processEmailHandler.AddExtensionsLoaded(p);
-                        processEmailHandler.WriteToLog(String.Format("Extension Loaded:{0}", p.Name), Categories.EXTENSION_CATEGORY, System.Diagnostics.EventLogEntryType.Information);
+                        AddExtensionLoaded(processEmailHandler, assembly, p, subscribed);
                     }
                 }
             }
@@ -94,16 +68,6 @@ namespace com.torratia.emaillistener
             {
                 processEmailHandler.WriteToLog(ex.ToString(), System.Diagnostics.EventLogEntryType.Error);
             }
-        }
-
-        private void OnPlugInRenamed(object sender, RenamedEventArgs e)
-        {
-            LoadExtension(e.FullPath);
-        }
-
-        private void OnPlugInChanged(object sender, FileSystemEventArgs e)
-        {
-            LoadExtension(e.FullPath);
         }
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
-using com.torratia.logginghandler;
 
 namespace com.torratia.emaillistener
 {
@@ -25,48 +23,22 @@ namespace com.torratia.emaillistener
 
             processEmailHandler = processEmail;
 
-            LoadExtensions();
-
-            if (Directory.Exists(PlugInFolderPath))
-            {
-                FileSystemWatcher watcher = new FileSystemWatcher(PlugInFolderPath, "*reply.dll");
-                watcher.Changed += new FileSystemEventHandler(OnPlugInChanged);
-                watcher.Created += new FileSystemEventHandler(OnPlugInChanged);
-                watcher.Renamed += new RenamedEventHandler(OnPlugInRenamed);
-                watcher.EnableRaisingEvents = true;
-            }
-        }
-
-        private void LoadExtensions()
-        {
-            DirectoryInfo plugInDirectoryInfo = new DirectoryInfo(PlugInFolderPath);
-
-            if (plugInDirectoryInfo.Exists)
-            {
-                foreach (FileInfo file in plugInDirectoryInfo.GetFiles("*reply.dll"))
-                {
-                    LoadExtension(file.FullName);
-                }
-            }
+            LoadExtensions("*reply.dll", LoadExtension);
+            WatchExtensions("*reply.dll", LoadExtension);
         }
 
         /// <summary>
         /// Every reply template in the assembly is loaded; a failed Subscribe is recorded as
         /// Failed and retried on the next file event.
         /// </summary>
-        private bool LoadExtension(string fullName)
+        private void LoadExtension(string fullName)
         {
-            bool loaded = false;
             try
             {
-                Assembly assembly;
-                try
+                Assembly assembly = LoadAssembly(fullName);
+                if (assembly == null)
                 {
-                    assembly = Assembly.LoadFile(fullName);
-                }
-                catch (Exception)
-                {
-                    return false;
+                    return;
                 }
 
                 foreach (Type t in assembly.GetTypes())
@@ -82,16 +54,11 @@ namespace com.torratia.emaillistener
                     {
                         loadedExtensionTypes.Add(t);
                         Names.Add(extension.Name);
-                        loaded = true;
                     }
 
                     foreach (PlugInAttribute p in t.GetCustomAttributes(typeof(PlugInAttribute), false))
                     {
-                        p.Assembly = new FileInfo(assembly.Location).Name;
-                        p.Version = assembly.GetName().Version.ToString();
-                        p.PlugInRequirements = subscribed ? PluginRequirementsType.Succeeded : PluginRequirementsType.Failed;
-                        processEmailHandler.AddExtensionsLoaded(p);
-                        processEmailHandler.WriteToLog(String.Format(subscribed ? "Extension Loaded:{0}" : "Extension Not Loaded:{0}", p.Name), Categories.EXTENSION_CATEGORY, subscribed ? System.Diagnostics.EventLogEntryType.Information : System.Diagnostics.EventLogEntryType.Error);
+                        AddExtensionLoaded(processEmailHandler, assembly, p, subscribed);
                     }
                 }
             }
@@ -106,17 +73,6 @@ namespace com.torratia.emaillistener
             {
                 processEmailHandler.WriteToLog(ex.ToString(), System.Diagnostics.EventLogEntryType.Error);
             }
-            return loaded;
-        }
-
-        private void OnPlugInRenamed(object sender, RenamedEventArgs e)
-        {
-            LoadExtension(e.FullPath);
-        }
-
-        private void OnPlugInChanged(object sender, FileSystemEventArgs e)
-        {
-            LoadExtension(e.FullPath);
         }
     }
 }

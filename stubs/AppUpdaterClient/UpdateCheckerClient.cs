@@ -1,6 +1,6 @@
 // Stand-in for com.torratia.appupdaterclient, the maker's update checker, whose update web
-// service can't be had. UpdateService answers from a local list of current versions (the file
-// named by TORRATIA_UPDATE_LIST); UpdateCheckerClient compares them with the caller's version.
+// service can't be had. It answers from a local list of current versions (the file named by
+// TORRATIA_UPDATE_LIST) and compares them with the caller's version.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -19,7 +19,7 @@ namespace com.torratia.appupdaterclient
         /// </summary>
         public bool NewVersionAvailable(string id, string version, out string updatePath, out string newVersion)
         {
-            if (!new UpdateService().CurrentVersion(id, out newVersion, out updatePath))
+            if (!CurrentVersion(id, out newVersion, out updatePath))
             {
                 return false;
             }
@@ -30,6 +30,33 @@ namespace com.torratia.appupdaterclient
                 current = new Version(0, 0);
             }
             return new Version(newVersion) > current;
+        }
+
+        /// <summary>
+        /// The update service's answer: the current version and download path of a product or
+        /// plug-in ID. The list has one "ID version [updatePath]" line per ID; "#" starts a comment.
+        /// </summary>
+        static bool CurrentVersion(string id, out string version, out string updatePath)
+        {
+            version = "";
+            updatePath = "";
+            string listPath = Environment.GetEnvironmentVariable("TORRATIA_UPDATE_LIST");
+            if (string.IsNullOrEmpty(listPath) || !File.Exists(listPath))
+            {
+                return false;
+            }
+
+            foreach (string line in File.ReadAllLines(listPath))
+            {
+                string[] fields = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                if (fields.Length >= 2 && !fields[0].StartsWith("#") && string.Compare(fields[0], id, true) == 0)
+                {
+                    version = fields[1];
+                    updatePath = fields.Length > 2 ? fields[2] : "";
+                    return true;
+                }
+            }
+            return false;
         }
 
         /// <summary>Answers on the caller's synchronization context (a window's thread), as a web-service proxy does.</summary>
@@ -78,36 +105,6 @@ namespace com.torratia.appupdaterclient.com.torratia.updateservice
             Result = result;
             this.newVersion = newVersion;
             this.updatePath = updatePath;
-        }
-    }
-
-    /// <summary>
-    /// The update service's answer: the current version and download path of a product or
-    /// plug-in ID. The list has one "ID version [updatePath]" line per ID; "#" starts a comment.
-    /// </summary>
-    public class UpdateService
-    {
-        public bool CurrentVersion(string id, out string version, out string updatePath)
-        {
-            version = "";
-            updatePath = "";
-            string listPath = Environment.GetEnvironmentVariable("TORRATIA_UPDATE_LIST");
-            if (string.IsNullOrEmpty(listPath) || !File.Exists(listPath))
-            {
-                return false;
-            }
-
-            foreach (string line in File.ReadAllLines(listPath))
-            {
-                string[] fields = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                if (fields.Length >= 2 && !fields[0].StartsWith("#") && string.Compare(fields[0], id, true) == 0)
-                {
-                    version = fields[1];
-                    updatePath = fields.Length > 2 ? fields[2] : "";
-                    return true;
-                }
-            }
-            return false;
         }
     }
 }

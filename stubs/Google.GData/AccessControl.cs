@@ -12,22 +12,12 @@ namespace Google.GData.AccessControl
 
     public class AclFeed : AtomFeed
     {
-        public AclFeed(Uri uri, IService service)
-        {
-            Uri = uri;
-            Service = service;
-        }
-        public Uri Uri { get; private set; }
-        public IService Service { get; private set; }
+        public AclFeed(Uri uri, IService service) { }
     }
 
     public class AclRole
     {
-        public AclRole(string value)
-        {
-            Value = value;
-        }
-        public string Value { get; private set; }
+        public AclRole(string value) { }
     }
 
     public class AclScope

@@ -39,14 +39,12 @@ namespace Google.GData.Client
     {
         public RequestSettings(string applicationName, GDataCredentials credentials)
         {
-            Application = applicationName;
             Credentials = credentials;
         }
         public RequestSettings(string applicationName, string username, string password)
             : this(applicationName, new GDataCredentials(username, password))
         {
         }
-        public string Application { get; private set; }
         public GDataCredentials Credentials { get; private set; }
     }
 
@@ -56,24 +54,18 @@ namespace Google.GData.Client
 
     public class GDataRequestFactory : IGDataRequestFactory
     {
-        public GDataRequestFactory(string userAgent)
+        public GDataRequestFactory()
         {
-            UserAgent = userAgent;
             KeepAlive = true;
             CustomHeaders = new List<string>();
         }
-        public string UserAgent { get; private set; }
         public bool KeepAlive { get; set; }
         public List<string> CustomHeaders { get; private set; }
     }
 
     public class GDataGAuthRequestFactory : GDataRequestFactory
     {
-        public GDataGAuthRequestFactory(string service, string applicationName) : base(applicationName)
-        {
-            Service = service;
-        }
-        public string Service { get; private set; }
+        public GDataGAuthRequestFactory(string service, string applicationName) { }
         public int ProtocolMajor { get; set; }
     }
 
@@ -84,7 +76,6 @@ namespace Google.GData.Client
 
     public interface IService
     {
-        GDataCredentials Credentials { get; }
     }
 
     /// <summary>

@@ -205,14 +205,11 @@ namespace Microsoft.Office.Interop.Outlook
     {
         readonly ApplicationClass application;
 
-        internal Inspector(ApplicationClass application, object item)
+        internal Inspector(ApplicationClass application)
         {
             this.application = application;
-            CurrentItem = item;
             application.activeInspector = this;
         }
-
-        public object CurrentItem { get; private set; }
 
         /// <summary>Makes this the active inspector (its window came to the front).</summary>
         public void Activate()

@@ -171,7 +171,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         public Inspector GetInspector
         {
-            get { return new Inspector(session.Application, this); }
+            get { return new Inspector(session.Application); }
         }
 
         /// <summary>Sends from SendUsingAccount, else the profile's first account.</summary>

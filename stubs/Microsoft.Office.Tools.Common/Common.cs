@@ -1,15 +1,11 @@
 // Stand-in for the VSTO runtime's Microsoft.Office.Tools.Common assembly (part of a host that
 // can't be had here): the task-pane types the Outlook add-in (011) declares fields of, and the
 // ribbon collection its Globals derives from.
-using System.Windows.Forms;
-
 namespace Microsoft.Office.Tools
 {
     /// <summary>A control docked beside an Office window.</summary>
     public class CustomTaskPane
     {
-        public UserControl Control { get; set; }
-        public bool Visible { get; set; }
     }
 
     /// <summary>The add-in's task panes.</summary>

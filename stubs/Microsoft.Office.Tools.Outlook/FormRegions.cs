@@ -121,8 +121,6 @@ namespace Microsoft.Office.Tools.Outlook
 
         protected internal IList<IFormRegion> Items { get; internal set; }
 
-        public int Count { get { return Items.Count; } }
-
         public IEnumerator<IFormRegion> GetEnumerator()
         {
             return Items.GetEnumerator();

@@ -20,9 +20,6 @@ namespace Microsoft.Office.Tools.Outlook
             FormRegionFactories = new List<IFormRegionFactory>();
         }
 
-        public event EventHandler Startup;
-        public event EventHandler Shutdown;
-
         /// <summary>The factories the add-in registers at startup.</summary>
         protected IList<IFormRegionFactory> FormRegionFactories { get; private set; }
 
@@ -35,13 +32,11 @@ namespace Microsoft.Office.Tools.Outlook
             FinishInitialization();
         }
 
-        /// <summary>Stops the add-in: closes its regions and raises Shutdown.</summary>
+        /// <summary>Stops the add-in: closes its regions.</summary>
         public void InternalShutdown()
         {
             foreach (object window in new List<object>(_windowRegions.Keys))
                 CloseFormRegions(window);
-            if (Shutdown != null)
-                Shutdown(this, EventArgs.Empty);
         }
 
         protected virtual void Initialize() { }
@@ -58,11 +53,7 @@ namespace Microsoft.Office.Tools.Outlook
             return (T)(object)_application;
         }
 
-        protected void OnStartup()
-        {
-            if (Startup != null)
-                Startup(this, EventArgs.Empty);
-        }
+        protected void OnStartup() { }
 
         /// <summary>Every open region of the add-in (a live list).</summary>
         public IList<IFormRegion> GetFormRegions()
