@@ -3,6 +3,9 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
+# Each plug-in handler watches its folder, and the tests start many hosts: past the per-user limit of
+# inotify instances (128 by default) Mono falls back to a watcher that reports wrong paths.
+[ "$(cat /proc/sys/fs/inotify/max_user_instances)" -ge 1024 ] || sysctl -qw fs.inotify.max_user_instances=1024 || true
 dotnet build BackEnd.slnx -nologo -v q
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 set +e
