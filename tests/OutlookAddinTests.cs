@@ -331,9 +331,10 @@ namespace BackEnd.Tests
             row.Account = "";
             row.RootDirectory = "/";
             servers.Server.AddServerRow(row);
-            string serversFile = Path.Combine(AddinHost.Store, "FTPServers.xml");
+            // Where the FTP Edit dialog saves it, and where the compose region and the add-in read it.
+            string serversFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TorraTia.com", "FTPServers.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(serversFile));
             servers.WriteXml(serversFile);
-            typeof(ThisAddIn).GetField("ftpServersFilePath", Any).SetValue(AddinHost.AddIn, serversFile);
             AddinHost.Settings["LastFTPServerSelectedID"] = 7;
             string file = NewFile(0);
             File.WriteAllText(file, new string('f', 3000000));

@@ -105,11 +105,12 @@ namespace com.torratia.logginghandler
             {
                 string fileoutput = logEntry.ToString(OutputFormatType.Inline);
 
-                // Any failure to open or append, such as a missing folder or a locked file, is
+                // Any failure to open or append, such as a locked file, is
                 // swallowed so logging never throws to the caller; the entry is then lost from the
                 // file.
                 try
                 {
+                    Directory.CreateDirectory(Path.GetDirectoryName(TraceLogPath));
                     using (StreamWriter sw = new StreamWriter(TraceLogPath, true))
                     {
                         sw.Write(fileoutput);
@@ -123,6 +124,7 @@ namespace com.torratia.logginghandler
 
                 try
                 {
+                    Directory.CreateDirectory(Path.GetDirectoryName(ErrorLogPath));
                     using (StreamWriter sw = new StreamWriter(ErrorLogPath, true))
                     {
                         sw.Write(fileoutput);
