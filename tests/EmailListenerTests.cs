@@ -172,6 +172,26 @@ public class NAME : AttachmentExtensionBase {
         }
 
         [Fact]
+        public void ActionPlugIn_CopiedIntoTheFolderOfARunningHost_IsSubscribedOnce()
+        {
+            ProcessEmail processEmail = Initialized();
+            string name = UniqueType();
+            // The copy raises Created and Changed at once, on two threads.
+            Compile(_plugIns, "printaction.dll", @"using System.Collections.Generic; using com.torratia.emaillistener;
+[PlugIn(Name = ""NAME"")]
+public class NAME : ActionExtensionBase {
+  public override bool Subscribe(object host, ref string message) { return true; }
+  public override List<string> SupportedMIMETypes() { return new List<string>(); }
+}".Replace("NAME", name));
+            for (int i = 0; i < 300 && !processEmail.ExtensionNameFound(name); i++)
+            {
+                Thread.Sleep(100);
+            }
+            Thread.Sleep(2000);
+            Assert.Single(processEmail.ExtensionsLoaded, p => p.Name == name);
+        }
+
+        [Fact]
         public void OutgoingQueue_SavesLoadsSendsAndDeletesAMessage()
         {
             string type = CompileMailPlugIn(_plugIns, "queueemail.dll", UniqueType());

@@ -9,7 +9,10 @@ namespace com.torratia.emaillistener
         /// </summary>
         private void OnCharrename(object source, RenamedEventArgs e)
         {
-            ExtensionFromFile(e.FullPath);
+            lock (PlugInLoadLock)
+            {
+                ExtensionFromFile(e.FullPath);
+            }
         }
     }
 }

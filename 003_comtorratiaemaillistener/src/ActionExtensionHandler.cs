@@ -287,9 +287,13 @@ namespace com.torratia.emaillistener
         /// <param name="e">Events Args</param>
         private void OnChargen(object source, FileSystemEventArgs e)
         {
-            // Changed often fires more than once for one write. The mPluginActions check keeps a
-            // second load from duplicating a type that loaded successfully.
-            ExtensionFromFile(e.FullPath);
+            // Changed often fires more than once for one write, and Created with it on another
+            // thread; under the lock the mPluginActions check keeps a second load from
+            // duplicating a type that loaded successfully.
+            lock (PlugInLoadLock)
+            {
+                ExtensionFromFile(e.FullPath);
+            }
         }
 
     }

@@ -14,6 +14,12 @@ namespace com.torratia.emaillistener
         public static string PlugInFolderPath = Path.Combine(Path.GetDirectoryName(typeof(ExtensionHandlerBase).Assembly.Location), "PlugIns");
 
         /// <summary>
+        /// Held while a plug-in file is loaded: a copy raises Created and Changed on two threads at
+        /// once, and the check for a loaded type and its registration must be one step.
+        /// </summary>
+        protected static readonly object PlugInLoadLock = new object();
+
+        /// <summary>
         /// Loads each file in the plug-in folder that fits the mask; a missing folder loads nothing.
         /// </summary>
         protected static void LoadExtensions(string fileMask, Action<string> loadExtension)
@@ -24,7 +30,10 @@ namespace com.torratia.emaillistener
             {
                 foreach (FileInfo file in plugInDirectoryInfo.GetFiles(fileMask))
                 {
-                    loadExtension(file.FullName);
+                    lock (PlugInLoadLock)
+                    {
+                        loadExtension(file.FullName);
+                    }
                 }
             }
         }
@@ -65,9 +74,9 @@ namespace com.torratia.emaillistener
             if (Directory.Exists(PlugInFolderPath))
             {
                 FileSystemWatcher watcher = new FileSystemWatcher(PlugInFolderPath, fileMask);
-                watcher.Changed += delegate(object sender, FileSystemEventArgs e) { loadExtension(e.FullPath); };
-                watcher.Created += delegate(object sender, FileSystemEventArgs e) { loadExtension(e.FullPath); };
-                watcher.Renamed += delegate(object sender, RenamedEventArgs e) { loadExtension(e.FullPath); };
+                watcher.Changed += delegate(object sender, FileSystemEventArgs e) { lock (PlugInLoadLock) { loadExtension(e.FullPath); } };
+                watcher.Created += delegate(object sender, FileSystemEventArgs e) { lock (PlugInLoadLock) { loadExtension(e.FullPath); } };
+                watcher.Renamed += delegate(object sender, RenamedEventArgs e) { lock (PlugInLoadLock) { loadExtension(e.FullPath); } };
                 watcher.EnableRaisingEvents = true;
             }
         }

@@ -60,7 +60,11 @@ namespace com.torratia.emaillistener.extensions
 
                 foreach (FileInfo plugInAssembly in plugInAssemblies)
                 {
-                    LoadPlugIn(plugInAssembly.FullName);
+                    // Types is shared by every handler, and another's watcher may be loading.
+                    lock (PlugInLoadLock)
+                    {
+                        LoadPlugIn(plugInAssembly.FullName);
+                    }
                 }
             }
         }
@@ -144,12 +148,18 @@ namespace com.torratia.emaillistener.extensions
 
         private void PlugInFolderWatcherRenamed(object sender, RenamedEventArgs e)
         {
-            LoadPlugIn(e.FullPath);
+            lock (PlugInLoadLock)
+            {
+                LoadPlugIn(e.FullPath);
+            }
         }
 
         private void PlugInFolderWatcherChanged(object sender, FileSystemEventArgs e)
         {
-            LoadPlugIn(e.FullPath);
+            lock (PlugInLoadLock)
+            {
+                LoadPlugIn(e.FullPath);
+            }
         }
     }
 }

@@ -139,12 +139,18 @@ namespace com.torratia.emaillistener.extensions
 
         private void OnPlugInRenamed(object sender, System.IO.RenamedEventArgs e)
         {
-            LoadExtension(e.FullPath);
+            lock (PlugInLoadLock)
+            {
+                LoadExtension(e.FullPath);
+            }
         }
 
         private void OnPlugInChanged(object sender, System.IO.FileSystemEventArgs e)
         {
-            LoadExtension(e.FullPath);
+            lock (PlugInLoadLock)
+            {
+                LoadExtension(e.FullPath);
+            }
         }
     }
 }
