@@ -367,6 +367,51 @@ public class TestMail : EmailExtensionBase {
         }
 
         [Fact]
+        public void PermissionsWindow_AllDirectoriesOfEachAccountsSenders_LoadBackWithTheirTicks()
+        {
+            PropertiesWindowBase window = Host().PropertiesWindows.Single();
+            UsePermissionFiles(window.GetType().Assembly);
+            UsePermissionFiles(typeof(Permissions).Assembly);
+            Persist accounts = new Persist();
+            foreach (string name in new[] { "Office", "Home" })
+            {
+                Persist.EmailAccountsRow account = (Persist.EmailAccountsRow)accounts.EmailAccounts.NewRow();
+                account.EmailAccountName = name;
+                accounts.EmailAccounts.Rows.Add(account);
+            }
+            BindingFlags any = BindingFlags.NonPublic | BindingFlags.Instance;
+            for (int pass = 0; pass < 2; pass++)
+            {
+                window.EmailData = accounts;
+                window.Show();
+                for (int account = 0; account < 2; account++)
+                {
+                    ComboBox accountList = Find<ComboBox>(window, "cboAccounts");
+                    accountList.SelectedIndex = account;
+                    window.GetType().GetMethod("_cboAccounts_SelectionChangeCommitted", any).Invoke(window, new object[] { accountList, EventArgs.Empty });
+                    CheckedListBox files = Find<CheckedListBox>(window, "checkedListFiles"), directories = Find<CheckedListBox>(window, "checkedListDirectories");
+                    if (pass == 0)
+                    {
+                        // "All senders", then "All Directories", clicked as a user does; then one file and one directory permission.
+                        foreach (string box in new[] { "cbAllowAllEmails", "cbAllDirectories" })
+                            typeof(Control).GetMethod("OnClick", any).Invoke(Find<CheckBox>(window, box), new object[] { EventArgs.Empty });
+                        files.SetItemChecked(0, true);
+                        directories.SetItemChecked(0, true);
+                    }
+                    else
+                    {
+                        Assert.True(Find<CheckBox>(window, "cbAllDirectories").Checked);
+                        Assert.Equal(new[] { 0 }, files.CheckedIndices.Cast<int>());
+                        Assert.Equal(new[] { 0 }, directories.CheckedIndices.Cast<int>());
+                    }
+                }
+                Find<Button>(window, "cmdSave").PerformClick();
+                Assert.Equal(DialogResult.OK, window.DialogResult);
+                window = (PropertiesWindowBase)Activator.CreateInstance(window.GetType());
+            }
+        }
+
+        [Fact]
         public void PermissionsWindow_RefusesToSaveASenderWithoutDirectory()
         {
             int accountID;

@@ -739,9 +739,9 @@ namespace com.torratia.filetransfer.custom.windows
 
             if (_cbAllDirectories.Checked)
             {
-                // An "ALL" row is added only when the whole Directories table is empty, not just
-                // this address's directories.
-                if (_PropertyData.Directories.Rows.Count == 0)
+                // The current address gets its "ALL" row, unless it has one already.
+                PropertyData.EmailAddressRow emailAddress = _PropertyData.EmailAddress.FindByEmailAccountIDID(CurrentEmailAccountID, CurrentEmailAddressID);
+                if (emailAddress == null || !emailAddress.GetChildRows("EmailAddress_Directories").Any(row => string.Compare(((PropertyData.DirectoriesRow)row).Directory, "ALL", true) == 0))
                 {
                     CurrentDirectoryID = AddAllDirectoryRecord().ID;
                 }
