@@ -18,7 +18,8 @@ static class Program
     {
         // Outlook's main window, made before the add-in starts so that its answers (the update
         // check) come on the window's thread; it stays open while mail is sent in the background.
-        Form main = new Form { Text = "Outlook", ClientSize = new Size(390, 44), StartPosition = FormStartPosition.Manual, Location = new Point(710, 10) };
+        // It sits below the compose window, low enough that the scan window centred on it is on screen.
+        Form main = new Form { Text = "Outlook", ClientSize = new Size(390, 44), StartPosition = FormStartPosition.Manual, Location = new Point(710, 560) };
         Outlook.ApplicationClass outlook = new Outlook.ApplicationClass();
         ThisAddIn addIn = new ThisAddIn();
         addIn.InternalInitialize(outlook);
