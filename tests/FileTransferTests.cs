@@ -315,17 +315,28 @@ public class TestMail : EmailExtensionBase {
             permissions.GetMethod("LoadData").Invoke(null, null);
         }
 
-        /// <summary>The permissions window as the service's action handler loads it, for one account, with a sender row added.</summary>
-        PropertiesWindowBase PermissionsWindow(out int accountID, out Control sender)
+        /// <summary>The permissions window as the service's action handler loads it, its files in the test folder, and accounts of the given names.</summary>
+        PropertiesWindowBase PermissionsWindow(out Persist accounts, params string[] names)
         {
             PropertiesWindowBase window = Host().PropertiesWindows.Single();
             UsePermissionFiles(window.GetType().Assembly);
             UsePermissionFiles(typeof(Permissions).Assembly);
-            Persist accounts = new Persist();
-            Persist.EmailAccountsRow account = (Persist.EmailAccountsRow)accounts.EmailAccounts.NewRow();
-            account.EmailAccountName = "Office";
-            accounts.EmailAccounts.Rows.Add(account);
-            accountID = account.ID;
+            accounts = new Persist();
+            foreach (string name in names)
+            {
+                Persist.EmailAccountsRow account = (Persist.EmailAccountsRow)accounts.EmailAccounts.NewRow();
+                account.EmailAccountName = name;
+                accounts.EmailAccounts.Rows.Add(account);
+            }
+            return window;
+        }
+
+        /// <summary>The permissions window for one account, with a sender row added.</summary>
+        PropertiesWindowBase PermissionsWindow(out int accountID, out Control sender)
+        {
+            Persist accounts;
+            PropertiesWindowBase window = PermissionsWindow(out accounts, "Office");
+            accountID = ((Persist.EmailAccountsRow)accounts.EmailAccounts.Rows[0]).ID;
             window.EmailData = accounts;
             window.Show();
             Find<Button>(window, "cmdAddEmailAddress").PerformClick();
@@ -369,16 +380,8 @@ public class TestMail : EmailExtensionBase {
         [Fact]
         public void PermissionsWindow_AllDirectoriesOfEachAccountsSenders_LoadBackWithTheirTicks()
         {
-            PropertiesWindowBase window = Host().PropertiesWindows.Single();
-            UsePermissionFiles(window.GetType().Assembly);
-            UsePermissionFiles(typeof(Permissions).Assembly);
-            Persist accounts = new Persist();
-            foreach (string name in new[] { "Office", "Home" })
-            {
-                Persist.EmailAccountsRow account = (Persist.EmailAccountsRow)accounts.EmailAccounts.NewRow();
-                account.EmailAccountName = name;
-                accounts.EmailAccounts.Rows.Add(account);
-            }
+            Persist accounts;
+            PropertiesWindowBase window = PermissionsWindow(out accounts, "Office", "Home");
             BindingFlags any = BindingFlags.NonPublic | BindingFlags.Instance;
             for (int pass = 0; pass < 2; pass++)
             {
