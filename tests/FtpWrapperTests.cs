@@ -181,6 +181,20 @@ namespace BackEnd.Tests
             AssertSame(files, joined);
         }
 
+        [Fact]
+        public void JoinFiles_NotAskedToDeleteTheParts_KeepsThem()
+        {
+            string[] files = Originals();
+            AttachmentFilePathObject[] parts;
+            FTPWrapper.SplitFiles(files, 1000, out parts, id, "");
+            string folder = Deliver(parts);
+            List<KeyValuePair<string, string>> joined;
+            string error;
+            Assert.True(FTPWrapper.JoinFiles(folder, id, false, out joined, "", out error), error);
+            AssertSame(files, joined);
+            Assert.Equal(parts.Length, Directory.GetFiles(folder).Length);
+        }
+
         [Theory]
         [InlineData(false, "")]
         [InlineData(false, "a key")]

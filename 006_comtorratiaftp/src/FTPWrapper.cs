@@ -382,23 +382,27 @@ namespace com.torratia.ftp
                
 
                 long threadID = 0;
-                FileStream fs = File.Open(unzippedMultiPartFile, FileMode.Open);
-                fs.Position = 0;
-                foreach (XmlNode attach in attachments)
+                using (FileStream fs = File.Open(unzippedMultiPartFile, FileMode.Open))
                 {
-                    string name = attach.Attributes["name"].Value;
-                    int len = Convert.ToInt32(attach.Attributes["contentlength"].Value);
-                    byte[] buffer = new byte[len];
-                    fs.Read(buffer, 0, len);
-                    string tmpFile = ZipHelper.GetTempFileName(".dat");
-                    FileStream fstmp = new FileStream(tmpFile, FileMode.Create);
-                    fstmp.Write(buffer, 0, buffer.Length);
-                    fstmp.Flush();
-                    fstmp.Close();
-                    threadID += len;
-                    files.Add(new KeyValuePair<string, string>(tmpFile, name));
+                    fs.Position = 0;
+                    foreach (XmlNode attach in attachments)
+                    {
+                        string name = attach.Attributes["name"].Value;
+                        int len = Convert.ToInt32(attach.Attributes["contentlength"].Value);
+                        byte[] buffer = new byte[len];
+                        fs.Read(buffer, 0, len);
+                        string tmpFile = ZipHelper.GetTempFileName(".dat");
+                        using (FileStream fstmp = new FileStream(tmpFile, FileMode.Create))
+                        {
+                            fstmp.Write(buffer, 0, buffer.Length);
+                            fstmp.Flush();
+                            fstmp.Close();
+                        }
+                        threadID += len;
+                        files.Add(new KeyValuePair<string, string>(tmpFile, name));
+                    }
+                    fs.Close();
                 }
-                fs.Close();
                 try { File.Delete(unzippedMultiPartFile); }
                 catch { }
 
@@ -478,7 +482,7 @@ namespace com.torratia.ftp
 
                     try
                     {
-                        File.Delete(partFilePath);
+                        if (deletePartFiles) File.Delete(partFilePath);
                     }
                     catch { }
                 }
