@@ -103,6 +103,10 @@ namespace BackEnd.Tests
             Assert.True(google.FolderExist("C"));
             Assert.False(google.FolderExist("d"));
             Assert.Empty(google.FindFolder("d"));
+            // A "b" asked for under another parent is made there, not taken from "a".
+            Document x = google.CreateFolder("x", (Document)null);
+            Assert.Contains(x.Self, google.CreateFolder("b", x).ParentFolders);
+            Assert.Equal(2, google.FindFolder("b").Length);
         }
 
         [Fact]
@@ -163,6 +167,11 @@ namespace BackEnd.Tests
             AssertSameFiles(files, byPart);
             Assert.False(google.RetrieveFile(id, byPart, null, false, key, out error));
             Assert.Contains("already exists", error);
+            // An empty local name keeps each file's own name.
+            string byOwnName = Path.Combine(work, "byOwnName");
+            Directory.CreateDirectory(byOwnName);
+            Assert.True(google.RetrieveFile(id, byOwnName, "", false, key, out error), error);
+            AssertSameFiles(files, byOwnName);
         }
 
         [Fact]
@@ -180,6 +189,22 @@ namespace BackEnd.Tests
             Directory.CreateDirectory(back);
             Assert.True(google.RetrieveDirectory("Outbox", back, false, "", out errors), string.Join(";", errors));
             AssertSameFiles(files, back);
+        }
+
+        [Fact]
+        public void UploadFileParts_AndSetPermissions_ReportWhatFailed()
+        {
+            GoogleWrapper google = SignedIn();
+            string id = Guid.NewGuid().ToString("N");
+            // A folder with the only part's title in the target folder makes that part's move fail.
+            google.CreateFolder(id + "_Part_1_1", google.CreateFolder("g.dat", (Document)null));
+            List<KeyValuePair<string, string>> acl;
+            string[] errors;
+            Assert.False(google.UploadFileParts(new[] { NewFile(work, "g.dat", 50, 17) }, null, 4000, ref id, "", out acl, out errors));
+            Assert.Single(errors);
+
+            // The stand-in keeps no access lists, so the rule for the uploaded description fails.
+            Assert.Throws<ApplicationException>(() => google.SetPermissions(id + "_AttachmentInfo", new[] { "friend@example.com" }, "user", acl.Single().Value));
         }
 
         [Fact]

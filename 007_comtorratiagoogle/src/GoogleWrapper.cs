@@ -430,8 +430,8 @@ namespace com.torratia.google
                 }
             catch(Exception ex)
             {
-                // Errors are dropped, and the method returns an empty string either way.
-                ex.ToString();
+                // Errors are passed on, so SetPermissions stops at the first rule not added.
+                throw new ApplicationException("Unable to add access rule: " + ex.Message, ex);
             }
 
             return "";
@@ -557,7 +557,7 @@ namespace com.torratia.google
                 }
                 string[] files = Directory.GetFiles(directory);
                 string dirName = new DirectoryInfo(directory).Name;
-                // An existing folder of the same name is reused rather than duplicated.
+                // An existing folder of the same name in the parent is reused rather than duplicated.
                 CreateFolder(dirName, parent);
 
                 List<KeyValuePair<string, string>> aclList = null;
@@ -957,20 +957,24 @@ namespace com.torratia.google
                                 Console.Write(".");
                             }
                         }
-                        FileStream fileStream = new FileStream(str2, FileMode.Create);
-                        int count = 2048;
-                        byte[] buffer = new byte[count];
-                        int num2;
-                        // The last pass writes zero bytes, which ends the loop without changing
-                        // the file.
-                        do
+                        // Both streams are closed when the copy ends or a read throws.
+                        using (responseStream)
+                        using (FileStream fileStream = new FileStream(str2, FileMode.Create))
                         {
-                            num2 = responseStream.Read(buffer, 0, count);
-                            fileStream.Write(buffer, 0, num2);
+                            int count = 2048;
+                            byte[] buffer = new byte[count];
+                            int num2;
+                            // The last pass writes zero bytes, which ends the loop without changing
+                            // the file.
+                            do
+                            {
+                                num2 = responseStream.Read(buffer, 0, count);
+                                fileStream.Write(buffer, 0, num2);
+                            }
+                            while (num2 > 0);
+                            fileStream.Flush();
+                            fileStream.Close();
                         }
-                        while (num2 > 0);
-                        fileStream.Flush();
-                        fileStream.Close();
                         flag = true;
                     }
                 }
@@ -1044,18 +1048,21 @@ namespace com.torratia.google
                                 Console.Write(".");
                             }
                         }
-                        FileStream fileStream = new FileStream(str2, FileMode.Create);
-                        int count = 2048;
-                        byte[] buffer = new byte[count];
-                        int num2;
-                        do
+                        using (responseStream)
+                        using (FileStream fileStream = new FileStream(str2, FileMode.Create))
                         {
-                            num2 = responseStream.Read(buffer, 0, count);
-                            fileStream.Write(buffer, 0, num2);
+                            int count = 2048;
+                            byte[] buffer = new byte[count];
+                            int num2;
+                            do
+                            {
+                                num2 = responseStream.Read(buffer, 0, count);
+                                fileStream.Write(buffer, 0, num2);
+                            }
+                            while (num2 > 0);
+                            fileStream.Flush();
+                            fileStream.Close();
                         }
-                        while (num2 > 0);
-                        fileStream.Flush();
-                        fileStream.Close();
                     }
                 }
                 string[] missingParts = null;
@@ -1084,8 +1091,8 @@ namespace com.torratia.google
                 foreach (KeyValuePair<string, string> file in finalFiles)
                 {
                     string sFile = "";
-                    // Only null falls back to the document's own name here.
-                    if (localName != null)
+                    // A null or empty name falls back to the document's own name.
+                    if (localName != null && localName.Length > 0)
                     {
                         sFile = Path.Combine(localDirectory, localName);
                     }
@@ -1224,18 +1231,21 @@ namespace com.torratia.google
                     {
                         str1 += ".txt";
                     }
-                    FileStream fileStream = new FileStream(str1, FileMode.Create);
-                    int count = 2048;
-                    byte[] buffer = new byte[count];
-                    int num2;
-                    do
+                    using (responseStream)
+                    using (FileStream fileStream = new FileStream(str1, FileMode.Create))
                     {
-                        num2 = responseStream.Read(buffer, 0, count);
-                        fileStream.Write(buffer, 0, num2);
+                        int count = 2048;
+                        byte[] buffer = new byte[count];
+                        int num2;
+                        do
+                        {
+                            num2 = responseStream.Read(buffer, 0, count);
+                            fileStream.Write(buffer, 0, num2);
+                        }
+                        while (num2 > 0);
+                        fileStream.Flush();
+                        fileStream.Close();
                     }
-                    while (num2 > 0);
-                    fileStream.Flush();
-                    fileStream.Close();
 
                     ctr++;
                     if (this.CloudProgressEvent != null)
@@ -1608,9 +1618,8 @@ namespace com.torratia.google
                 }
                 errorMessages = responseErrors.ToArray();
 
-                // The result is true even when some parts failed. Callers must look at
-                // errorMessages to see those failures.
-                return true;
+                // The result is false when any part failed. errorMessages lists those failures.
+                return responseErrors.Count == 0;
             }
             catch (Exception ex)
             {
@@ -2032,9 +2041,6 @@ namespace com.torratia.google
                         }
                     }
                 }
-                // Whatever the loop picked, the first folder with that title is what gets
-                // returned. When a folder of that name exists anywhere, no new one is created.
-                loadFolder = FindFolder(folderName)[0];
             }
             if (loadFolder == null)
             {
