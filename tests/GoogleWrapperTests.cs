@@ -248,6 +248,7 @@ namespace BackEnd.Tests
             List<KeyValuePair<string, string>> joined;
             string error;
             Assert.True(google.JoinFilesFromBase64StringParts(partsFolder, id, false, out joined, "k", out error), error);
+            Assert.Equal(names.Length - 1, Directory.GetFiles(partsFolder, id + "_Part_*").Length);
             Assert.Equal(new[] { "c.dat", "d.dat" }, joined.Select(j => j.Value));
             Assert.Equal(File.ReadAllBytes(files[0]), File.ReadAllBytes(joined[0].Key));
             Assert.Equal(File.ReadAllBytes(files[1]), File.ReadAllBytes(joined[1].Key));

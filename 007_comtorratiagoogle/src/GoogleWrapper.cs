@@ -1393,14 +1393,14 @@ namespace com.torratia.google
                             return false;
                         }
                     }
-                    // Part files are removed only after every part has been appended. A failed
+                    // Part files are removed, when asked, only after every part has been appended. A failed
                     // concatenation above leaves them on disk, so the join can run again.
                     for (int i = 1; i <= count; i++)
                     {
                         string attFilePath = com.torratia.filetransfer.FileTransfer.GetAttachmentPartFilePath(xmlNode1, i, filePath);
                         try
                         {
-                            File.Delete(attFilePath);
+                            if (deletePartFiles) File.Delete(attFilePath);
                         }
                         catch
                         {
