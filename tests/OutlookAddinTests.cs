@@ -233,6 +233,150 @@ namespace BackEnd.Tests
             }
         }
 
+        // Sends and downloads that fail, attachments taken over, and the compose region's FTP Edit and file dialog.
+
+        /// <summary>Runs the action, closing each open form of the type named with Cancel; returns the forms closed.</summary>
+        static List<Form> CancelForms(string typeName, Action action)
+        {
+            List<Form> closed = new List<Form>();
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == typeName && !closed.Contains(f)).ToList())
+                {
+                    closed.Add(form);
+                    form.DialogResult = DialogResult.Cancel;
+                }
+            };
+            timer.Start();
+            try { action(); }
+            finally { timer.Stop(); }
+            return closed;
+        }
+
+        [Fact]
+        public void PartMailThatFailsToSendStopsTheInstructionMail()
+        {
+            AddinHost.Settings["MaximumAttachmentSize"] = 500000L;
+            string subject = "Failed part " + Guid.NewGuid().ToString("N");
+            Outlook.MailItem mail;
+            Form window;
+            Compose(subject, NewFile(1200000), "EMAIL", out mail, out window);
+            bool failed = false;
+            com.torratia.fileuploaddownload.common.UploadFileExceptionEventHandler onFailure = delegate { failed = true; };
+            AddinHost.AddIn.UploadFileExceptionEvent += onFailure;
+            // The part mails go out through a new Outlook session, which then finds no account to send from.
+            string accounts = Path.Combine(AddinHost.Store, "store", "accounts.txt");
+            File.WriteAllText(accounts, "");
+            try
+            {
+                AnswerMessageBoxes(mail.Send);
+                window.Close();
+                WaitFor(() => failed || Inbox(subject).Any(m => m.Subject.EndsWith(" - Instruction")));
+            }
+            finally
+            {
+                File.Copy(Path.Combine(AddinHost.Store, "accounts.txt"), accounts, true);
+                AddinHost.AddIn.UploadFileExceptionEvent -= onFailure;
+            }
+            Assert.True(failed);
+            Assert.DoesNotContain(Inbox(subject), m => m.Subject.EndsWith(" - Instruction"));
+        }
+
+        [Fact]
+        public void EmailPartsSendLeavesNoEncryptedCopyOfTheFile()
+        {
+            DateTime start = DateTime.Now.AddSeconds(-1);
+            // Encrypted in 8-byte blocks, the file's copy is 1,234,568 bytes long.
+            string file = NewFile(1234567);
+            Outlook.MailItem mail;
+            Form window;
+            Compose("Leftovers " + Guid.NewGuid().ToString("N"), file, "EMAIL", out mail, out window);
+            Outlook.MailItem received = SendAndReceive(mail, window, 1).Single();
+            Assert.Contains(received.Attachments.Cast<Outlook.Attachment>(), a => a.Size == 1234568);
+            Func<FileInfo[]> copies = () => new DirectoryInfo(com.torratia.emaillibrary.ZipHelper.GetTempPath()).GetFiles("*.enc").Where(f => f.Length == 1234568 && f.LastWriteTime >= start).ToArray();
+            WaitFor(() => copies().Length == 0);
+            Assert.Empty(copies());
+        }
+
+        [Fact]
+        public void BlockedAttachmentTakenOverOnYesGoesWithTheInstructionMail()
+        {
+            Outlook.MailItem mail;
+            Form window;
+            Compose("Blocked yes " + Guid.NewGuid().ToString("N"), null, "EMAIL", out mail, out window);
+            string file = Path.Combine(AddinHost.Store, Guid.NewGuid().ToString("N") + ".exe");
+            File.WriteAllBytes(file, new byte[1000]);
+            mail.Attachments.Add(file, Outlook.OlAttachmentType.olByValue, 0, Path.GetFileName(file));
+            Outlook.MailItem received = SendAndReceive(mail, window, 1, DialogResult.Yes).Single();
+            Assert.EndsWith(" - Instruction", received.Subject);
+            // The file goes encrypted (1,008 bytes), its name after that of its temp copy.
+            Assert.Contains(received.Attachments.Cast<Outlook.Attachment>(), a => a.FileName.EndsWith(Path.GetFileName(file)) && a.Size == 1008);
+        }
+
+        [Fact]
+        public void DownloadEndingAbortedOrWithAnOutlookErrorIsNotReportedComplete()
+        {
+            foreach (string handler in new[] { "GoogleDownloadWorker_RunWorkerCompleted", "DownloadWorker_RunWorkerCompleted" })
+                foreach (Exception error in new Exception[] { new SystemException("Aborted"), new System.Runtime.InteropServices.COMException("The operation failed.") })
+                    Assert.DoesNotContain("Download Complete", AnswerMessageBoxes(() => Call(AddinHost.AddIn, handler, null, new System.ComponentModel.RunWorkerCompletedEventArgs(null, error, false))).Select(m => m.Split('|')[0]));
+        }
+
+        [Fact]
+        public void FtpEditWithNoServerFileYetOpensTheNewServerDialog()
+        {
+            string serversFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TorraTia.com", "FTPServers.xml");
+            string aside = serversFile + ".aside";
+            if (File.Exists(serversFile))
+                File.Move(serversFile, aside);
+            AddinHost.Settings["FileOperationMode"] = "FTP";
+            Form window;
+            object region = Open((Outlook.MailItem)AddinHost.Outlook.CreateItem(Outlook.OlItemType.olMailItem), Outlook.OlFormRegionMode.olFormRegionCompose, out window).Single();
+            try
+            {
+                Form dialog = CancelForms("FTPSettings", () => Call(region, "cmdFTPEdit_Click", null, EventArgs.Empty)).Single();
+                Assert.Equal(-1, dialog.GetType().GetProperty("SelectedFTPServerID").GetValue(dialog));
+            }
+            finally
+            {
+                window.Close();
+                if (File.Exists(aside))
+                    File.Move(aside, serversFile);
+            }
+        }
+
+        [Fact]
+        public void FilesChosenTogetherWithNoMaximumSizeAskForItOnce()
+        {
+            // A size that is not in the region's list: none is selected.
+            AddinHost.Settings["MaximumAttachmentSize"] = 1L;
+            Form window;
+            object region = Open((Outlook.MailItem)AddinHost.Outlook.CreateItem(Outlook.OlItemType.olMailItem), Outlook.OlFormRegionMode.olFormRegionCompose, out window).Single();
+            string[] files = { NewFile(100), NewFile(200), NewFile(300) };
+            Timer choose = new Timer { Interval = 100 };
+            choose.Tick += delegate
+            {
+                foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.Text == "Select Attachment").ToList())
+                {
+                    choose.Stop();
+                    dialog.Controls.OfType<ComboBox>().First(c => c.DropDownStyle != ComboBoxStyle.DropDownList).Text = String.Join(" ", files.Select(f => "\"" + f + "\""));
+                    dialog.Controls.OfType<Button>().First(b => b.Text == "Open").PerformClick();
+                }
+            };
+            choose.Start();
+            try
+            {
+                List<string> messages = AnswerMessageBoxes(() => Call(region, "cmdBrowse_Click", null, EventArgs.Empty), DialogResult.OK);
+                Assert.Equal(3, ((string[])Call(region, "GetFilePaths")).Length);
+                Assert.Single(messages, m => m.Contains("Please select the 'Maximum Attachment Size'."));
+            }
+            finally
+            {
+                choose.Stop();
+                window.Close();
+            }
+        }
+
         [Fact]
         public void ReadRegionShowsTheTorraTiaAttachmentOfAReceivedMail()
         {
@@ -366,25 +510,15 @@ namespace BackEnd.Tests
         public void OversizeAttachmentsGoAsEmailPartsWhenTheUserAgrees()
         {
             AddinHost.Settings["MaximumAttachmentSize"] = 100000L;
-            string directory = Environment.CurrentDirectory;
             Outlook.MailItem mail;
             Form window;
             Compose("Oversize " + Guid.NewGuid().ToString("N"), null, "EMAIL", out mail, out window);
             string file = NewFile(300000);
             mail.Attachments.Add(file, Outlook.OlAttachmentType.olByValue, 0, Path.GetFileName(file));
-            // The add-in takes over the attachments that it finds as files by their names.
-            Environment.CurrentDirectory = AddinHost.Store;
-            try
-            {
-                Outlook.MailItem[] received = SendAndReceive(mail, window, 6, DialogResult.Yes);
-                Assert.EndsWith(" - Instruction", received[0].Subject);
-                Assert.Equal(6, received.Length);
-                Assert.DoesNotContain(received.SelectMany(m => m.Attachments.Cast<Outlook.Attachment>()), a => a.FileName == Path.GetFileName(file));
-            }
-            finally
-            {
-                Environment.CurrentDirectory = directory;
-            }
+            Outlook.MailItem[] received = SendAndReceive(mail, window, 6, DialogResult.Yes);
+            Assert.EndsWith(" - Instruction", received[0].Subject);
+            Assert.Equal(6, received.Length);
+            Assert.DoesNotContain(received.SelectMany(m => m.Attachments.Cast<Outlook.Attachment>()), a => a.FileName == Path.GetFileName(file));
         }
 
         [Fact]

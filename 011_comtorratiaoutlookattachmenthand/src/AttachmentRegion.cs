@@ -41,6 +41,7 @@ namespace com.torratia.outlookattachmenthandler
         private FTPServers _ftpServerData;
         private string _strFTPServerSettings;
         private bool _bFTPComboUpdating = false;
+        private bool _bAddingFiles = false;
         
         #region constructor
 
@@ -774,6 +775,11 @@ namespace com.torratia.outlookattachmenthandler
         {
             long lTotalSize = 0;
 
+            // Files chosen together are counted once after the last one is added, so each
+            // message box below shows once, not once per file.
+            if (_bAddingFiles)
+                return;
+
             // Only email mode needs a maximum size. The user is prompted, but the totals below are
             // still refreshed.
             if (_fileOperationMode == FileOperationEnum.EMAIL && cboMaxSize.SelectedIndex == -1)
@@ -883,7 +889,9 @@ namespace com.torratia.outlookattachmenthandler
             oFD.Filter = "All Files|*.*";
             if (oFD.ShowDialog() == DialogResult.OK) {
                 List<string> invalidFiles = new List<string>();
+                int iRowsBefore = gridFiles.Rows.Count;
 
+                _bAddingFiles = true;
                 foreach (string fileName in oFD.FileNames) {
                     if (!IsFileOpenForRead(fileName)) {
                         invalidFiles.Add(fileName);
@@ -892,6 +900,9 @@ namespace com.torratia.outlookattachmenthandler
                         AddFile(fileName);
                     }
                 }
+                _bAddingFiles = false;
+                if (gridFiles.Rows.Count != iRowsBefore)
+                    UpdateTotalSize();
                 if (invalidFiles.Count > 0) {
                     string strMessage = "These files could not be added due to security permissions:\r";
 
@@ -910,10 +921,11 @@ namespace com.torratia.outlookattachmenthandler
             // Opening the file and reading up to 255 bytes confirms read permission. File.Exists
             // alone does not.
             try {
-                FileStream fs = new FileStream(FileName, FileMode.Open, System.IO.FileAccess.Read);
-                byte[] data = new byte[255];
-                fs.Read(data, 0, data.Length);
-                fs.Close();
+                using (FileStream fs = new FileStream(FileName, FileMode.Open, System.IO.FileAccess.Read)) {
+                    byte[] data = new byte[255];
+                    fs.Read(data, 0, data.Length);
+                    fs.Close();
+                }
                 return true;
             }
             catch (System.Exception ex) {
@@ -1235,8 +1247,9 @@ namespace com.torratia.outlookattachmenthandler
             {
                 ComboBoxItem objItem = (ComboBoxItem)cboFTPServers.SelectedItem;
 
-                // The dialog opens on the current server ID, which is -1 for a new server.
-                f.SelectedFTPServerID = Int32.Parse(objItem.ItemValue.ToString());
+                // The dialog opens on the current server ID, which is -1 for a new server, as it is
+                // when nothing is selected (no server settings file yet).
+                f.SelectedFTPServerID = objItem == null ? -1 : Int32.Parse(objItem.ItemValue.ToString());
                 if (f.ShowDialog(this) == DialogResult.OK) {
                     // The list is rebuilt from the file the dialog saved, selecting the ID it
                     // returns.
@@ -1313,18 +1326,23 @@ namespace com.torratia.outlookattachmenthandler
         private void ShowAttachmentMissingPasswordWarningIfNeeded()
         {
 
-            // The warning is shown only once per settings store. The flag is saved before the box
-            // appears, so it is never repeated.
+            // The warning is shown until the user once answers Yes; the flag is then saved, so it
+            // is not repeated. No clears the key.
             if (!OutlookAttachmentHandler.Properties.Settings.Default.UserPasswordPrompt) {
-                OutlookAttachmentHandler.Properties.Settings.Default.UserPasswordPrompt = true;
-                OutlookAttachmentHandler.Properties.Settings.Default.Save();
                 string strMessage = "Files are already encrypted, you are adding extra encryption that will require the recipient(s) to have this encryption key\r";
 
                 // The message tells the sender that the extra key must also be given to every
                 // recipient.
                 strMessage += String.Format("You will need to send this key to all the recipients.\r", txtPassword.Text);
                 strMessage += "\rDid you want to continue?";
-                MessageBox.Show(strMessage, "Extra Encryption", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                if (MessageBox.Show(strMessage, "Extra Encryption", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes) {
+                    OutlookAttachmentHandler.Properties.Settings.Default.UserPasswordPrompt = true;
+                    OutlookAttachmentHandler.Properties.Settings.Default.Save();
+                }
+                else {
+                    txtGoogleEncryptionKey.Text = "";
+                    txtFTPEncryptionKey.Text = "";
+                }
             }
 
         }

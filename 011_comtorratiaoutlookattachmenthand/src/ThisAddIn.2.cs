@@ -91,12 +91,13 @@ namespace com.torratia.outlookattachmenthandler
                             {
                                 foreach(Outlook.Attachment attach in mail.Attachments)
                                 {
-                                    // Only attachments whose FileName exists as a file on disk are
-                                    // queued for transfer. The loop below still removes every
-                                    // attachment, whether it was queued or not.
-                                    if(System.IO.File.Exists(attach.FileName))
+                                    // FileName is a bare name, not a file on disk: each attachment
+                                    // is saved as a temp file, which is queued for transfer before
+                                    // the loop below removes every attachment from the mail.
+                                    string attachPath = SaveAttachmentFile(attach);
+                                    if(System.IO.File.Exists(attachPath))
                                     {
-                                        FileInfo f = new FileInfo(attach.FileName);
+                                        FileInfo f = new FileInfo(attachPath);
                                         attachmentsList.Add(new AttachmentFilePathObject(f.FullName, f.Name));
                                     }
                                 }
@@ -118,9 +119,10 @@ namespace com.torratia.outlookattachmenthandler
                             {
                                 foreach (Outlook.Attachment attach in mail.Attachments)
                                 {
-                                    if (System.IO.File.Exists(attach.FileName))
+                                    string attachPath = SaveAttachmentFile(attach);
+                                    if (System.IO.File.Exists(attachPath))
                                     {
-                                        FileInfo f = new FileInfo(attach.FileName);
+                                        FileInfo f = new FileInfo(attachPath);
                                         attachmentsList.Add(new AttachmentFilePathObject(f.FullName, f.Name));
                                     }
                                 }
@@ -229,8 +231,8 @@ namespace com.torratia.outlookattachmenthandler
 
 
 
-                        // Once files are chosen in the region, every existing attachment that
-                        // exists on disk is added as well. All attachments are then removed, so
+                        // Once files are chosen in the region, every existing attachment is
+                        // added as well, saved as a temp file. All attachments are then removed, so
                         // nothing large travels with the mail itself.
                         if (attachmentRegion.GetFilePaths().Length > 0)
                         {
@@ -254,9 +256,10 @@ namespace com.torratia.outlookattachmenthandler
 
                             foreach (Outlook.Attachment attach in mail.Attachments)
                             {
-                                if (System.IO.File.Exists(attach.FileName))
+                                string attachPath = SaveAttachmentFile(attach);
+                                if (System.IO.File.Exists(attachPath))
                                 {
-                                    FileInfo f = new FileInfo(attach.FileName);
+                                    FileInfo f = new FileInfo(attachPath);
                                     attachmentsList.Add(new AttachmentFilePathObject(f.FullName, f.Name));
                                 }
                             }
@@ -436,6 +439,17 @@ namespace com.torratia.outlookattachmenthandler
             }
         }
         
+        /// <summary>
+        /// Saves an attachment of the mail under its own name in a new temp folder, from where it
+        /// is transferred.
+        /// </summary>
+        private string SaveAttachmentFile(Outlook.Attachment attach)
+        {
+            string attachPath = Path.Combine(ZipHelper.GetTempPath(Guid.NewGuid().ToString("N")), attach.FileName);
+            attach.SaveAsFile(attachPath);
+            return attachPath;
+        }
+
         private AttachmentFilePathObject CreateAttachmentObject(XmlDocument xmlRequestObject)
         {
             AttachmentFilePathObject attachFilePath = new AttachmentFilePathObject();

@@ -398,7 +398,7 @@ namespace com.torratia.outlookattachmenthandler
                 bool chunkingError = false;
                 string error = "";
 
-                AttachmentEventArgs attachmentEventArgs;
+                AttachmentEventArgs attachmentEventArgs = null;
                 if (otherAttachments != null)
                 {
                     // ENCRYPT THE ATTACHMENTS FIRST
@@ -502,6 +502,10 @@ namespace com.torratia.outlookattachmenthandler
                         catch (Exception ex)
                         {
                             Logger.Write(ex.ToString(), System.Diagnostics.TraceEventType.Error);
+                            // A part that did not go out leaves the set incomplete: no further part
+                            // and no instruction mail is sent, and the worker reports the failure.
+                            _requestBuilder.Clear();
+                            throw;
                         }
                     }
                 }
@@ -585,6 +589,20 @@ namespace com.torratia.outlookattachmenthandler
                 catch (Exception ex)
                 {
                     throw new Exception("Error attaching Instruction Attachments to First Email", ex);
+                }
+
+                // The encrypted temp copies of the attachments are no longer needed once the
+                // parts and the instruction mail are sent.
+                if (attachmentEventArgs != null)
+                {
+                    foreach (AttachmentItem attachmentItem in attachmentEventArgs.AttachmentItems)
+                    {
+                        try
+                        {
+                            File.Delete(attachmentItem.AttachmentFileLocation);
+                        }
+                        catch { }
+                    }
                 }
 
                 _requestBuilder.Clear();

@@ -44,6 +44,7 @@ namespace com.torratia.outlookattachmenthandler {
                         this.MessageBoxError("Error Downloading Files");
                         return;
                     }
+                    return;
                 }
                 else {
                     if (e.Cancelled) {
@@ -125,6 +126,7 @@ namespace com.torratia.outlookattachmenthandler {
                         this.MessageBoxError("Error Downloading Files");
                         return;
                     }
+                    return;
                 }
                 else {
                     if (e.Cancelled) {
@@ -346,7 +348,12 @@ namespace com.torratia.outlookattachmenthandler {
                                     if ((bLookForward == false)) {
                                         break;
                                     }
-                                    System.Threading.Thread.Sleep(1000);
+                                    // The wait runs on the UI thread: messages are pumped meanwhile, so Outlook
+                                    // stays responsive and the processing screen's Cancel can set the flag.
+                                    for (int iWait = 0; iWait < 20 && !_cancelProcessing; iWait++) {
+                                        System.Windows.Forms.Application.DoEvents();
+                                        System.Threading.Thread.Sleep(50);
+                                    }
                                     if ((_cancelProcessing == true)) {
                                         break;
                                     }
