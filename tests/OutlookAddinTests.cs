@@ -387,6 +387,123 @@ namespace BackEnd.Tests
             }
         }
 
+        // The multipart scan window and the read region, each kept to its own run and mail.
+
+        /// <summary>Files a mail in the Inbox as the scan reads it: its header data in the body's TorraTia tag.</summary>
+        static Outlook.MailItem Deliver(string subject, string headerData)
+        {
+            Outlook.MailItem mail = (Outlook.MailItem)AddinHost.Outlook.CreateItem(Outlook.OlItemType.olMailItem);
+            mail.To = "me@example.test";
+            mail.Subject = subject;
+            mail.HTMLBody = "<html><head><meta name=TorraTia content=\"" + headerData + "\"></head><body><p>part</p></body></html>";
+            return (Outlook.MailItem)mail.Move(AddinHost.Outlook.GetNamespace("MAPI").GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox));
+        }
+
+        /// <summary>Scans the Inbox in the window as the Multipart mail button does, running the action once the scan started; returns whether the run was reported cancelled.</summary>
+        static bool Scan(IncomingMultiParts dialog, Action started = null)
+        {
+            bool? cancelled = null;
+            IncomingMultiParts.CheckForMultiPartsCompleteEvent onDone = delegate(object source, int found, bool runCancelled) { cancelled = runCancelled; };
+            dialog.CheckForMultiPartsComplete += onDone;
+            dialog.InitiateCheckingForMultiParts(AddinHost.Outlook.GetNamespace("MAPI").GetDefaultFolder(Outlook.OlDefaultFolders.olFolderInbox).Items, ProcessInitiatedTypeEnum.User);
+            if (started != null)
+                started();
+            WaitFor(() => cancelled.HasValue);
+            dialog.CheckForMultiPartsComplete -= onDone;
+            return cancelled.Value;
+        }
+
+        /// <summary>Runs the checks in a new scan window, then closes it and takes the mails out of the Inbox.</summary>
+        static void InScanWindow(List<Outlook.MailItem> mails, Action<IncomingMultiParts> checks)
+        {
+            IncomingMultiParts dialog = new IncomingMultiParts(AddinHost.AddIn);
+            dialog.Show();
+            try
+            {
+                checks(dialog);
+            }
+            finally
+            {
+                dialog.Close();
+                mails.ForEach(m => m.Delete());
+            }
+        }
+
+        /// <summary>The status the scan window shows for the group of the subject, null if it shows none.</summary>
+        static string Status(IncomingMultiParts dialog, string subject)
+        {
+            return dialog.MultiPartsGrid().Rows.Cast<DataGridViewRow>().Where(r => (string)r.Cells[1].Value == subject).Select(r => (string)r.Cells[3].Value).SingleOrDefault();
+        }
+
+        [Fact]
+        public void ScanShowsItsGroupsAndLogsTheErrorOfAMalformedPartMailAndCallsAGroupWithOnlyItsInstructionNotReady()
+        {
+            string id = Guid.NewGuid().ToString("N"), subject = "Scan " + id, early = "Early " + id;
+            List<Outlook.MailItem> mails = new List<Outlook.MailItem>
+            {
+                Deliver(subject + " - Instruction", "Scan:MultiPart:" + id + "_AttachmentInfo"),
+                Deliver(subject + " - Part 1", "Scan:MultiPart:" + id + "_Part_1_1"),
+                Deliver("Broken " + id + " - Part 1", "Broken:MultiPart:b" + id + "_Part_x_1"),
+                Deliver(early + " - Instruction", "Early:MultiPart:e" + id + "_AttachmentInfo")
+            };
+            string errorLog = com.torratia.logginghandler.Logger.ErrorLogPath;
+            Func<string> errors = () => File.Exists(errorLog) ? File.ReadAllText(errorLog) : "";
+            string logged = errors();
+            InScanWindow(mails, delegate(IncomingMultiParts dialog)
+            {
+                Assert.False(Scan(dialog));
+                Assert.Equal("Ready", Status(dialog, subject));
+                Assert.False(((Control)Field(dialog, "panelLoading")).Visible);
+                Assert.True(((Control)Field(dialog, "cmdProcess")).Enabled);
+                Assert.Contains("FormatException", errors().Substring(logged.Length));
+                Assert.Equal("Not Ready", Status(dialog, early));
+            });
+        }
+
+        [Fact]
+        public void ScanStoppedByCancelProcessingIsReportedCancelledAndShowsNoGroups()
+        {
+            string id = Guid.NewGuid().ToString("N"), subject = "Cancel " + id;
+            List<Outlook.MailItem> mails = new List<Outlook.MailItem> { Deliver(subject + " - Instruction", "Cancel:MultiPart:" + id + "_AttachmentInfo") };
+            for (int part = 1; part <= 20; part++)
+                mails.Add(Deliver(subject + " - Part " + part, "Cancel:MultiPart:" + id + "_Part_" + part + "_20"));
+            InScanWindow(mails, delegate(IncomingMultiParts dialog)
+            {
+                Assert.True(Scan(dialog, dialog.CancelProcessing));
+                Assert.Null(Status(dialog, subject));
+                Assert.False(Scan(dialog));
+                Assert.Equal("Ready", Status(dialog, subject));
+            });
+        }
+
+        [Fact]
+        public void ReadRegionKeepsItsOwnMailsAttachmentWhenAnotherMailIsOpened()
+        {
+            string[] files = { NewFile(1024), NewFile(2048) };
+            Form[] windows = new Form[2];
+            object[] regions = new object[2];
+            for (int i = 0; i < 2; i++)
+            {
+                TorraTiaAttachment attachment = new TorraTiaAttachment("id" + i, "", 0, "me@gmail.example", "pw", new[] { files[i] });
+                attachment.FileOperationType = FileOperationEnum.GoogleDocs;
+                string error;
+                Outlook.MailItem mail = (Outlook.MailItem)AddinHost.Outlook.CreateItem(Outlook.OlItemType.olMailItem);
+                mail.Attachments.Add(attachment.ToXMLFilePath(out error), Outlook.OlAttachmentType.olByValue, 0, "torratia.attach");
+                regions[i] = Open(mail, Outlook.OlFormRegionMode.olFormRegionRead, out windows[i]).Single();
+            }
+            try
+            {
+                string info = AnswerMessageBoxes(() => Call(regions[0], "cmdInfo_Click", null, EventArgs.Empty)).Single();
+                Assert.Contains(Path.GetFileName(files[0]), info);
+                Assert.DoesNotContain(Path.GetFileName(files[1]), info);
+            }
+            finally
+            {
+                windows[0].Close();
+                windows[1].Close();
+            }
+        }
+
         [Fact]
         public void BlockedAttachmentTypeIsAskedAboutAndLeftOnTheMailWhenDeclined()
         {

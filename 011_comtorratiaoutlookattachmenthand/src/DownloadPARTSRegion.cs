@@ -284,7 +284,7 @@ namespace com.torratia.outlookattachmenthandler
 
         #endregion
 
-        private static TorraTiaAttachment sbea = null;
+        private TorraTiaAttachment sbea = null;
 
         private com.torratia.common.controls.data.FTPServers.ServerRow SelectedServer = null;
 
@@ -296,6 +296,9 @@ namespace com.torratia.outlookattachmenthandler
             public event System.EventHandler<Microsoft.Office.Tools.Outlook.FormRegionInitializingEventArgs> FormRegionInitializing;
 
             private Microsoft.Office.Tools.Outlook.FormRegionManifest manifest;
+
+            // The attachment read for the item being initialized, handed to the region made for it.
+            private TorraTiaAttachment sbea = null;
 
             [System.Diagnostics.DebuggerNonUserCode()]
             public DownloadPartsRegionFactory()
@@ -319,6 +322,7 @@ namespace com.torratia.outlookattachmenthandler
             {
                 DownloadPartsRegion form = new DownloadPartsRegion(formRegion);
                 form.Factory = this;
+                form.sbea = this.sbea;
                 return form;
             }
 
@@ -363,7 +367,7 @@ namespace com.torratia.outlookattachmenthandler
                 {
                     email = (MailItem)e.OutlookItem;
 
-                    DownloadPartsRegion.sbea = new TorraTiaAttachment();
+                    this.sbea = new TorraTiaAttachment();
 
                     foreach (Outlook.Attachment attachment in email.Attachments)
                     {
@@ -374,7 +378,7 @@ namespace com.torratia.outlookattachmenthandler
                             string tempPath = ZipHelper.GetTempFileName(".torratia");
                             attachment.SaveAsFile(tempPath);
                             string error = "";
-                            if (!DownloadPartsRegion.sbea.ReadTorraTiaAttachment(tempPath, out error))
+                            if (!this.sbea.ReadTorraTiaAttachment(tempPath, out error))
                             {
                                 Logger.Write(error, System.Diagnostics.TraceEventType.Error);
                                 foundPart = false;
@@ -392,7 +396,11 @@ namespace com.torratia.outlookattachmenthandler
                     }
 
                 }
-                catch { }
+                catch (System.Exception ex)
+                {
+                    Logger.Write(ex.ToString(), System.Diagnostics.TraceEventType.Error);
+                    foundPart = false;
+                }
 
 
                 if (!foundPart)
@@ -401,7 +409,7 @@ namespace com.torratia.outlookattachmenthandler
                     return;
                 }
 
-                if (DownloadPartsRegion.sbea.FileOperationType == FileOperationEnum.EmailParts)
+                if (this.sbea.FileOperationType == FileOperationEnum.EmailParts)
                 {
                     e.Cancel = true;
                 }

@@ -388,12 +388,21 @@ namespace com.torratia.outlookattachmenthandler
 
 
             //check to see if the worker was cancelled for some reason
-            if (e.Cancelled) //an error occured during process
+            if (e.Cancelled) //CancelProcessing stopped the run
             {
                 //the result of a cancelled run cannot be read, so the errors are not shown
             }
-            else //no errors occured - process successful
+            else //the run went through all items
             {
+                //a run that had errors returns their messages
+                if (e.Result != null)
+                {
+                    foreach (String errorMessage in (String[])e.Result)
+                    {
+                        com.torratia.logginghandler.Logger.Write(errorMessage, System.Diagnostics.TraceEventType.Error);
+                    }
+                }
+
                 //show the mulpart grid and populate
                 foreach (MultiPart multiPart in EmailParts)
                 {
@@ -534,12 +543,13 @@ namespace com.torratia.outlookattachmenthandler
             //check the items for multipart emails
             if (!CheckForMultiPartEmails(worker, items, out errorMessages))
             {
+                // The completed handler logs these and still shows the groups found.
                 e.Result = errorMessages;
-                // Setting Cancel makes the completed handler see e.Cancelled, which skips filling
-                // the grid. When DoWork sets Cancel, reading e.Result in RunWorkerCompleted
-                // throws, so the error messages stored here are never read there.
-                e.Cancel = true;
             }
+
+            // Only a run stopped by CancelProcessing is cancelled; the completed handler then
+            // skips filling the grid and cannot read e.Result.
+            e.Cancel = _cancelled;
 
         } //end *_DoWork
 
@@ -648,7 +658,7 @@ namespace com.torratia.outlookattachmenthandler
                                 {
                                     // The total starts at 0 and is only set when a numbered part
                                     // arrives, so a group holding just its instruction email has 0
-                                    // of 0 parts found and counts as Ready.
+                                    // of 0 parts found and counts as Not Ready.
                                     part = new MultiPart(subject, emailMessage.From, 0, GUID);
                                     EmailParts.Add(part);
                                 }
@@ -660,13 +670,14 @@ namespace com.torratia.outlookattachmenthandler
                                 }
                                 else if(MultiPartGUID.Length == 4) //actual part
                                 {
-                                    part.MailItems.Add(mailItem);
                                     // A non-numeric field makes Int32.Parse throw; the inner catch
-                                    // records it and sets success to false, which later cancels
-                                    // the whole run. partNumber itself is never used, so a
-                                    // duplicated part number still increments the found count.
+                                    // records it and sets success to false, and the scan goes on
+                                    // with the next item, leaving this one out of the group.
+                                    // partNumber itself is never used, so a duplicated part number
+                                    // still increments the found count.
                                     int partNumber = Int32.Parse(MultiPartGUID[2]);
                                     int totalParts = Int32.Parse(MultiPartGUID[3]);
+                                    part.MailItems.Add(mailItem);
 
                                     // Each numbered part overwrites the total, so the last part
                                     // scanned decides NumberOfParts if parts disagree.
@@ -889,9 +900,9 @@ namespace com.torratia.outlookattachmenthandler
                 get
                 {
                     // Ready needs the instruction email plus a found count equal to the total.
-                    // Example: total 3 with 3 parts found is Ready; 2 of 3, or 3 found without an
-                    // instruction email, is Not Ready.
-                    if (InstructionEmailFound == true && NumberOfPartsFound == NumberOfParts)
+                    // Example: total 3 with 3 parts found is Ready; 2 of 3, 0 of 0, or 3 found
+                    // without an instruction email, is Not Ready.
+                    if (InstructionEmailFound == true && NumberOfParts > 0 && NumberOfPartsFound == NumberOfParts)
                     {
                         return PartsStatusEnum.Ready;
                     }
