@@ -1,6 +1,11 @@
 using System;
+using System.ComponentModel;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using com.torratia.common.controls;
 using com.torratia.emaillistener;
@@ -25,7 +30,7 @@ namespace BackEnd.Tests
         }
 
         // A plug-in package: a zip holding <name>.installer.xml and the files it lists.
-        string Package(string name, string clients, string fileName, string version, string target, byte[] data)
+        string Package(string name, string clients, string fileName, string version, string target, byte[] data, string entryName = null)
         {
             string path = Path.Combine(root, name + ".zip");
             var zip = new Chilkat.Zip();
@@ -33,7 +38,7 @@ namespace BackEnd.Tests
             zip.AppendString(name + ".installer.xml", string.Format(
                 "<Installer><SupportedClient ClientName=\"{0}\"/><Files><File Name=\"{1}\" Version=\"{2}\" TargetDirectory=\"{3}\"/></Files></Installer>",
                 clients, fileName, version, target));
-            zip.AppendData(fileName, data);
+            zip.AppendData(entryName ?? fileName, data);
             Assert.True(zip.WriteZipAndClose());
             return path;
         }
@@ -72,9 +77,27 @@ namespace BackEnd.Tests
         public void Install_RefusesUnsupportedClient()
         {
             bool pending; string error;
-            PlugInHelper.InstallPlugin(Package("one", "Other", "oneaction.dll", "", "plugin", new byte[] { 1 }), client, out pending, out error);
+            Assert.False(PlugInHelper.InstallPlugin(Package("one", "Other", "oneaction.dll", "", "plugin", new byte[] { 1 }), client, out pending, out error));
             Assert.Equal("Client Not Supported", error);
             Assert.Equal(0, PlugInHelper.NumberOfPlugs);
+        }
+
+        [Fact]
+        public void Install_ReportsAFailureWhenAFileOrTheInstallerXmlIsMissingFromThePackage()
+        {
+            bool pending; string error;
+            // The installer lists a file the package does not hold, so it can be unpacked nowhere.
+            Assert.False(PlugInHelper.InstallPlugin(Package("one", client, "oneaction.dll", "", "plugin", new byte[] { 1 }, "other.dll"), client, out pending, out error));
+            Assert.Contains("Unable to write 'oneaction.dll'", error);
+            Assert.False(File.Exists(PlugIn("oneaction.dll")));
+
+            string noInstaller = Path.Combine(root, "none.zip");
+            var zip = new Chilkat.Zip();
+            zip.NewZip(noInstaller);
+            zip.AppendData("twoaction.dll", new byte[] { 2 });
+            Assert.True(zip.WriteZipAndClose());
+            Assert.False(PlugInHelper.InstallPlugin(noInstaller, client, out pending, out error));
+            Assert.Contains("Installer XML not found", error);
         }
 
         [Fact]
@@ -109,6 +132,144 @@ namespace BackEnd.Tests
             Assert.Equal("", error);
             Assert.Equal(new byte[] { 7 }, File.ReadAllBytes(Path.Combine(target, "oneaction.dll")));
             Assert.False(PlugInHelper.PerformRestartActions(client, out error));
+        }
+    }
+
+    /// <summary>
+    /// A mail plug-in (registered by the wizard tests) whose test mail is sent but never received.
+    /// </summary>
+    [PlugIn(Name = "WIZARDTEST", Type = "WIZARDTEST", ID = "WIZARDTEST-ID")]
+    public class WizardTestMail : EmailExtensionBase
+    {
+        public override void Subscribe(object host)
+        {
+            ProcessEmail processEmail = (ProcessEmail)host;
+            processEmail.SendTestEmail += (s, a) => { a.Passed = true; };
+            processEmail.ReceiveTestEmail += (s, a) => { a.Passed = false; a.EmailServerErrorMessage = "No test mail in the Inbox"; };
+        }
+    }
+
+    /// <summary>
+    /// The account wizard over the OUTLOOK plug-in on an Outlook stand-in store and over
+    /// WizardTestMail.
+    /// </summary>
+    public class EmailWizardTests : IDisposable
+    {
+        static readonly ServerType TestType = new ServerType("WIZARDTEST", "WIZARDTEST");
+        readonly string dir = Path.Combine(Path.GetTempPath(), "EmailWizardTests", Guid.NewGuid().ToString("N"));
+        readonly string previousStore = Environment.GetEnvironmentVariable("OUTLOOK_STORE");
+        readonly TcpListener networkHost = new TcpListener(IPAddress.Loopback, 0);
+        readonly EmailWizard wizard;
+        readonly SynchronizationContext previousContext;
+
+        public EmailWizardTests()
+        {
+            string store = Path.Combine(dir, "store");
+            Directory.CreateDirectory(Path.Combine(store, "Inbox"));
+            File.WriteAllText(Path.Combine(store, "accounts.txt"), "Me <me@example.com>\n");
+            Environment.SetEnvironmentVariable("OUTLOOK_STORE", store);
+            string plugIns = Path.Combine(dir, "PlugIns");
+            Directory.CreateDirectory(plugIns);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "com.torratia.outlook.email.dll"), Path.Combine(plugIns, "com.torratia.outlook.email.dll"));
+            new ProcessEmail(false).Initialize("EmailWizardTests" + Guid.NewGuid().ToString("N"), plugIns);
+            EmailServerTypes.SupportedServerTypes.Add(TestType);
+            EmailServerAssemblyTypes.EmailServerAssemblies[TestType] = typeof(WizardTestMail).Assembly;
+            networkHost.Start();
+            Environment.SetEnvironmentVariable("TORRATIA_NETWORK_TEST_HOST", "localhost:" + ((IPEndPoint)networkHost.LocalEndpoint).Port);
+
+            wizard = new EmailWizard();
+            wizard.Show();
+            Application.DoEvents();
+            // As in Application.Run, the workers report back on this (the wizard's) thread.
+            previousContext = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+        }
+
+        public void Dispose()
+        {
+            SynchronizationContext.SetSynchronizationContext(previousContext);
+            wizard.Dispose();
+            EmailServerTypes.SupportedServerTypes.Remove(TestType);
+            EmailServerAssemblyTypes.EmailServerAssemblies.Remove(TestType);
+            networkHost.Stop();
+            Environment.SetEnvironmentVariable("TORRATIA_NETWORK_TEST_HOST", null);
+            Environment.SetEnvironmentVariable("OUTLOOK_STORE", previousStore);
+            try { Directory.Delete(dir, true); } catch (IOException) { }
+        }
+
+        T Field<T>(string name)
+        {
+            return (T)typeof(EmailWizard).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(wizard);
+        }
+
+        void Call(string method, params object[] args)
+        {
+            typeof(EmailWizard).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, args);
+        }
+
+        // Pumps the wizard's messages until the worker has run and its completed handler is done.
+        void RunWorker(string worker, Action start)
+        {
+            bool done = false;
+            Field<BackgroundWorker>(worker).RunWorkerCompleted += (s, e) => done = true;
+            start();
+            DateTime end = DateTime.Now.AddSeconds(60);
+            while (!done && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            Assert.True(done, worker + " did not complete");
+        }
+
+        [Fact]
+        public void Workers_ListTheOutlookAccountsAndPassTheSendReceiveTest_ChangingControlsOnlyOnTheirThread()
+        {
+            // Where .NET checks cross-thread calls, a control changed on a worker's thread throws.
+            Thread ui = Thread.CurrentThread;
+            bool offThread = false;
+            Field<Button>("cmdOutlookTestSettings").EnabledChanged += (s, e) => offThread |= Thread.CurrentThread != ui;
+            Field<TextBox>("manual_OutgoingServer").TextChanged += (s, e) => offThread |= Thread.CurrentThread != ui;
+
+            // Next on the Basic page with Outlook ticked lists the profile's accounts.
+            Call("SetCurrentTab", WizardPageType.Basic);
+            Field<TextBox>("basic_txtName").Text = "Mine";
+            Field<CheckBox>("basic_chkUseOutlook").Checked = true;
+            RunWorker("backgroundWorker4", () => Call("ShowNextTab"));
+            Assert.Equal(new[] { "me@example.com" }, Field<ComboBox>("cboOutlookAccounts").Items.Cast<ComboBoxItem>().Select(i => i.ItemValue));
+            Assert.True(Field<Button>("cmdOutlookTestSettings").Enabled);
+            Assert.Equal("", Field<Label>("lblOutlookTestResult").Text);
+            // Back and Next again: the worker disables the test button while it lists them anew.
+            Call("SetCurrentTab", WizardPageType.Basic);
+            RunWorker("backgroundWorker4", () => Call("ShowNextTab"));
+            Assert.True(Field<Button>("cmdOutlookTestSettings").Enabled);
+
+            // The send/receive test of found settings fills the Manual page and keeps them.
+            Field<TextBox>("basic_txtEmailAddress").Text = "me@example.com";
+            EmailSettingsEventArgs settings = new EmailSettingsEventArgs();
+            settings.EmailAddress = "me@example.com";
+            settings.EmailServerType = new ServerType("OUTLOOK", "OUTLOOK");
+            settings.ServerOutgoingAddress = "smtp.example.com";
+            RunWorker("backgroundWorker3", () => Call("StartSendReceiveTest", settings));
+            Assert.Equal("Finish", Field<Button>("cmdNext").Text);
+            Assert.Equal("smtp.example.com", Field<TextBox>("manual_OutgoingServer").Text);
+            Assert.Same(settings, wizard.EmailSettings);
+            Assert.False(offThread);
+        }
+
+        [Fact]
+        public void ManualTest_ShowsTheRetrievalError()
+        {
+            Field<TextBox>("manual_txtName").Text = "Mine";
+            Field<TextBox>("manual_txtEmailAddress").Text = "me@example.com";
+            Field<TextBox>("manual_UserName").Text = "me";
+            Field<TextBox>("manual_Password").Text = "secret";
+            Field<TextBox>("manual_txtIncomingServer").Text = "localhost";
+            Field<TextBox>("manual_OutgoingServer").Text = "localhost";
+            ControlHelper.SelectComboBoxItem(Field<ComboBox>("manual_cboAccountType"), "WIZARDTEST");
+            Call("OnManualTestClick", null, EventArgs.Empty);
+            Assert.Equal("Failed", Field<Label>("lblTestResult").Text);
+            Assert.EndsWith("No test mail in the Inbox", Field<RichTextBox>("richManualMessage").Text);
         }
     }
 

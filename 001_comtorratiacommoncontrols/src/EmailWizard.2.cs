@@ -442,21 +442,24 @@ namespace com.torratia.common.controls
 
          try
          {
-            // These text boxes are read from the worker thread. This relies on reading Text
-            // without marshalling back to the UI thread.
-            result.Name = basic_txtName.Text;
-            if (basic_chkGoogleApp.Checked)
+            // This runs on the worker thread, so the boxes are read through Invoke on the UI
+            // thread.
+            this.Invoke(new MethodInvoker(delegate
             {
-               var address = new System.Net.Mail.MailAddress(basic_txtEmailAddress.Text);
-               result.EmailAddress = String.Format("{0}@{1}", address.User, "gmail.com");
-            }
-            else
-            {
-               result.EmailAddress = basic_txtEmailAddress.Text;
-            }
+               result.Name = basic_txtName.Text;
+               if (basic_chkGoogleApp.Checked)
+               {
+                  var address = new System.Net.Mail.MailAddress(basic_txtEmailAddress.Text);
+                  result.EmailAddress = String.Format("{0}@{1}", address.User, "gmail.com");
+               }
+               else
+               {
+                  result.EmailAddress = basic_txtEmailAddress.Text;
+               }
 
-            result.Password = basic_txtPasswordFirst.Text;
-            result.OutgoingPassword = manual_OutgoingPassword.Text;
+               result.Password = basic_txtPasswordFirst.Text;
+               result.OutgoingPassword = manual_OutgoingPassword.Text;
+            }));
             processEmail.SearchEmailSettingsAsync(result);
             e.Result = result;
          }

@@ -12,14 +12,14 @@ namespace com.torratia.common.controls
   public partial class EmailWizard : Form
   {
     /// <summary>
-    /// Runs on the BackgroundWorker thread, so label text goes through SetLabelControl to reach the
-    /// UI thread.
+    /// Runs on the BackgroundWorker thread, so label text goes through SetLabelControl, and the
+    /// button through Invoke, to reach the UI thread.
     /// </summary>
     private void RetrieveAccounts_DoWork(object sender, DoWorkEventArgs e)
     {
       try
       {
-        cmdOutlookTestSettings.Enabled = false;
+        this.Invoke(new MethodInvoker(delegate { cmdOutlookTestSettings.Enabled = false; }));
         SetLabelControl(lblOutlookTestResult, "Retrieving Accounts...");
         Type[] types = outlookAssembly.GetTypes();
 

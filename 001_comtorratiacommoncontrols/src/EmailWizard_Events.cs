@@ -15,9 +15,9 @@ namespace com.torratia.common.controls
 {
 	public partial class EmailWizard : Form {
         /// <summary>
-        /// Runs on a BackgroundWorker thread but writes straight into form controls; those writes
-        /// are made from this thread, not the UI thread. Errors never escape: any exception becomes
-        /// a failed TestEmailEventArgs in args.Result.
+        /// Runs on a BackgroundWorker thread, so the form controls are read and written through
+        /// Invoke on the UI thread. Errors never escape: any exception becomes a failed
+        /// TestEmailEventArgs in args.Result.
         /// </summary>
         private void OnTestEmailWorkerDoWork(object sender, DoWorkEventArgs args) {
 			TestEmailEventArgs skinSettings = new TestEmailEventArgs();
@@ -26,28 +26,31 @@ namespace com.torratia.common.controls
 				skinSettings.Emailsettings = emails;
 				// The typed address is both sender and recipient, so the message sent here is the
 				// one the receive step looks for.
-				skinSettings.Message = new TorraTiaMailMessage(basic_txtEmailAddress.Text, basic_txtEmailAddress.Text, "Test Email", "Test Email", "<html>Test Email</html>");
+				string address = (string)this.Invoke(new Func<string>(delegate { return basic_txtEmailAddress.Text; }));
+				skinSettings.Message = new TorraTiaMailMessage(address, address, "Test Email", "Test Email", "<html>Test Email</html>");
 				processEmail.SendTestEmailAsync(skinSettings);
 				if (skinSettings.Passed) {
-					ControlHelper.SelectComboBoxItem(manual_cboAccountType, emails.EmailServerType.ServerID);
-					manual_OutgoingServer.Text = emails.ServerOutgoingAddress;
-					manual_OutgoingServerPort.Text = emails.ServerOutgoingPort.ToString();
-					manual_txtIncomingServer.Text = emails.ServerIncomingAddress;
-					manual_txtIncomingServerPort.Text = emails.ServerIncomingPort.ToString();
-					manual_chkOutgoingRequiresAuthentification.Checked = emails.OutgoingRequiresAuthentification;
-					manual_OutgoingUseSSL.Checked = emails.OutgoingUseSSL;
-					manual_UseSSL.Checked = emails.UseSSL;
-					// Settings without outgoing authentication are stored with empty outgoing
-					// credentials, so stale user and password values never travel with them.
-					if (!emails.OutgoingRequiresAuthentification) {
-						emails.OutgoingUserID = "";
-						emails.OutgoingPassword = "";
-						manual_OutgoingUsername.Text = "";
-						manual_OutgoingPassword.Text = "";
-					} else {
-						manual_OutgoingUsername.Text = emails.OutgoingUserID;
-						manual_OutgoingPassword.Text = emails.OutgoingPassword;
-					}
+					this.Invoke(new MethodInvoker(delegate {
+						ControlHelper.SelectComboBoxItem(manual_cboAccountType, emails.EmailServerType.ServerID);
+						manual_OutgoingServer.Text = emails.ServerOutgoingAddress;
+						manual_OutgoingServerPort.Text = emails.ServerOutgoingPort.ToString();
+						manual_txtIncomingServer.Text = emails.ServerIncomingAddress;
+						manual_txtIncomingServerPort.Text = emails.ServerIncomingPort.ToString();
+						manual_chkOutgoingRequiresAuthentification.Checked = emails.OutgoingRequiresAuthentification;
+						manual_OutgoingUseSSL.Checked = emails.OutgoingUseSSL;
+						manual_UseSSL.Checked = emails.UseSSL;
+						// Settings without outgoing authentication are stored with empty outgoing
+						// credentials, so stale user and password values never travel with them.
+						if (!emails.OutgoingRequiresAuthentification) {
+							emails.OutgoingUserID = "";
+							emails.OutgoingPassword = "";
+							manual_OutgoingUsername.Text = "";
+							manual_OutgoingPassword.Text = "";
+						} else {
+							manual_OutgoingUsername.Text = emails.OutgoingUserID;
+							manual_OutgoingPassword.Text = emails.OutgoingPassword;
+						}
+					}));
 					// The receive check gets a fresh args object sharing the same settings, so the
 					// caller's Passed reflects retrieval only, not the earlier send.
 					TestEmailEventArgs oble = new TestEmailEventArgs();
@@ -212,7 +215,7 @@ namespace com.torratia.common.controls
 						} else {
 							lblTestResult.ForeColor = Color.Red;
 							lblTestResult.Text = "Failed";
-							richManualMessage.Text = Resources.DEGMFHOAFINNCBLEOPFNHCFCOAMGOBJPDACP() + Environment.NewLine + TestEmailEventArgsVar.EmailServerErrorMessage;
+							richManualMessage.Text = Resources.DEGMFHOAFINNCBLEOPFNHCFCOAMGOBJPDACP() + Environment.NewLine + TestEmailEventArgsVar3.EmailServerErrorMessage;
 							richManualMessage.Visible = true;
 						}
 					} else {
@@ -366,7 +369,7 @@ namespace com.torratia.common.controls
 					} else {
 						lblOutlookTestResult.ForeColor = Color.Red;
 						lblOutlookTestResult.Text = "Failed";
-						richOutlookMessage.Text = Resources.DEGMFHOAFINNCBLEOPFNHCFCOAMGOBJPDACP() + Environment.NewLine + TestEmailEventArgsVar.EmailServerErrorMessage;
+						richOutlookMessage.Text = Resources.DEGMFHOAFINNCBLEOPFNHCFCOAMGOBJPDACP() + Environment.NewLine + TestEmailEventArgsVar3.EmailServerErrorMessage;
 						richOutlookMessage.Visible = true;
 					}
 				} else {

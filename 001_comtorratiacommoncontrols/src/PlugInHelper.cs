@@ -416,6 +416,7 @@ namespace com.torratia.common.controls
                     bool hadToDefer = false;
                     InstallPlugInFile(sanitizePlugIn, fileName, folder,
                       clientID, out hadToDefer, out err);
+                    errorMessage += err;
                     if (hadToDefer)
                     {
                       pendingRestart = true;
@@ -431,6 +432,7 @@ namespace com.torratia.common.controls
                 bool hadToDefer = false;
                 InstallPlugInFile(sanitizePlugIn, fileName, folder,
                   clientID, out hadToDefer, out err);
+                errorMessage += err;
                 if (hadToDefer)
                 {
                   pendingRestart = true;
@@ -446,7 +448,9 @@ namespace com.torratia.common.controls
 
 
             // Now copy the .installer.xml along side the plug-in
-            CopyInstallerXml(sanitizePlugIn, clientID, out errorMessage);
+            string copyError;
+            CopyInstallerXml(sanitizePlugIn, clientID, out copyError);
+            errorMessage += copyError;
 
 
             // Remove the temp location
@@ -466,7 +470,7 @@ namespace com.torratia.common.controls
 
 
         }
-        return true;
+        return errorMessage.Length == 0;
       }
       return false;
     }

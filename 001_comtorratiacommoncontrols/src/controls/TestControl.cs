@@ -30,6 +30,11 @@ namespace com.torratia.common.controls.controls
                 components.Dispose();
             }
             base.Dispose(disposing);
+            // The bold font is made in TestControl_Load and belongs to this control alone.
+            if (disposing && (boldFont != null))
+            {
+                boldFont.Dispose();
+            }
         }
 
         #endregion
