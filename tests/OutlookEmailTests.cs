@@ -199,6 +199,65 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void SavedMail_FromAnAddressNoOutlookAccountHas_IsReported_AndKeepsItsQueueFiles()
+        {
+            string queue = ZipHelper.GetTempPath(_processEmail.ApplicationName);
+            List<string> errors = new List<string>();
+            com.torratia.logginghandler.Logger.LoggerWriteEventHandler logged = entry => { lock (errors) { errors.Add(entry.Message); } };
+            com.torratia.logginghandler.Logger.LoggerWriteEvent += logged;
+            try
+            {
+                TorraTiaMailMessage message = new TorraTiaMailMessage();
+                message.Subject = "Queued";
+                message.AddTo("me@example.com", "me@example.com");
+                message.AddDataAttachment("report.txt", new byte[] { 65, 66 });
+                EmailDirector.Subscribe(new ServerType("OUTLOOK", "OUTLOOK"), _processEmail, false);
+
+                string error;
+                _processEmail.SaveEmailToDisk("nobody@example.org", "", 0, false, "", "", message, out error);
+                Assert.Equal("", error);
+
+                WaitFor(() => { lock (errors) { return errors.Any(m => m.Contains("nobody@example.org")); } });
+                Assert.Empty(Directory.GetFiles(_sent, "*.eml"));
+                // The mail stays queued with its attachment file, for a later send.
+                SavedEmail saved = new SavedEmail(Directory.GetFiles(queue, "*.info").Single());
+                Assert.True(File.Exists(saved.MessagePath));
+                Assert.True(File.Exists(saved.EmailMessage.AttachmentFilePathList.Single().FilePath));
+            }
+            finally
+            {
+                com.torratia.logginghandler.Logger.LoggerWriteEvent -= logged;
+            }
+        }
+
+        [Fact]
+        public void Outlook_ThatCannotBeOpened_IsReported_AndOpenedOnALaterCheck()
+        {
+            string blocked = Path.Combine(_dir, "blocked");
+            File.WriteAllText(blocked, "");
+            string store = Environment.GetEnvironmentVariable("OUTLOOK_STORE");
+            // A profile whose store cannot be opened: the check reports why, and a mail queued then waits.
+            Environment.SetEnvironmentVariable("OUTLOOK_STORE", Path.Combine(blocked, "store"));
+            int read;
+            string error;
+            _processEmail.CheckEmail(ref _data, _accountID, false, false, out read, out error);
+            Assert.NotEqual("", error);
+            Assert.DoesNotContain("NullReferenceException", error);
+            TorraTiaMailMessage message = new TorraTiaMailMessage();
+            message.Subject = "Queued";
+            message.AddTo("me@example.com", "me@example.com");
+            _processEmail.SaveEmailToDisk("me@example.com", "", 0, false, "", "", message, out error);
+            Assert.Equal("", error);
+
+            Environment.SetEnvironmentVariable("OUTLOOK_STORE", store);
+            Drop("After");
+            Assert.Equal(1, Poll());
+            // The mail queued meanwhile goes out on the next send of the queue.
+            _processEmail.SendEmailsFromDiskAsync();
+            WaitFor(() => Directory.Exists(_sent) && Directory.GetFiles(_sent, "*.eml").Length == 1);
+        }
+
+        [Fact]
         public void TestMail_IsSentAndReceivedThroughTheOutlookPlugIn_AndTheProfileAccountsAreListed()
         {
             TestEmailEventArgs send = new TestEmailEventArgs();

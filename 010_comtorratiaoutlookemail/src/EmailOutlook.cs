@@ -78,7 +78,8 @@ namespace com.torratia.outlook.email
             try
             {
                 // Each saved email is sent on its own. One exception ends the loop and is logged,
-                // so later emails in the array are not sent in that call.
+                // so later emails in the array are not sent in that call; the batch is then ended,
+                // so a later call sends them.
                 foreach (SavedEmail savedEmail in savedEmails)
                 {
                     string strError = "";
@@ -95,6 +96,7 @@ namespace com.torratia.outlook.email
             catch (Exception ex)
             {
                 Logger.Write(ex.ToString(), Categories.EXCEPTION_CATEGORY, 0, 0, System.Diagnostics.TraceEventType.Error);
+                smtpClient_AllEmailsSent(this, new AsyncCompletedEventArgs(ex, false, null));
             }
         }
 
@@ -230,7 +232,7 @@ namespace com.torratia.outlook.email
                 #endregion End of assigning email address
 
                 #region Assign To Address
-                if (message.To.Length > 0)
+                if ((message.To != null) && (message.To.Length > 0))
                 {
                     string[] toAddress = message.To.Split(';');
                     foreach (string strEmailAddress in toAddress)
@@ -574,10 +576,10 @@ namespace com.torratia.outlook.email
                     objMsg.Attachments.Add(strTempAttachFile, OlAttachmentType.olByValue, 0, message.GetAttachmentFilename(i));
                 }
 
-                // File.Move consumes the source file. After this loop, each existing
-                // AttachmentFilePathList path is gone, and its temporary copy is deleted once
-                // attached. A failure on one item is logged and the loop goes on to the next item,
-                // so one bad file does not stop the others.
+                // Each existing AttachmentFilePathList file is copied under its real name and the
+                // copy is deleted once attached; the file itself stays for a later send or retry.
+                // A failure on one item is logged and the loop goes on to the next item, so one bad
+                // file does not stop the others.
                 foreach (AttachmentFilePathObject item in message.AttachmentFilePathList)
                 {
                     string strTempFile = "";
@@ -586,10 +588,10 @@ namespace com.torratia.outlook.email
                         if (File.Exists(item.FilePath))
                         {
                             strTempFile = GetAttachmentDownloadFilePath(item.FileName);
-                            // File.Move throws if the destination exists.
+                            // A file left at that path is overwritten.
                             // GetAttachmentDownloadFilePath has already tried to delete any file
                             // at that path.
-                            File.Move(item.FilePath, strTempFile);
+                            File.WriteAllBytes(strTempFile, File.ReadAllBytes(item.FilePath));
                             objMsg.Attachments.Add(strTempFile, OlAttachmentType.olByValue, 0, item.FileName);
                             try
                             {

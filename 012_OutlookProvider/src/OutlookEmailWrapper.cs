@@ -26,10 +26,10 @@ namespace OutlookProvider
         {
             get
             {
-                // An empty ID is replaced on first read by a new GUID in "N" format (32 hex
-                // digits, no dashes) and stored, so later reads return the same value. Setting ID
-                // to "" makes the next read generate a fresh one.
-                if (this._ID.Length == 0)
+                // An empty or null ID is replaced on first read by a new GUID in "N" format (32
+                // hex digits, no dashes) and stored, so later reads return the same value. Setting
+                // ID to "" makes the next read generate a fresh one.
+                if (String.IsNullOrEmpty(this._ID))
                 {
                     this._ID = Guid.NewGuid().ToString("N");
                 }

@@ -101,6 +101,7 @@ namespace OutlookProvider
             }
             catch
             {
+                throw;
             }
         }
 
@@ -239,13 +240,15 @@ namespace OutlookProvider
                                 Logger.Write(ex.ToString(), com.torratia.logginghandler.Categories.EXCEPTION_CATEGORY, 0, 0, System.Diagnostics.TraceEventType.Error);
                             }
                         }
+                        return;
                     }
                 }
+                throw new Exception(String.Format("No Outlook account has the address '{0}'", senderEmailAddress));
             }
             catch(Exception ex)
             {
-                e.Cancel = true;
-                e.Result = ex;
+                Logger.Write(ex.ToString(), com.torratia.logginghandler.Categories.EXCEPTION_CATEGORY, 0, 0, System.Diagnostics.TraceEventType.Error);
+                throw;
             }
         }
 
@@ -340,8 +343,6 @@ namespace OutlookProvider
                         Outlook.MailItem outlookMail = (Outlook.MailItem)items[z];
                         if (!this.EntryIDs.Contains(outlookMail.EntryID))
                         {
-                            EntryIDs.Add(outlookMail.EntryID);
-
                             string logMsg = string.Format("Found Outlook Email:{0} with {1} attachment(s)", outlookMail.Subject, outlookMail.Attachments.Count.ToString());
                             LogMessage(logMsg);
                             OutlookEmailWrapper wrapper = new OutlookEmailWrapper(outlookMail);
@@ -349,7 +350,7 @@ namespace OutlookProvider
                             {
                                 Microsoft.Office.Interop.Outlook.Recipient recip;
                                 recip = this.outlookNamespace.CreateRecipient(outlookMail.SenderEmailAddress);
-                                if (recip.Resolve())
+                                if (recip.Resolve() && (recip.AddressEntry.GetExchangeUser() != null))
                                 {
                                     wrapper.FromEmailAddress = recip.AddressEntry.GetExchangeUser().PrimarySmtpAddress;
                                     LogMessage(wrapper.FromEmailAddress);
@@ -360,12 +361,17 @@ namespace OutlookProvider
                                     LogMessage("Not Resolved");
                                 }
                             }
+                            EntryIDs.Add(outlookMail.EntryID);
                             returnableEmails.Add(wrapper);
 
                         }
                     }
-                    catch
+                    catch (InvalidCastException)
                     { }
+                    catch (Exception ex)
+                    {
+                        ProcessErrorHandler(ex);
+                    }
                 }
             }
             catch(System.Runtime.InteropServices.COMException)
