@@ -37,9 +37,9 @@ namespace BackEnd.Tests
         /// <summary>
         /// Compiles a mail plug-in for server type "type" (class and [PlugIn] named after it) that
         /// answers tests, takes saved mails and returns one "Your invoice" message with an
-        /// attachment.
+        /// attachment; "close" is the body of its connection-close handler.
         /// </summary>
-        static string CompileMailPlugIn(string folder, string fileName, string type, string version = "1.0.0.0")
+        static string CompileMailPlugIn(string folder, string fileName, string type, string version = "1.0.0.0", string close = "")
         {
             Compile(folder, fileName, @"using System.Collections.Generic; using com.torratia.emaillistener; using com.torratia.emaillibrary;
 [assembly: System.Reflection.AssemblyVersion(""VERSION"")]
@@ -51,7 +51,7 @@ public class TYPEMail : EmailExtensionBase {
     pe.ReceiveTestEmail += (s, a) => { a.Passed = true; a.EmailServerErrorMessage = ""received by TYPE""; };
     pe.SendSavedEmails += (s, saved) => { foreach (SavedEmail m in saved) m.SendState = SavedEmail.SendStateType.Success; };
     pe.GetEmails += GetMail;
-    pe.CloseCurrentConnection += (s, a) => { };
+    pe.CloseCurrentConnection += (s, a) => { CLOSE };
   }
   List<TorraTiaMailMessage> GetMail(object s, EmailReadStatusType status, out string err) {
     err = """";
@@ -61,14 +61,14 @@ public class TYPEMail : EmailExtensionBase {
     m.EmailFullyRetrieved = true;
     return new List<TorraTiaMailMessage> { m };
   }
-}".Replace("TYPE", type).Replace("VERSION", version));
+}".Replace("TYPE", type).Replace("VERSION", version).Replace("CLOSE", close));
             return type;
         }
 
         static void Compile(string folder, string fileName, string source)
         {
             string output = Path.Combine(Path.GetDirectoryName(folder), Guid.NewGuid().ToString("N") + ".dll");
-            CompilerParameters parameters = new CompilerParameters(new[] { "System.dll", typeof(ProcessEmail).Assembly.Location, typeof(TorraTiaMailMessage).Assembly.Location, typeof(Chilkat.Email).Assembly.Location }, output);
+            CompilerParameters parameters = new CompilerParameters(new[] { "System.dll", "System.Windows.Forms.dll", typeof(ProcessEmail).Assembly.Location, typeof(TorraTiaMailMessage).Assembly.Location, typeof(Chilkat.Email).Assembly.Location }, output);
             CompilerResults results = CodeDomProvider.CreateProvider("CSharp").CompileAssemblyFromSource(parameters, source);
             Assert.False(results.Errors.HasErrors, string.Join("\n", results.Errors.Cast<CompilerError>()));
             File.Copy(output, Path.Combine(folder, fileName));
@@ -139,6 +139,24 @@ public class TYPEMail : EmailExtensionBase {
         }
 
         [Fact]
+        public void Service_ChecksMailAgainOnTheNextTick_AfterACheckThatThrew()
+        {
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(_dir, "events"));
+            string type = CompileMailPlugIn(_plugIns, "lostemail.dll", UniqueType(), close: "throw new System.IO.IOException(\"Connection reset by server\");");
+            string dataFile = Path.Combine(_dir, "ManagerData.xml");
+            File.WriteAllText(dataFile, "<Persist><EmailAccounts><ID>0</ID><EmailAddress>me@example.com</EmailAddress><EmailServerType>" + type + "</EmailServerType><EmailReadStatus>UnRead</EmailReadStatus></EmailAccounts></Persist>");
+            Program.ManagerDataSet = Program.LoadManagerDataSet(dataFile);
+
+            emailService service = new emailService();
+            int checks = 0;
+            Private<ProcessEmail>(service, "CommonProcessEmail").CheckingEmailStatus += (s, a) => { if (a.EmailStatus == EmailCheckingStatusType.Started) checks++; };
+            MethodInfo tick = typeof(emailService).GetMethod("Timer_Tick", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(object), typeof(System.Timers.ElapsedEventArgs) }, null);
+            tick.Invoke(service, new object[] { null, null });
+            tick.Invoke(service, new object[] { null, null });
+            Assert.Equal(2, checks);
+        }
+
+        [Fact]
         public void Service_LoadsPlugInsFromThePlugInFolder_AtStartAndWhenDroppedIn()
         {
             string first = CompileMailPlugIn(_plugIns, "firstemail.dll", UniqueType());
@@ -189,6 +207,56 @@ public class NAME : ActionExtensionBase {
             }
             Thread.Sleep(2000);
             Assert.Single(processEmail.ExtensionsLoaded, p => p.Name == name);
+        }
+
+        [Fact]
+        public void PlugIns_CarryingOtherAttributesOrASubscribeOverload_AreEachLoaded()
+        {
+            string[] names = { UniqueType(), UniqueType(), UniqueType(), UniqueType(), UniqueType() };
+            Compile(_plugIns, "extraaction.dll", @"using System.Collections.Generic; using System.ComponentModel; using com.torratia.emaillistener;
+[PlugIn(Name = ""NAME0""), Description(""refuses"")]
+public class NAME0 : ActionExtensionBase {
+  public override bool Subscribe(object host, ref string message) { message = ""not now""; return false; }
+  public override List<string> SupportedMIMETypes() { return new List<string>(); }
+}
+[PlugIn(Name = ""NAME1""), Description(""prints"")]
+public class NAME1 : ActionExtensionBase {
+  public override bool Subscribe(object host, ref string message) { return true; }
+  public override List<string> SupportedMIMETypes() { return new List<string>(); }
+}
+[PlugIn(Name = ""NAME2""), Description(""settings"")]
+public class NAME2 : PropertiesWindowBase {
+  public bool Subscribe(object host) { ((ProcessEmail)host).PropertiesWindows.Add(this); return true; }
+  public bool Subscribe(object[] hosts) { return false; }
+}".Replace("NAME0", names[0]).Replace("NAME1", names[1]).Replace("NAME2", names[2]));
+            Compile(_plugIns, "extraemail.dll", @"using System.ComponentModel; using com.torratia.emaillistener;
+[PlugIn(Name = ""NAME"", Type = ""NAME""), Description(""mail"")]
+public class NAME : EmailExtensionBase {
+  public override void Subscribe(object host) { }
+  public void Subscribe(object[] hosts) { }
+}".Replace("NAME", names[3]));
+            Compile(_plugIns, "extraattachment.dll", @"using System.ComponentModel; using com.torratia.emaillistener;
+[PlugIn(Name = ""NAME""), Description(""encrypts"")]
+public class NAME : AttachmentExtensionBase {
+  public NAME() { Initialize(""NAME""); }
+  public override void Subscribe(object host) { ((ProcessEmail)host).AttachmentHandling += (s, a) => { }; }
+  public void Subscribe(object[] hosts) { }
+}".Replace("NAME", names[4]));
+            string security = CompileMailPlugIn(_plugIns, "extrasecurity.dll", UniqueType());
+
+            ProcessEmail processEmail = new ProcessEmail(false);
+            List<PlugInAttribute> refused = new List<PlugInAttribute>();
+            processEmail.ExtensionLoaded += (s, p) => { if (p.PlugInRequirements == PluginRequirementsType.Failed) refused.Add(p); };
+            processEmail.Initialize("EmailListenerTests");
+            Assert.Equal("not now", refused.Single(p => p.Name == names[0]).SubscribeReturnMessage);
+            Assert.Contains(processEmail.ExtensionsLoaded, p => p.Name == names[1] && p.PlugInRequirements == PluginRequirementsType.Succeeded);
+            Assert.Equal(names[2], processEmail.PropertiesWindows.Single().GetType().Name);
+            Assert.True(processEmail.ExtensionNameFound(names[2]));
+            Assert.Contains(new ServerType(names[3], names[3]), EmailServerTypes.SupportedServerTypes);
+            Assert.True(processEmail.ExtensionNameFound(names[3]));
+            Assert.True(processEmail.HasAttachmentHandler);
+            Assert.True(processEmail.ExtensionNameFound(names[4]));
+            Assert.True(processEmail.ExtensionNameFound(security));
         }
 
         [Fact]
@@ -258,6 +326,10 @@ public class NAME : ActionExtensionBase {
             string error;
             Assert.False(processEmail.CheckEmail(ref persist, account.ID, false, false, out read, out error));
             Assert.Equal("Could not load plug-in for NOSUCHTYPE", error);
+
+            // An account the data does not hold leaves no mail handler and no connection to close.
+            Assert.False(processEmail.CheckEmail(ref persist, account.ID + 1, false, false, out read, out error));
+            Assert.Equal("No Email Handler Found", error);
         }
 
         [Fact]

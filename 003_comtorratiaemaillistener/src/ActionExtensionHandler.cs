@@ -129,10 +129,9 @@ namespace com.torratia.emaillistener
                         //if not go ahead and load it in
                         if (!alreadyLoaded)
                         {
-                            // Every custom attribute is cast to PlugInAttribute below, so any
-                            // other attribute on the type throws InvalidCastException, caught by
-                            // the outer handler.
-                            object[] attributeList = type.GetCustomAttributes(false);
+                            // Only the PlugInAttribute entries are read; other attributes on the
+                            // type are left out.
+                            object[] attributeList = type.GetCustomAttributes(typeof(PlugInAttribute), false);
 
                             MethodInfo subscribeMethod = type.GetMethod("Subscribe");
                             object extensionInstance = Activator.CreateInstance(type);
@@ -218,9 +217,9 @@ namespace com.torratia.emaillistener
                         {
                             try
                             {
-                                // Here Subscribe must take one object[] parameter, unlike the
-                                // two-argument form used for action extensions.
-                                MethodInfo subscribeMethod = type.GetMethod("Subscribe", new Type[] { typeof(object[]) });
+                                // Here Subscribe takes one object parameter, the ProcessEmail,
+                                // unlike the two-argument form used for action extensions.
+                                MethodInfo subscribeMethod = type.GetMethod("Subscribe", new Type[] { typeof(object) });
                                 object extensionInstance = Activator.CreateInstance(type);
                                 object[] subscribeArgs = new object[1];
                                 subscribeArgs[0] = this.mEmailHandler;
@@ -232,7 +231,7 @@ namespace com.torratia.emaillistener
                                 {
                                     mPluginActions.Add(type);
 
-                                    object[] attributeList = type.GetCustomAttributes(false);
+                                    object[] attributeList = type.GetCustomAttributes(typeof(PlugInAttribute), false);
 
                                     foreach (PlugInAttribute attribute in attributeList)
                                     {

@@ -90,7 +90,7 @@ namespace com.torratia.emaillistener
                         // The type is recorded before Subscribe, so a failure after this point is
                         // never retried.
                         loadedExtensionTypes.Add(t);
-                        System.Reflection.MethodInfo Method = t.GetMethod("Subscribe", new Type[] { typeof(Object[]) });
+                        System.Reflection.MethodInfo Method = t.GetMethod("Subscribe", new Type[] { typeof(Object) });
                         object MyExtension = Activator.CreateInstance(t);
                         object[] SubcribeParameters = new object[] { processEmailHandler };
                         Method.Invoke(MyExtension, SubcribeParameters);
@@ -103,10 +103,8 @@ namespace com.torratia.emaillistener
                         // and throws here.
                         Names.Add((string)property.GetValue(instance, null));
 
-                        object[] CurrentAttribute = t.GetCustomAttributes(false);
+                        object[] CurrentAttribute = t.GetCustomAttributes(typeof(PlugInAttribute), false);
 
-                        // Every custom attribute is cast to PlugInAttribute, so any other
-                        // attribute on the type throws.
                         foreach (PlugInAttribute p in CurrentAttribute)
                         {
                             string Name = p.Name;

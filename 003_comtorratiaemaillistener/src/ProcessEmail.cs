@@ -767,7 +767,7 @@ namespace com.torratia.emaillistener
                     List<TorraTiaMailMessage> emails = null;
 
                     //depending on email type, the headers may not be retrieved....
-                    emails = this.GetEmails(this, this._EmailReadStatus, out errorMessage);
+                    emails = this.GetEmails(this, this._EmailReadStatus, out errorMessage) ?? new List<TorraTiaMailMessage>();
 
                     numEmailsRead = emails.Count;
 
@@ -1238,7 +1238,7 @@ namespace com.torratia.emaillistener
                                     this.ProcessExceptionException(this, new ProcessExceptionArgs(err.Message));
                                 }
 
-                                this.CloseCurrentConnection(this, new EventArgs());
+                                this.CloseCurrentConnection?.Invoke(this, new EventArgs());
                                 errorMessage = err.Message;
                                 _processingEmail = false;
                                 return false;
@@ -1249,7 +1249,7 @@ namespace com.torratia.emaillistener
                                 {
                                     this.EmailMessageException(this, new EmailMessageExceptionArgs(err));
                                 }
-                                this.CloseCurrentConnection(this, new EventArgs());
+                                this.CloseCurrentConnection?.Invoke(this, new EventArgs());
                                 errorMessage = err.Message;
                                 _processingEmail = false;
                                 return false;
@@ -1264,7 +1264,7 @@ namespace com.torratia.emaillistener
                     }
 
                     _processingEmail = false;
-                    this.CloseCurrentConnection(this, new EventArgs());
+                    this.CloseCurrentConnection?.Invoke(this, new EventArgs());
 
 
                     // The result is false whenever an error message is left over from any step,
@@ -1276,7 +1276,7 @@ namespace com.torratia.emaillistener
                     string emailXML = string.Format("Processing Email Error: {0}", err.ToString());
                     WriteToLog(emailXML, Categories.EXCEPTION_CATEGORY, System.Diagnostics.EventLogEntryType.Error);
 
-                    this.CloseCurrentConnection(this, new EventArgs());
+                    this.CloseCurrentConnection?.Invoke(this, new EventArgs());
                     errorMessage = err.Message;
                     _processingEmail = false;
                     return false;
@@ -1286,7 +1286,7 @@ namespace com.torratia.emaillistener
             catch (Exception err)
             {
                 Logger.Write(err.ToString(), Categories.EXCEPTION_CATEGORY, 0, 0, System.Diagnostics.TraceEventType.Error);
-                this.CloseCurrentConnection(this, new EventArgs());
+                this.CloseCurrentConnection?.Invoke(this, new EventArgs());
                 _processingEmail = false;
                 return false;
             }

@@ -147,12 +147,13 @@ namespace com.torratia.emaillistener
                 // ProcessEmail's Windows Forms timer never ticks in the service (no message loop),
                 // so the poll retries the saved mail that a send still running left in the queue.
                 CommonProcessEmail.SendEmailsFromDiskAsync();
-                // If CheckEmail throws, this line is skipped, the flag stays true, and every later
-                // tick returns early.
+                // If CheckEmail throws, this line is skipped and the catch clears the flag, so the
+                // next tick checks again.
                 IsCheckingEmail = false;
             }
             catch (Exception Ex)
             {
+                IsCheckingEmail = false;
                 EventLog.WriteEntry(Ex.Message + ":" + Ex.StackTrace, System.Diagnostics.EventLogEntryType.Error);
             }
  

@@ -110,14 +110,12 @@ namespace com.torratia.emaillistener.extensions
                         // The type is recorded before Subscribe is called, so a failed Subscribe
                         // is never retried for that type.
                         Types.Add(type);
-                        MethodInfo method = type.GetMethod("Subscribe", new Type[] { typeof(Object[]) });
+                        MethodInfo method = type.GetMethod("Subscribe", new Type[] { typeof(Object) });
                         object obj = Activator.CreateInstance(type);
                         object[] parameters = new object[] { m_processEmail };
                         method.Invoke(obj, parameters);
-                        Object[] customAttributes = type.GetCustomAttributes(false);
+                        Object[] customAttributes = type.GetCustomAttributes(typeof(PlugInAttribute), false);
 
-                        // The loop casts every custom attribute to PlugInAttribute, so any other
-                        // attribute on the class throws InvalidCastException.
                         foreach (PlugInAttribute pluginAttribute in customAttributes)
                         {
                             String name = pluginAttribute.Name;

@@ -91,18 +91,15 @@ namespace com.torratia.emaillistener.extensions
                         // The type is recorded before Subscribe runs, so if Subscribe or
                         // construction throws, the type is never retried.
                         loadedExtensionTypes.Add(t);
-                        System.Reflection.MethodInfo Method = t.GetMethod("Subscribe", new Type[] { typeof(Object[]) });
+                        System.Reflection.MethodInfo Method = t.GetMethod("Subscribe", new Type[] { typeof(Object) });
                         object MyExtension = Activator.CreateInstance(t);
                         object[] SubcribeParameters = new object[] { processEmailHandler };
-                        // Subscribe is looked up with a single object[] parameter and is handed
-                        // the shared ProcessEmail as the only element.
+                        // Subscribe is looked up with a single object parameter and is handed
+                        // the shared ProcessEmail.
                         Method.Invoke(MyExtension, SubcribeParameters);
 
-                        object[] CurrentAttribute = t.GetCustomAttributes(false);
+                        object[] CurrentAttribute = t.GetCustomAttributes(typeof(PlugInAttribute), false);
 
-                        // Every custom attribute on the type is cast to PlugInAttribute; a type
-                        // carrying any other attribute throws InvalidCastException, which is not
-                        // caught here.
                         foreach (PlugInAttribute p in CurrentAttribute)
                         {
                             string Name = p.Name;
