@@ -102,6 +102,7 @@ namespace BackEnd.Tests
             Assert.Equal(Path.Combine(dir, "data.bin"), decoded);
             Assert.Equal(data, File.ReadAllBytes(decoded));
             Assert.Equal("text", ZipHelper.FromBase64(ZipHelper.ToBase64("text", out error), out error));
+            Assert.Equal("caf\u00e9 \u65e5", ZipHelper.FromBase64(ZipHelper.ToBase64("caf\u00e9 \u65e5", out error), out error));
         }
 
         [Fact]
@@ -146,6 +147,9 @@ namespace BackEnd.Tests
             Assert.Equal(dir + "_2.txt", ZipHelper.GetTempFileNameOrSimilar(Path.GetFileName(dir) + ".txt"));
             File.Delete(similar);
             File.Delete(dir + "_1.txt");
+            File.WriteAllText(dir + "x", "");
+            Assert.Equal(dir + "x_1", ZipHelper.GetTempFileNameOrSimilar(Path.GetFileName(dir) + "x"));
+            File.Delete(dir + "x");
 
             byte[] read;
             Assert.True(ZipHelper.BufferToFile(data, out file, out error), error);
@@ -181,6 +185,18 @@ namespace BackEnd.Tests
                 + "<div id=notice>\r<b>notice</b>\r</div>\r<div id=ORIGINAL>\rtext before\r</div>\r"
                 + "<div id=\"sig\">new signature</div>\r</body>\r</html>\r", helper.ToString());
             Assert.DoesNotContain("older copy", helper.ToString());
+        }
+
+        [Fact]
+        public void BodyHelperKeepsNestedDivsWholeAndEveryDivWithoutAnID()
+        {
+            string error;
+            var helper = new EmailBodyHelper();
+            helper.Dissassemble("<html><head></head><body><div id=outer>a<div>b</div>c</div><div>one</div><div>two</div></body></html>", out error);
+            Assert.Equal("", error);
+            Assert.Equal("<div id=outer>a<div>b</div>c</div>", helper.FindBodyPartByID("outer"));
+            Assert.Null(helper.FindBodyPartByID("ORIGINAL"));
+            Assert.Equal("<html>\r<head>\r</head>\r<body>\r<div id=outer>a<div>b</div>c</div>\r<div>one</div>\r<div>two</div>\r</body>\r</html>\r", helper.ToString());
         }
 
         [Fact]
@@ -265,12 +281,18 @@ namespace BackEnd.Tests
         [InlineData(FilterListEnum.CC, ComparisonEnum.begins_with, "team", true)]
         [InlineData(FilterListEnum.CC, ComparisonEnum._is_, "me@corp.com", false)]
         [InlineData(FilterListEnum.To_or_CC, ComparisonEnum.contains, "@corp.com", true)]
-        [InlineData(FilterListEnum.To_or_CC, ComparisonEnum.contains, "team", false)]
+        [InlineData(FilterListEnum.To_or_CC, ComparisonEnum.contains, "team", true)]
+        [InlineData(FilterListEnum.To_or_CC, ComparisonEnum.does_not_contain, "team", false)]
+        [InlineData(FilterListEnum.To_or_CC, ComparisonEnum.does_not_contain, "boss", true)]
         [InlineData(FilterListEnum.Date, ComparisonEnum.is_after, "2020-01-10", true)]
         [InlineData(FilterListEnum.Date, ComparisonEnum.is_before, "2020-01-10", false)]
         [InlineData(FilterListEnum.Date, ComparisonEnum._is_, "2020-01-15 01:00", true)]
+        [InlineData(FilterListEnum.Date, ComparisonEnum._is_, "2020-01-16", false)]
+        [InlineData(FilterListEnum.Date, ComparisonEnum.is_before, "2020-01-16", true)]
         [InlineData(FilterListEnum.Age_In_Days, ComparisonEnum.is_greater_than, "30", true)]
         [InlineData(FilterListEnum.Age_In_Days, ComparisonEnum.is_less_than, "30", false)]
+        [InlineData(FilterListEnum.Size, ComparisonEnum.is_greater_than, "100", true)]
+        [InlineData(FilterListEnum.Size, ComparisonEnum.is_less_than, "100", false)]
         [InlineData(FilterListEnum.AttachmentName, ComparisonEnum.ends_with, ".PDF", true)]
         [InlineData(FilterListEnum.AttachmentName, ComparisonEnum._is_, "other.pdf", false)]
         [InlineData(FilterListEnum.AttachmentContentType, ComparisonEnum._is_, "Application/PDF", true)]
@@ -293,7 +315,7 @@ namespace BackEnd.Tests
             Assert.True(Matches(FilterMatchConditionType.MatchAllConditions, bothMatch));
             Assert.False(Matches(FilterMatchConditionType.MatchAllConditions));
             Assert.True(Matches(FilterMatchConditionType.MatchAllMessages, FilterListEnum.From, ComparisonEnum.contains, "nobody"));
-            Assert.Throws<Exception>(() => Matches(FilterMatchConditionType.MatchAny, FilterListEnum.Size, ComparisonEnum._is_, "1"));
+            Assert.Throws<Exception>(() => Matches(FilterMatchConditionType.MatchAny, FilterListEnum.Status, ComparisonEnum._is_, "1"));
         }
 
         [Fact]

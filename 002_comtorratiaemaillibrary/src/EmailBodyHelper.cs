@@ -52,12 +52,16 @@ namespace com.torratia.emaillibrary
                     startIndex = lowerHtml.IndexOf("<DIV");
                 }
 
-                // Each block runs from a "<div" to the first "</div>" after it. Nested divs
-                // therefore end at the innermost closing tag, and the search goes on from that
-                // point.
+                // Each block runs from a "<div" to its own "</div>": every "<div" nested before
+                // the closing tag found so far moves the end on to the next "</div>". The search
+                // goes on after the block.
                 while (startIndex > -1)
                 {
                     endIndex = lowerHtml.IndexOf("</div>", startIndex);
+                    for (int innerIndex = lowerHtml.IndexOf("<div", startIndex + 1); innerIndex > -1 && innerIndex < endIndex; innerIndex = lowerHtml.IndexOf("<div", innerIndex + 1))
+                    {
+                        endIndex = lowerHtml.IndexOf("</div>", endIndex + 6);
+                    }
                     if (endIndex == -1)
                     {
                         endIndex = lowerHtml.IndexOf("</DIV>", startIndex);
@@ -306,14 +310,14 @@ namespace com.torratia.emaillibrary
                     {
                         throw new Exception(errorMessage);
                     }
-                    // Each div is keyed by its id attribute, or by "" when it has none. Since
-                    // AddBodyPart replaces by key, a later div with the same id, or a second div
-                    // without an id, replaces the earlier one.
+                    // Each div is keyed by its id attribute, or by "" when it has none. The divs
+                    // are added without replacing by key, so divs sharing an id, or without one,
+                    // are all kept in order.
                     foreach (string div in divs)
                     {
                         divId = "";
                         GetHTMLTagAttribute(div, "id", out divId);
-                        AddBodyPart(divId, div);
+                        bodyParts.Add(new KeyValuePair<string, string>(divId, div));
                     }
                     // Leftover body text outside the divs is kept as one "ORIGINAL" part, but only
                     // if it holds more than line breaks.
@@ -420,7 +424,8 @@ namespace com.torratia.emaillibrary
             htmlHeadParts.Add(new KeyValuePair<string, string>(id, html));
         }
         /// <summary>
-        /// Removing first keeps body keys unique. A replaced part moves to the end of the list.
+        /// Removing first replaces the first part with that id. A replaced part moves to the end of
+        /// the list.
         /// </summary>
         public void AddBodyPart(string id, string html)
         {

@@ -18,8 +18,8 @@ namespace com.torratia.emaillibrary
         public bool HeaderFiltersOnly
         {
             // Only enabled filters are considered. Any enabled MatchAllMessages filter, or any
-            // attachment item, needs the message body, so the result becomes false. Once false, it
-            // never returns to true.
+            // attachment or size item, needs the message body, so the result becomes false. Once
+            // false, it never returns to true.
             get
             {
                 bool headerFilterOnly = true;
@@ -41,6 +41,7 @@ namespace com.torratia.emaillibrary
                                 {
                                     case FilterListEnum.AttachmentContentType:
                                     case FilterListEnum.AttachmentName:
+                                    case FilterListEnum.Size:
                                         // This break leaves only the switch. The loops keep
                                         // running, but the result cannot turn true again.
                                         headerFilterOnly = false;
@@ -339,10 +340,10 @@ namespace com.torratia.emaillibrary
 		/// <returns></returns>
 		private bool CompareValues(DateTime emailObjectValue, DateTime emailFilterValue, ComparisonEnum comparison)
 		{
-			// Comparison uses whole days of the difference, truncated toward zero. Any gap under
-			// 24 hours counts as the same day, even across midnight. Example: 23 hours later gives
-			// Days 0, so _is_ is true and is_after is false.
-			TimeSpan span = emailObjectValue.Subtract(emailFilterValue);
+			// Comparison uses the calendar days of the two dates; the time of day is ignored.
+			// Example: the evening before the filter date gives Days -1, so _is_ is false and
+			// is_before is true.
+			TimeSpan span = emailObjectValue.Date.Subtract(emailFilterValue.Date);
 			switch (comparison)
 			{
 				case ComparisonEnum._is_:
@@ -637,16 +638,20 @@ namespace com.torratia.emaillibrary
                                     }
                                     break;
 
-                                // Despite its name, To_or_CC requires every non-empty To and every
-                                // non-empty CC address to satisfy the item. A failure in either
-                                // list clears the flag.
+                                // To_or_CC is satisfied when any non-empty To or CC address
+                                // satisfies the item. For "is not" and "does not contain" every
+                                // such address must satisfy it, so that no To or CC address is or
+                                // contains the value.
                                 case FilterListEnum.To_or_CC:
+                                    ComparisonEnum toOrCCComparison = UserSelectedFilterItem.GetComparisonEnum(userSelectedFilterItem.FilterObjectID, userSelectedFilterItem.FilterObjectOperatorID);
+                                    bool anyAddress = (toOrCCComparison != ComparisonEnum.is_not && toOrCCComparison != ComparisonEnum.does_not_contain);
+                                    toOrCCMatch = !anyAddress;
                                     for (int i = 0; i < emailMessage.NumTo; ++i)
                                     {
                                         if (emailMessage.GetTo(i).Length > 0)
-                                            if (!CompareObjectValues(FilterListEnum.To, emailMessage.GetTo(i), userSelectedFilterItem))
+                                            if (CompareObjectValues(FilterListEnum.To, emailMessage.GetTo(i), userSelectedFilterItem) == anyAddress)
                                             {
-                                                toOrCCMatch = false;
+                                                toOrCCMatch = anyAddress;
                                                 break;
                                             }
                                     }
@@ -654,9 +659,9 @@ namespace com.torratia.emaillibrary
                                     for (int i = 0; i < emailMessage.NumCC; ++i)
                                     {
                                         if (emailMessage.GetCC(i).Length > 0)
-                                            if (!CompareObjectValues(FilterListEnum.CC, emailMessage.GetCC(i), userSelectedFilterItem))
+                                            if (CompareObjectValues(FilterListEnum.CC, emailMessage.GetCC(i), userSelectedFilterItem) == anyAddress)
                                             {
-                                                toOrCCMatch = false;
+                                                toOrCCMatch = anyAddress;
                                                 break;
                                             }
                                     }
@@ -668,8 +673,8 @@ namespace com.torratia.emaillibrary
                                             fromMatch = false;
                                     break;
 
-                                // Status, CustomField and Size items throw. A filter using them
-                                // aborts the whole MatchFound call, not just that filter.
+                                // Status and CustomField items throw. A filter using them aborts
+                                // the whole MatchFound call, not just that filter.
                                 case FilterListEnum.Status:
                                     // Not currently supported
                                     throw new Exception("Status is not currently supported");
@@ -715,8 +720,10 @@ namespace com.torratia.emaillibrary
                                     break;
 
                                 case FilterListEnum.Size:
-                                    // Not currently supported
-                                    throw new Exception("Size not supported in EmailFilters");
+                                    // The size is the length of the message's whole MIME text.
+                                    if (!CompareObjectValues(FilterListEnum.Size, emailMessage.GetMime().Length.ToString(), userSelectedFilterItem))
+                                        sizeMatch = false;
+                                    break;
                             }
 
                             if ((subjectMatch == true) &&

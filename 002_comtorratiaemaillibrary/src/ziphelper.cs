@@ -310,11 +310,11 @@ namespace com.torratia.emaillibrary
             {
                 System.IO.FileInfo fileInfo = new System.IO.FileInfo(requestedFile);
                 int index = 1;
-                tempFile = System.IO.Path.Combine(tempPath,fileInfo.Name.Replace(fileInfo.Extension, "") + "_" + index.ToString() + fileInfo.Extension);
+                tempFile = System.IO.Path.Combine(tempPath,System.IO.Path.GetFileNameWithoutExtension(fileInfo.Name) + "_" + index.ToString() + fileInfo.Extension);
                 while (System.IO.File.Exists(tempFile) == true)
                 {
                     index = index + 1;
-                    tempFile = System.IO.Path.Combine(tempPath, fileInfo.Name.Replace(fileInfo.Extension, "") + "_" + index.ToString() + fileInfo.Extension);
+                    tempFile = System.IO.Path.Combine(tempPath, System.IO.Path.GetFileNameWithoutExtension(fileInfo.Name) + "_" + index.ToString() + fileInfo.Extension);
                 }
             }
             return tempFile;
@@ -459,7 +459,7 @@ namespace com.torratia.emaillibrary
                 // processedFileName was just set to "", so this branch always runs.
                 if (processedFileName.Length == 0)
                 {
-                    processedFileName = base64FileName.Replace(new FileInfo(base64FileName).Extension, ".bin");
+                    processedFileName = Path.ChangeExtension(base64FileName, ".bin");
                 }
                 fileTo = new FileStream(processedFileName, FileMode.Create);
                 byte[] buffer = new byte[ZipHelper.BufferSize];
@@ -539,9 +539,9 @@ namespace com.torratia.emaillibrary
             errorMessage = "";
             try
             {
-                // ASCIIEncoding replaces each non-ASCII character with '?', so only ASCII text
-                // round-trips through ToBase64 and FromBase64.
-                ASCIIEncoding encoder = new ASCIIEncoding();
+                // UTF-8, as FromBase64 decodes it, so any text round-trips through ToBase64 and
+                // FromBase64.
+                UTF8Encoding encoder = new UTF8Encoding();
                 byte[] encBytes = encoder.GetBytes(text);
                 return Convert.ToBase64String(encBytes);
             }
@@ -999,8 +999,7 @@ namespace com.torratia.emaillibrary
                     if (zip.OpenZip(zipFileName) == true)
                     {
                         //Get the file to UnZip
-                        string extension = new FileInfo(zipFileName).Extension;
-                        unZippedFileName = zipFileName.Replace(extension, ".dat");
+                        unZippedFileName = Path.ChangeExtension(zipFileName, ".dat");
                         ZipEntry entry = null;
                         if (fileName.Length == 0)
                         {
