@@ -386,7 +386,10 @@ public class TestMail : EmailExtensionBase {
             for (int pass = 0; pass < 2; pass++)
             {
                 window.EmailData = accounts;
+                // The second time the account chosen last is gone: the window opens on the first one.
+                window.SelectedEmailAccountID = pass == 0 ? -1 : 99;
                 window.Show();
+                Assert.Equal(0, Find<ComboBox>(window, "cboAccounts").SelectedIndex);
                 for (int account = 0; account < 2; account++)
                 {
                     ComboBox accountList = Find<ComboBox>(window, "cboAccounts");
@@ -395,23 +398,47 @@ public class TestMail : EmailExtensionBase {
                     CheckedListBox files = Find<CheckedListBox>(window, "checkedListFiles"), directories = Find<CheckedListBox>(window, "checkedListDirectories");
                     if (pass == 0)
                     {
-                        // "All senders", then "All Directories", clicked as a user does; then one file and one directory permission.
+                        // Office has two new senders first. "All senders", then "All Directories", clicked as a user does;
+                        // then two file permissions, one taken back, and one directory permission.
+                        for (int sender = 0; sender < (account == 0 ? 2 : 0); sender++)
+                            Find<Button>(window, "cmdAddEmailAddress").PerformClick();
                         foreach (string box in new[] { "cbAllowAllEmails", "cbAllDirectories" })
                             typeof(Control).GetMethod("OnClick", any).Invoke(Find<CheckBox>(window, box), new object[] { EventArgs.Empty });
                         files.SetItemChecked(0, true);
+                        files.SetItemChecked(1, true);
+                        files.SetItemChecked(1, false);
                         directories.SetItemChecked(0, true);
                     }
                     else
                     {
+                        Assert.True(Find<CheckBox>(window, "cbAllowAllEmails").Checked);
+                        Assert.Empty(Find<Panel>(window, "panelEmailAddresses").Controls);
                         Assert.True(Find<CheckBox>(window, "cbAllDirectories").Checked);
                         Assert.Equal(new[] { 0 }, files.CheckedIndices.Cast<int>());
                         Assert.Equal(new[] { 0 }, directories.CheckedIndices.Cast<int>());
                     }
                 }
+                // Each account is left with its "ALL" sender only.
+                Assert.Equal(2, ((System.Data.DataSet)window.GetType().GetField("_PropertyData", any).GetValue(window)).Tables["EmailAddress"].Rows.Count);
                 Find<Button>(window, "cmdSave").PerformClick();
                 Assert.Equal(DialogResult.OK, window.DialogResult);
                 window = (PropertiesWindowBase)Activator.CreateInstance(window.GetType());
             }
+        }
+
+        [Fact]
+        public void Permissions_DeleteEmailAddresses_DeletesThatAccountsSendersOnly()
+        {
+            UsePermissionFiles(typeof(Permissions).Assembly);
+            object key;
+            string error;
+            foreach (Tuple<int, string> sender in new[] { Tuple.Create(1, "alice@example.com"), Tuple.Create(1, "bob@example.com"), Tuple.Create(2, "carol@example.com") })
+                Assert.True(Permissions.CreateDefaultPermissions(sender.Item1, sender.Item2, out key, out error), error);
+            typeof(Permissions).GetMethod("DeleteEmailAddresses", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { 1 });
+            Permissions.LoadData();
+            Assert.Equal("", Permissions.GetHomeDirectory("alice@example.com", 1));
+            Assert.Equal("", Permissions.GetHomeDirectory("bob@example.com", 1));
+            Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.Personal), Permissions.GetHomeDirectory("carol@example.com", 2));
         }
 
         [Fact]

@@ -562,10 +562,11 @@ namespace com.torratia.filetransfer
             try
             {
                 DataRowCollection emailRows = sData.EmailAddress.Rows;
-                for (int i = 0; i < emailRows.Count; i++)
+                for (int i = emailRows.Count - 1; i >= 0; i--)
                 {
                     PropertyData.EmailAddressRow er = (PropertyData.EmailAddressRow)emailRows[i];
-                    er.Delete();
+                    if (er.EmailAccountID == emailAccountID)
+                        er.Delete();
                 }
 
                 sData.Permission.WriteXml(PermissionOptions);

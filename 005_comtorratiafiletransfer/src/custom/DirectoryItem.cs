@@ -17,6 +17,8 @@ namespace com.torratia.filetransfer.custom
 	{
 		int _directoryID = -1;
 		SecurityProperties _security;
+		DirectorySetToHomeEvent _directorySetToHome;
+		DirectorySelectedEvent _directorySelected;
 		
 		bool _selected;
 		
@@ -118,7 +120,7 @@ namespace com.torratia.filetransfer.custom
 				// unchecks all others. That keeps a single default home folder. Setting Checked
 				// here raises CheckedChanged, which reaches SetDirectoryToHome again only for the
 				// newly checked row.
-				_security.DirectorySetToHome += delegate (object sender, int DirectoryID) 
+				_security.DirectorySetToHome += _directorySetToHome = delegate (object sender, int DirectoryID) 
 				{ 
 					if (DirectoryID != _directoryID)
 					{
@@ -131,7 +133,7 @@ namespace com.torratia.filetransfer.custom
 				
 				// A row whose ID differs from the one announced deselects itself, so at most one
 				// row stays highlighted. The matching row is left as it is.
-				_security.DirectorySelected += delegate (object sender, int DirectoryID) 
+				_security.DirectorySelected += _directorySelected = delegate (object sender, int DirectoryID) 
 				{ 
 					if (DirectoryID != _directoryID)
 					{
@@ -141,6 +143,20 @@ namespace com.torratia.filetransfer.custom
 				
 			} catch (Exception xc) {
 				Logger.Write(xc.ToString(), Categories.EXCEPTION_CATEGORY, 0, 0, TraceEventType.Error);
+			}
+		}
+		
+		/// <summary>
+		/// A row taken off its panel stops listening to the host, which would otherwise keep it
+		/// alive and go on calling it.
+		/// </summary>
+		protected override void OnParentChanged(EventArgs e)
+		{
+			base.OnParentChanged(e);
+			if (Parent == null && _security != null)
+			{
+				_security.DirectorySetToHome -= _directorySetToHome;
+				_security.DirectorySelected -= _directorySelected;
 			}
 		}
 		
@@ -154,7 +170,7 @@ namespace com.torratia.filetransfer.custom
 				
 				SelectItem(true);
 			
-				FolderBrowserDialog folder = new FolderBrowserDialog();
+				using FolderBrowserDialog folder = new FolderBrowserDialog();
 				
 				folder.ShowNewFolderButton = true;
 				folder.Description = "Select Directory";

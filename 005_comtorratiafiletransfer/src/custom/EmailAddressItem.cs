@@ -21,6 +21,19 @@ namespace com.torratia.filetransfer.custom
 			_security.EmailAddressSelected += new EmailAddressSelectedEvent(_security_EmailAddressSelected);
     }
 
+    /// <summary>
+    /// A row taken off its panel stops listening to the host, which would otherwise keep it
+    /// alive and go on calling it.
+    /// </summary>
+    protected override void OnParentChanged(EventArgs e)
+    {
+      base.OnParentChanged(e);
+      if (Parent == null)
+      {
+        _security.EmailAddressSelected -= new EmailAddressSelectedEvent(_security_EmailAddressSelected);
+      }
+    }
+
     void _security_EmailAddressSelected(object sender, int emailAddressID)
     {
       // The row that raised the event keeps its selection and only the other rows clear theirs.

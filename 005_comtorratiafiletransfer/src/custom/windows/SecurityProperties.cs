@@ -325,8 +325,8 @@ namespace com.torratia.filetransfer.custom.windows
             if (_cboAccounts.Items.Count > 0)
             {
                 // The combo box reselects the account chosen last time if it is still in the list,
-                // and falls back to the first account otherwise. If that account no longer exists,
-                // nothing is selected.
+                // and falls back to the first account otherwise, also when that account no longer
+                // exists.
                 if (SelectedEmailAccountID != -1)
                 {
                     for (int i = 0; i < _cboAccounts.Items.Count; i++)
@@ -339,7 +339,7 @@ namespace com.torratia.filetransfer.custom.windows
                         }
                     }
                 }
-                else
+                if (_cboAccounts.SelectedIndex == -1)
                 {
                     _cboAccounts.SelectedIndex = 0;
                 }
@@ -433,6 +433,7 @@ namespace com.torratia.filetransfer.custom.windows
                 if (directory == null && _cbAllDirectories.Checked)
                 {
                     directory = AddAllDirectoryRecord();
+                    CurrentDirectoryID = directory.ID;
                 }
                 return directory;
             }
@@ -680,7 +681,7 @@ namespace com.torratia.filetransfer.custom.windows
         #region _cbAllEmails_CheckedChanged
         /// <summary>
         /// Any change to the all-senders box wipes both panels and the permission lists. An "ALL"
-        /// address row is created only when the account has no address rows at all.
+        /// address row is created when the account has none; the click then deletes the others.
         /// </summary>
         private void _cbAllEmails_CheckedChanged(object sender, System.EventArgs e)
         {
@@ -696,7 +697,7 @@ namespace com.torratia.filetransfer.custom.windows
 
             if (_cbAllowAllEmails.Checked)
             {
-                if (CountOfEmailAddress() == 0)
+                if (!HasAllEmailAddress())
                 {
                     CurrentEmailAddressID = AddAllEmailAddressRecord().ID;
                 }
@@ -968,7 +969,7 @@ namespace com.torratia.filetransfer.custom.windows
             CurrentEmailAddressID = -1;
 
             DataRowCollection rows = _PropertyData.EmailAddress.Rows;
-            for (int i = 0; i < rows.Count; i++)
+            for (int i = rows.Count - 1; i >= 0; i--)
             {
                 PropertyData.EmailAddressRow row = (PropertyData.EmailAddressRow)rows[i];
 
@@ -981,9 +982,9 @@ namespace com.torratia.filetransfer.custom.windows
                     else
                     {
                         ToggleDirectory(row.ID, false);
-                        // The row is deleted in place while the loop is running. Deleting a row
-                        // that was already in the table only marks it, so the indexes stay valid;
-                        // a row added since the load is removed from the table instead.
+                        // The row is deleted in place while the loop is running. A row that was
+                        // never accepted is removed from the table, so the loop runs from the end
+                        // and the rows still to be visited keep their indexes.
                         rows[i].Delete();
                     }
                 }
