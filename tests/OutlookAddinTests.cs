@@ -79,22 +79,29 @@ namespace BackEnd.Tests
 
         static List<string> answered;
 
-        /// <summary>Runs the action, answering each message box it shows (Cancel unless told); returns their texts.</summary>
-        static List<string> AnswerMessageBoxes(Action action, DialogResult answer = DialogResult.Cancel)
+        /// <summary>Runs the action, answering each open form that fits with the answer, once it was handed to seen.</summary>
+        static void AnswerForms(Func<Form, bool> fits, DialogResult answer, Action<Form> seen, Action action)
         {
-            List<string> texts = answered = new List<string>();
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += delegate
             {
-                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox")).ToList())
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(fits).ToList())
                 {
-                    texts.Add(String.Join("|", form.GetType().GetFields(Any).Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(form))));
+                    seen(form);
                     form.DialogResult = answer;
                 }
             };
             timer.Start();
             try { action(); }
             finally { timer.Stop(); }
+        }
+
+        /// <summary>Runs the action, answering each message box it shows (Cancel unless told); returns their texts.</summary>
+        static List<string> AnswerMessageBoxes(Action action, DialogResult answer = DialogResult.Cancel)
+        {
+            List<string> texts = answered = new List<string>();
+            AnswerForms(f => f.GetType().Name.Contains("MessageBox"), answer,
+                form => texts.Add(String.Join("|", form.GetType().GetFields(Any).Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(form)))), action);
             return texts;
         }
 
@@ -239,18 +246,7 @@ namespace BackEnd.Tests
         static List<Form> CancelForms(string typeName, Action action)
         {
             List<Form> closed = new List<Form>();
-            Timer timer = new Timer { Interval = 100 };
-            timer.Tick += delegate
-            {
-                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == typeName && !closed.Contains(f)).ToList())
-                {
-                    closed.Add(form);
-                    form.DialogResult = DialogResult.Cancel;
-                }
-            };
-            timer.Start();
-            try { action(); }
-            finally { timer.Stop(); }
+            AnswerForms(f => f.GetType().Name == typeName && !closed.Contains(f), DialogResult.Cancel, closed.Add, action);
             return closed;
         }
 
