@@ -22,7 +22,7 @@ namespace BackEnd.Tests
     {
         const string Key = "ENCRYPTION_KEY16";
         // The service's plug-in folder, where 004 and 005 put themselves when built.
-        static readonly string ServicePlugIns = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "003_comtorratiaemaillistener", "bin", "Debug", "PlugIns"));
+        static readonly string ServicePlugIns = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "com.torratia.emaillistener", "bin", "Debug", "PlugIns"));
         readonly string _dir = Path.Combine(Path.GetTempPath(), "FileTransferTests", Guid.NewGuid().ToString("N"));
         readonly string _app = "FileTransferTests" + Guid.NewGuid().ToString("N");
 

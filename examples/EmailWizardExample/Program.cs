@@ -17,7 +17,7 @@ namespace EmailWizardExample
         static void Main(string[] args)
         {
             string plugIns = args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-                "..", "..", "..", "..", "003_comtorratiaemaillistener", "bin", "Debug", "PlugIns");
+                "..", "..", "..", "..", "com.torratia.emaillistener", "bin", "Debug", "PlugIns");
             plugIns = Path.GetFullPath(plugIns);
             // The plug-ins' own references lie beside the service, one folder up.
             AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>

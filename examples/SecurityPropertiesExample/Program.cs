@@ -20,7 +20,7 @@ namespace SecurityPropertiesExample
         {
             string dataFile = args.Length > 0 && args[0].Length > 0 ? args[0] : com.torratia.emaillistener.Program.DataFilePath;
             string plugIns = System.IO.Path.GetFullPath(args.Length > 1 ? args[1] : System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-                "..", "..", "..", "..", "003_comtorratiaemaillistener", "bin", "Debug", "PlugIns"));
+                "..", "..", "..", "..", "com.torratia.emaillistener", "bin", "Debug", "PlugIns"));
             // The plug-ins' own references (OutlookProvider for the Outlook plug-in) lie beside the service, one folder up.
             AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
             {
