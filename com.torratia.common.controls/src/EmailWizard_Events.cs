@@ -20,50 +20,50 @@ namespace com.torratia.common.controls
         /// TestEmailEventArgs in args.Result.
         /// </summary>
         private void OnTestEmailWorkerDoWork(object sender, DoWorkEventArgs args) {
-			TestEmailEventArgs skinSettings = new TestEmailEventArgs();
+			TestEmailEventArgs sendTest = new TestEmailEventArgs();
 			try {
-				EmailSettingsEventArgs emails = (EmailSettingsEventArgs)args.Argument;
-				skinSettings.Emailsettings = emails;
+				EmailSettingsEventArgs settings = (EmailSettingsEventArgs)args.Argument;
+				sendTest.Emailsettings = settings;
 				// The typed address is both sender and recipient, so the message sent here is the
 				// one the receive step looks for.
 				string address = (string)this.Invoke(new Func<string>(delegate { return basic_txtEmailAddress.Text; }));
-				skinSettings.Message = new TorraTiaMailMessage(address, address, "Test Email", "Test Email", "<html>Test Email</html>");
-				processEmail.SendTestEmailAsync(skinSettings);
-				if (skinSettings.Passed) {
+				sendTest.Message = new TorraTiaMailMessage(address, address, "Test Email", "Test Email", "<html>Test Email</html>");
+				processEmail.SendTestEmailAsync(sendTest);
+				if (sendTest.Passed) {
 					this.Invoke(new MethodInvoker(delegate {
-						ControlHelper.SelectComboBoxItem(manual_cboAccountType, emails.EmailServerType.ServerID);
-						manual_OutgoingServer.Text = emails.ServerOutgoingAddress;
-						manual_OutgoingServerPort.Text = emails.ServerOutgoingPort.ToString();
-						manual_txtIncomingServer.Text = emails.ServerIncomingAddress;
-						manual_txtIncomingServerPort.Text = emails.ServerIncomingPort.ToString();
-						manual_chkOutgoingRequiresAuthentification.Checked = emails.OutgoingRequiresAuthentification;
-						manual_OutgoingUseSSL.Checked = emails.OutgoingUseSSL;
-						manual_UseSSL.Checked = emails.UseSSL;
+						ControlHelper.SelectComboBoxItem(manual_cboAccountType, settings.EmailServerType.ServerID);
+						manual_OutgoingServer.Text = settings.ServerOutgoingAddress;
+						manual_OutgoingServerPort.Text = settings.ServerOutgoingPort.ToString();
+						manual_txtIncomingServer.Text = settings.ServerIncomingAddress;
+						manual_txtIncomingServerPort.Text = settings.ServerIncomingPort.ToString();
+						manual_chkOutgoingRequiresAuthentification.Checked = settings.OutgoingRequiresAuthentification;
+						manual_OutgoingUseSSL.Checked = settings.OutgoingUseSSL;
+						manual_UseSSL.Checked = settings.UseSSL;
 						// Settings without outgoing authentication are stored with empty outgoing
 						// credentials, so stale user and password values never travel with them.
-						if (!emails.OutgoingRequiresAuthentification) {
-							emails.OutgoingUserID = "";
-							emails.OutgoingPassword = "";
+						if (!settings.OutgoingRequiresAuthentification) {
+							settings.OutgoingUserID = "";
+							settings.OutgoingPassword = "";
 							manual_OutgoingUsername.Text = "";
 							manual_OutgoingPassword.Text = "";
 						} else {
-							manual_OutgoingUsername.Text = emails.OutgoingUserID;
-							manual_OutgoingPassword.Text = emails.OutgoingPassword;
+							manual_OutgoingUsername.Text = settings.OutgoingUserID;
+							manual_OutgoingPassword.Text = settings.OutgoingPassword;
 						}
 					}));
 					// The receive check gets a fresh args object sharing the same settings, so the
 					// caller's Passed reflects retrieval only, not the earlier send.
-					TestEmailEventArgs oble = new TestEmailEventArgs();
-					oble.Emailsettings = emails;
-					processEmail.ReceiveTestEmailAsync(oble);
-					args.Result = oble;
+					TestEmailEventArgs receiveTest = new TestEmailEventArgs();
+					receiveTest.Emailsettings = settings;
+					processEmail.ReceiveTestEmailAsync(receiveTest);
+					args.Result = receiveTest;
 				} else {
-					args.Result = skinSettings;
+					args.Result = sendTest;
 				}
 			} catch (Exception ex) {
-				skinSettings.EmailServerErrorMessage = ex.Message;
-				skinSettings.Passed = false;
-				args.Result = skinSettings;
+				sendTest.EmailServerErrorMessage = ex.Message;
+				sendTest.Passed = false;
+				args.Result = sendTest;
 			}
 		}
 
@@ -72,17 +72,17 @@ namespace com.torratia.common.controls
 		/// catching every exception.
 		/// </summary>
 		private void OnTestEmailWorkerCompleted(object sender, RunWorkerCompletedEventArgs args) {
-			TestEmailEventArgs oble = (TestEmailEventArgs)args.Result;
+			TestEmailEventArgs result = (TestEmailEventArgs)args.Result;
 			basic_chkManualSettings.Enabled = true;
 			this.Cursor = Cursors.Default;
-			if (oble.Passed) {
+			if (result.Passed) {
 				testControl1.SetupSendReceiveEmailTestResult(controls.TestControl.TestResultState.Success);
 				panelVerifySettings.Visible = false;
 				SetTabStopType(NextButtonStateType.Finish, true, true);
 				// This flag marks the current settings as tested; any edit to a setting clears it
 				// again.
-				settingsLoaded = true;
-                EmailSettings = oble.Emailsettings;
+				settingsTested = true;
+                EmailSettings = result.Emailsettings;
 			} else {
 				testControl1.SetupSendReceiveEmailTestResult(controls.TestControl.TestResultState.Failed);
 				panelVerifySettings.Visible = true;
@@ -101,8 +101,8 @@ namespace com.torratia.common.controls
 				settingsSearchFailureCount++;
 				// Assumes EmailServerErrorMessage is never null; an empty message keeps the
 				// earlier error text on screen.
-				if (oble.EmailServerErrorMessage.Length > 0) {
-					richMessage.Text = oble.EmailServerErrorMessage;
+				if (result.EmailServerErrorMessage.Length > 0) {
+					richMessage.Text = result.EmailServerErrorMessage;
 				}
 			}
 		}
@@ -148,17 +148,17 @@ namespace com.torratia.common.controls
 				// The server type is built with its value as both id and name here, while the send
 				// step below uses the display text as the name.
 				EmailDirector.Subscribe(new ServerType(serversItem.ItemValue.ToString(), serversItem.ItemValue.ToString()), processEmail, false);
-				TestNetworkEventArgs TestNetworkEventArgsVar = new TestNetworkEventArgs();
+				TestNetworkEventArgs networkTest = new TestNetworkEventArgs();
 				// Despite the Async name, Passed is read right after the call, so these calls must
 				// complete before returning. Progress moves in thirds: 0, 33 after the network
 				// test, 66 after sending, 100 after retrieval.
-				processEmail.TestNetworkAsync(TestNetworkEventArgsVar);
+				processEmail.TestNetworkAsync(networkTest);
 
 				progressBarTestAccount.Value = 33;
 				// DoEvents lets the label and progress bar repaint between the blocking steps; it
 				// also lets other handlers run while the test is in progress.
 				Application.DoEvents();
-				if (!TestNetworkEventArgsVar.Passed) {
+				if (!networkTest.Passed) {
 					lblTestResult.ForeColor = Color.Red;
 					lblTestResult.Text = "Failed";
 					richManualMessage.Text = Resources.GMFIOGDCBPLACEHICBMOONELNGEIDBNJOLBC();
@@ -168,60 +168,60 @@ namespace com.torratia.common.controls
 					lblTestResult.Text = "Sending Test Email...";
 					Application.DoEvents();
 					//Test the actual email and server
-					TestEmailEventArgs TestEmailEventArgsVar = new TestEmailEventArgs();
-					TestEmailEventArgsVar.Emailsettings.EmailAddress = manual_txtEmailAddress.Text;
+					TestEmailEventArgs sendTest = new TestEmailEventArgs();
+					sendTest.Emailsettings.EmailAddress = manual_txtEmailAddress.Text;
 					ComboBoxItem serverItem = (ComboBoxItem)manual_cboAccountType.SelectedItem;
 					ServerType type = new ServerType(serverItem.ItemValue.ToString(), serverItem.ItemDisplay);
-					TestEmailEventArgsVar.Emailsettings.EmailServerType = type;
-					TestEmailEventArgsVar.Emailsettings.Name = manual_txtName.Text;
-					TestEmailEventArgsVar.Emailsettings.OutgoingRequiresAuthentification = manual_chkOutgoingRequiresAuthentification.Checked;
-					TestEmailEventArgsVar.Emailsettings.Password = manual_Password.Text;
-					TestEmailEventArgsVar.Emailsettings.ServerIncomingAddress = manual_txtIncomingServer.Text;
+					sendTest.Emailsettings.EmailServerType = type;
+					sendTest.Emailsettings.Name = manual_txtName.Text;
+					sendTest.Emailsettings.OutgoingRequiresAuthentification = manual_chkOutgoingRequiresAuthentification.Checked;
+					sendTest.Emailsettings.Password = manual_Password.Text;
+					sendTest.Emailsettings.ServerIncomingAddress = manual_txtIncomingServer.Text;
 					// int.Parse throws on an empty port box; the key filter blocks non-digits but
 					// not empty text or values above int range.
-					TestEmailEventArgsVar.Emailsettings.ServerIncomingPort = int.Parse(manual_txtIncomingServerPort.Text);
-					TestEmailEventArgsVar.Emailsettings.ServerOutgoingAddress = manual_OutgoingServer.Text;
-					TestEmailEventArgsVar.Emailsettings.ServerOutgoingPort = int.Parse(manual_OutgoingServerPort.Text);
-					TestEmailEventArgsVar.Emailsettings.UserID = manual_UserName.Text;
-					TestEmailEventArgsVar.Emailsettings.UseSSL = manual_UseSSL.Checked;
-					TestEmailEventArgsVar.Emailsettings.OutgoingUseSSL = manual_OutgoingUseSSL.Checked;
-					TestEmailEventArgsVar.Emailsettings.OutgoingUserID = manual_OutgoingUsername.Text;
-					TestEmailEventArgsVar.Emailsettings.OutgoingPassword = manual_OutgoingPassword.Text;
-					TestEmailEventArgsVar.Message = new TorraTiaMailMessage(TestEmailEventArgsVar.Emailsettings.EmailAddress, TestEmailEventArgsVar.Emailsettings.EmailAddress, Resources.OGDJDHNKCEJNEGLHLLAMIDBLKEJNCIAGLDNP(), Resources.JPFEEAHKBIIELMEIPCAKBMNLDPBMCONCCNLE(), Resources.HHCNIANNBFHKAHFDPDLFIOFBHJMKBNAEEILB());
-					processEmail.SendTestEmailAsync(TestEmailEventArgsVar);
+					sendTest.Emailsettings.ServerIncomingPort = int.Parse(manual_txtIncomingServerPort.Text);
+					sendTest.Emailsettings.ServerOutgoingAddress = manual_OutgoingServer.Text;
+					sendTest.Emailsettings.ServerOutgoingPort = int.Parse(manual_OutgoingServerPort.Text);
+					sendTest.Emailsettings.UserID = manual_UserName.Text;
+					sendTest.Emailsettings.UseSSL = manual_UseSSL.Checked;
+					sendTest.Emailsettings.OutgoingUseSSL = manual_OutgoingUseSSL.Checked;
+					sendTest.Emailsettings.OutgoingUserID = manual_OutgoingUsername.Text;
+					sendTest.Emailsettings.OutgoingPassword = manual_OutgoingPassword.Text;
+					sendTest.Message = new TorraTiaMailMessage(sendTest.Emailsettings.EmailAddress, sendTest.Emailsettings.EmailAddress, Resources.OGDJDHNKCEJNEGLHLLAMIDBLKEJNCIAGLDNP(), Resources.JPFEEAHKBIIELMEIPCAKBMNLDPBMCONCCNLE(), Resources.HHCNIANNBFHKAHFDPDLFIOFBHJMKBNAEEILB());
+					processEmail.SendTestEmailAsync(sendTest);
 
 					progressBarTestAccount.Value = 66;
 					Application.DoEvents();
-					if (TestEmailEventArgsVar.Passed) {
+					if (sendTest.Passed) {
 						lblTestResult.Text = "Retrieving Test Email...";
 						Application.DoEvents();
 						//Test retrieval of the email we just sent
-						TestEmailEventArgs TestEmailEventArgsVar3 = new TestEmailEventArgs();
+						TestEmailEventArgs receiveTest = new TestEmailEventArgs();
 						// Retrieval reuses the exact settings that sent the message, so both
 						// checks test the same account.
-						TestEmailEventArgsVar3.Emailsettings = TestEmailEventArgsVar.Emailsettings;
-						processEmail.ReceiveTestEmailAsync(TestEmailEventArgsVar3);
+						receiveTest.Emailsettings = sendTest.Emailsettings;
+						processEmail.ReceiveTestEmailAsync(receiveTest);
 						// Controls come back before the result is shown, on both pass and fail of
 						// the retrieval.
 						EnableManualControls();
 						progressBarTestAccount.Value = 100;
 						Application.DoEvents();
-						if (TestEmailEventArgsVar3.Passed) {
-							settingsLoaded = true;
+						if (receiveTest.Passed) {
+							settingsTested = true;
 							lblTestResult.ForeColor = Color.Green;
 							lblTestResult.Text = "Passed";
 							//pass back literal EmailSettings.
-                            EmailSettings = TestEmailEventArgsVar.Emailsettings;
+                            EmailSettings = sendTest.Emailsettings;
 						} else {
 							lblTestResult.ForeColor = Color.Red;
 							lblTestResult.Text = "Failed";
-							richManualMessage.Text = Resources.DEGMFHOAFINNCBLEOPFNHCFCOAMGOBJPDACP() + Environment.NewLine + TestEmailEventArgsVar3.EmailServerErrorMessage;
+							richManualMessage.Text = Resources.DEGMFHOAFINNCBLEOPFNHCFCOAMGOBJPDACP() + Environment.NewLine + receiveTest.EmailServerErrorMessage;
 							richManualMessage.Visible = true;
 						}
 					} else {
 						lblTestResult.ForeColor = Color.Red;
 						lblTestResult.Text = "Failed";
-						richManualMessage.Text = Resources.EPLKOLJNBCDKHAPOEEBCBGBBPBLLPFBIKJPI() + Environment.NewLine + TestEmailEventArgsVar.EmailServerErrorMessage;
+						richManualMessage.Text = Resources.EPLKOLJNBCDKHAPOEEBCBGBBPBLLPFBIKJPI() + Environment.NewLine + sendTest.EmailServerErrorMessage;
 						richManualMessage.Visible = true;
 						EnableManualControls();
 					}
@@ -234,7 +234,7 @@ namespace com.torratia.common.controls
 		}
         private void OnProcessDialogKey(object sender, EventArgs args) {
         }
-        private void OnWindowMessage(object sender, EventArgs args) {
+        private void OnOutlookProgressClick(object sender, EventArgs args) {
         }
         private void OnDigitsOnlyKeyPress(object sender, KeyPressEventArgs args) {
 			// Characters below 32 are control keys such as Backspace and are let through; every
@@ -246,7 +246,7 @@ namespace com.torratia.common.controls
         private void OnSettingsKeyDown(object sender, KeyEventArgs args) {
 			// Any keystroke in a settings field marks the settings as untested, so Finish needs a
 			// new successful test.
-			settingsLoaded = false;
+			settingsTested = false;
         }
         private void OnCancelClick(object sender, EventArgs args) {
 			// Unsubscribe before closing so the director drops this dialog's handler.
@@ -298,7 +298,7 @@ namespace com.torratia.common.controls
 				manual_OutgoingPassword.Text = "";
 			}
 			// Repeats the reset done above, so the flag stays cleared after the field edits.
-			settingsLoaded = false;
+			settingsTested = false;
         }
         private void OnOptionChanged(object sender, EventArgs args) {
 		}
@@ -318,12 +318,12 @@ namespace com.torratia.common.controls
 			lblOutlookTestResult.Text = "Testing Network...";
 			progressBarOutlookTest.Visible = true;
 			progressBarOutlookTest.Value = 0;
-			TestNetworkEventArgs TestNetworkEventArgsVar = new TestNetworkEventArgs();
-			processEmail.TestNetworkAsync(TestNetworkEventArgsVar);
+			TestNetworkEventArgs networkTest = new TestNetworkEventArgs();
+			processEmail.TestNetworkAsync(networkTest);
 
 			progressBarOutlookTest.Value = 33;
 			Application.DoEvents();
-			if (!TestNetworkEventArgsVar.Passed) {
+			if (!networkTest.Passed) {
 				lblOutlookTestResult.ForeColor = Color.Red;
 				lblOutlookTestResult.Text = "Failed";
 				richOutlookMessage.Text = Resources.GMFIOGDCBPLACEHICBMOONELNGEIDBNJOLBC();
@@ -336,46 +336,46 @@ namespace com.torratia.common.controls
 				lblOutlookTestResult.Text = "Sending Test Email...";
 				Application.DoEvents();
 				//Test the actual email and server
-				TestEmailEventArgs TestEmailEventArgsVar = new TestEmailEventArgs();
+				TestEmailEventArgs sendTest = new TestEmailEventArgs();
 				// Indexes Items directly; with nothing selected, SelectedIndex is -1 and this
 				// throws.
 				ComboBoxItem serverItem = (ComboBoxItem)cboOutlookAccounts.Items[cboOutlookAccounts.SelectedIndex];
 				// For Outlook the chosen account's value is used as the address, so the test mail
 				// goes from and to that account.
-				TestEmailEventArgsVar.Emailsettings.EmailAddress = serverItem.ItemValue.ToString();
+				sendTest.Emailsettings.EmailAddress = serverItem.ItemValue.ToString();
 				ServerType type = new ServerType("OUTLOOK", "OUTLOOK");
-				TestEmailEventArgsVar.Emailsettings.EmailServerType = type;
-				TestEmailEventArgsVar.Emailsettings.Name = manual_txtName.Text;
-				TestEmailEventArgsVar.Message = new TorraTiaMailMessage(TestEmailEventArgsVar.Emailsettings.EmailAddress, TestEmailEventArgsVar.Emailsettings.EmailAddress, Resources.OGDJDHNKCEJNEGLHLLAMIDBLKEJNCIAGLDNP(), Resources.JPFEEAHKBIIELMEIPCAKBMNLDPBMCONCCNLE(), Resources.HHCNIANNBFHKAHFDPDLFIOFBHJMKBNAEEILB());
-				processEmail.SendTestEmailAsync(TestEmailEventArgsVar);
+				sendTest.Emailsettings.EmailServerType = type;
+				sendTest.Emailsettings.Name = manual_txtName.Text;
+				sendTest.Message = new TorraTiaMailMessage(sendTest.Emailsettings.EmailAddress, sendTest.Emailsettings.EmailAddress, Resources.OGDJDHNKCEJNEGLHLLAMIDBLKEJNCIAGLDNP(), Resources.JPFEEAHKBIIELMEIPCAKBMNLDPBMCONCCNLE(), Resources.HHCNIANNBFHKAHFDPDLFIOFBHJMKBNAEEILB());
+				processEmail.SendTestEmailAsync(sendTest);
 
 				progressBarOutlookTest.Value = 66;
 				Application.DoEvents();
-				if (TestEmailEventArgsVar.Passed) {
+				if (sendTest.Passed) {
 					lblOutlookTestResult.Text = "Retrieving Test Email...";
 					Application.DoEvents();
 					//Test retrieval of the email we just sent
-					TestEmailEventArgs TestEmailEventArgsVar3 = new TestEmailEventArgs();
-					TestEmailEventArgsVar3.Emailsettings = TestEmailEventArgsVar.Emailsettings;
-					processEmail.ReceiveTestEmailAsync(TestEmailEventArgsVar3);
+					TestEmailEventArgs receiveTest = new TestEmailEventArgs();
+					receiveTest.Emailsettings = sendTest.Emailsettings;
+					processEmail.ReceiveTestEmailAsync(receiveTest);
 					EnableManualControls();
 					progressBarOutlookTest.Value = 100;
 					Application.DoEvents();
-					if (TestEmailEventArgsVar3.Passed) {
-						settingsLoaded = true;
+					if (receiveTest.Passed) {
+						settingsTested = true;
 						lblOutlookTestResult.ForeColor = Color.Green;
 						lblOutlookTestResult.Text = "Passed";
-                        EmailSettings = TestEmailEventArgsVar.Emailsettings;
+                        EmailSettings = sendTest.Emailsettings;
 					} else {
 						lblOutlookTestResult.ForeColor = Color.Red;
 						lblOutlookTestResult.Text = "Failed";
-						richOutlookMessage.Text = Resources.DEGMFHOAFINNCBLEOPFNHCFCOAMGOBJPDACP() + Environment.NewLine + TestEmailEventArgsVar3.EmailServerErrorMessage;
+						richOutlookMessage.Text = Resources.DEGMFHOAFINNCBLEOPFNHCFCOAMGOBJPDACP() + Environment.NewLine + receiveTest.EmailServerErrorMessage;
 						richOutlookMessage.Visible = true;
 					}
 				} else {
 					lblOutlookTestResult.ForeColor = Color.Red;
 					lblOutlookTestResult.Text = "Failed";
-					richOutlookMessage.Text = Resources.EPLKOLJNBCDKHAPOEEBCBGBBPBLLPFBIKJPI() + Environment.NewLine + TestEmailEventArgsVar.EmailServerErrorMessage;
+					richOutlookMessage.Text = Resources.EPLKOLJNBCDKHAPOEEBCBGBBPBLLPFBIKJPI() + Environment.NewLine + sendTest.EmailServerErrorMessage;
 					richOutlookMessage.Visible = true;
 					EnableManualControls();
 				}
