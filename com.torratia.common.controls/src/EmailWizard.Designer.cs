@@ -749,7 +749,7 @@ namespace com.torratia.common.controls
             this.progressBarOutlookTest.Size = new Size(156, 0x17);
             this.progressBarOutlookTest.TabIndex = 48;
             this.progressBarOutlookTest.Visible = false;
-            this.progressBarOutlookTest.Click += new EventHandler(this.OnWindowMessage);
+            this.progressBarOutlookTest.Click += new EventHandler(this.OnOutlookProgressClick);
             this.richOutlookMessage.AcceptsTab = true;
             this.richOutlookMessage.BorderStyle = BorderStyle.None;
             this.richOutlookMessage.Font = new Font("Microsoft Sans Serif", 9.75f, FontStyle.Bold);
@@ -787,7 +787,7 @@ namespace com.torratia.common.controls
             this.cboOutlookAccounts.Name = "cboOutlookAccounts";
             this.cboOutlookAccounts.Size = new Size(0xfd, 0x15);
             this.cboOutlookAccounts.TabIndex = 0x22;
-            this.cboOutlookAccounts.SelectedIndexChanged += new EventHandler(this.cbAccounts_SelectedIndexChanged);
+            this.cboOutlookAccounts.SelectedIndexChanged += new EventHandler(this.cboOutlookAccounts_SelectedIndexChanged);
             this.basic_chkManualSettings.AutoSize = true;
             this.basic_chkManualSettings.Location = new Point(0x33, 0x1dd);
             this.basic_chkManualSettings.Name = "basic_chkManualSettings";
@@ -804,7 +804,7 @@ namespace com.torratia.common.controls
             this.cmdBack.Text = "< Back";
             this.cmdBack.UseVisualStyleBackColor = true;
             this.cmdBack.Visible = false;
-            this.cmdBack.Click += new EventHandler(this.btnRetry_Click);
+            this.cmdBack.Click += new EventHandler(this.cmdBack_Click);
             this.cmdNext.Font = new Font("Microsoft Sans Serif", 10f, FontStyle.Bold);
             this.cmdNext.Location = new Point(0x1f1, 470);
             this.cmdNext.Name = "cmdNext";

@@ -72,7 +72,7 @@ namespace com.torratia.common.controls
       }
     }
 
-    private void cbAccounts_SelectedIndexChanged(object sender, EventArgs e)
+    private void cboOutlookAccounts_SelectedIndexChanged(object sender, EventArgs e)
     {
       // SelectedIndex is -1 when nothing is selected, and then the stored address is left
       // unchanged.

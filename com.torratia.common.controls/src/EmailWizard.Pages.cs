@@ -328,11 +328,11 @@ namespace com.torratia.common.controls
             }
 
             // Jumps past the first page straight to the next page for existing accounts.
-            // settingsLoaded is set only after this move, so logic that checks it sees the state
+            // settingsTested is set only after this move, so logic that checks it sees the state
             // before the move.
             SetCurrentTab(WizardPageType.Basic);
             ShowNextTab();
-            settingsLoaded = true;
+            settingsTested = true;
 
             int status = EmailExtensionBase.GetEnumValue(typeof(EmailExtensionBase.EmailReadStatusType), EmailSettings.EmailReadStatus.ToString());
             ControlHelper.SelectComboBoxItem(cboEmailStatus, status.ToString());

@@ -31,7 +31,7 @@ namespace com.torratia.common.controls
 
 		private ProcessEmail processEmail;
 		private Int32 settingsSearchFailureCount;
-		private bool settingsLoaded = true;
+		private bool settingsTested = true;
 		private Assembly outlookAssembly;
 		private ApplicationTypeEnum _eApplicationType;
 
@@ -271,10 +271,10 @@ namespace com.torratia.common.controls
 					}
 					else if (GetTabStopType() == NextButtonStateType.Finish)
 					{
-						// When not canceling, the whole settings object is rebuilt from the Manual
+						// When untested, the whole settings object is rebuilt from the Manual
 						// page. Otherwise only the days-back and read-status fields are written,
 						// and every other EmailSettings field keeps its earlier value.
-						if (!settingsLoaded)
+						if (!settingsTested)
 						{
 							if (!ValidatePage(WizardPageType.Manual))
 							{
@@ -411,7 +411,7 @@ namespace com.torratia.common.controls
 
 		#region Events
 
-		private void btnRetry_Click(object sender, EventArgs e)
+		private void cmdBack_Click(object sender, EventArgs e)
 		{
 			// CancelAsync only requests cancellation. Each worker must check CancellationPending
 			// itself, so a worker may still be running when the previous tab is shown.

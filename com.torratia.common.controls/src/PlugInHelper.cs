@@ -483,7 +483,7 @@ namespace com.torratia.common.controls
     {
       pendingOperation = false;
       errorMessage = "";
-      bool deferred = false;
+      bool deleted = false;
       try
       {
         if (File.Exists(plugIn))
@@ -491,12 +491,12 @@ namespace com.torratia.common.controls
           try
           {
             File.Delete(plugIn);
-            deferred = true;
+            deleted = true;
           }
           catch
           {
           }
-          if (!deferred)
+          if (!deleted)
           {
 
             pendingOperation = true;
@@ -524,7 +524,7 @@ namespace com.torratia.common.controls
         // Silence, we dont really want to make a mess
       }
 
-      return deferred;
+      return deleted;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
