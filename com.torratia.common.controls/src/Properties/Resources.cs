@@ -3,8 +3,7 @@ using System.Resources;
 namespace com.torratia.common.controls.Properties
 {
 	/// <summary>
-	/// The part's string resources, read by name from Resources.resx. The first commit holds
-	/// none of their texts, and the ones it hides are not restored: a missing entry gives back
+	/// The part's string resources, read by name from Resources.resx. A missing entry gives back
 	/// its own name.
 	/// </summary>
 	internal class Resources
