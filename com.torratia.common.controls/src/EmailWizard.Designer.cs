@@ -3,7 +3,6 @@ namespace com.torratia.common.controls
     using System;
     using System.ComponentModel;
     using System.Drawing;
-    using System.Runtime.CompilerServices;
     using System.Windows.Forms;
 
     public partial class EmailWizard : Form
@@ -12,7 +11,6 @@ namespace com.torratia.common.controls
         /// Builds the four wizard tabs, buttons and workers; layout is suspended until all controls
         /// are added.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitializeComponent()
         {
             this.components = new Container();

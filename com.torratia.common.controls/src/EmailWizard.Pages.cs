@@ -8,11 +8,9 @@ namespace com.torratia.common.controls
 
    using com.torratia.emaillistener;
    using com.torratia.emaillibrary;
-   using System.Runtime.CompilerServices;
 
    public partial class EmailWizard : Form
    {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       private bool ValidatePage(WizardPageType pageType)
       {
          errorProvider1.Clear();
@@ -178,7 +176,6 @@ namespace com.torratia.common.controls
          return isValid;
       }
 
-      [MethodImpl(MethodImplOptions.NoInlining)]
       private void NextButton_Click(object sender, EventArgs e)
       {
          if (ShowNextTab())
@@ -187,7 +184,6 @@ namespace com.torratia.common.controls
          }
       }
 
-      [MethodImpl(MethodImplOptions.NoInlining)]
       private void CancelButton_Click(object sender, EventArgs e)
       {
          DialogResult answer = MessageBox.Show("Are you sure you want to cancel?", "Email Account Setup", MessageBoxButtons.YesNo);
@@ -204,7 +200,6 @@ namespace com.torratia.common.controls
          }
       }
 
-      [MethodImpl(MethodImplOptions.NoInlining)]
       private void WizardTabControl_SelectedIndexChanged(object sender, EventArgs e)
       {
          // The Next button is hidden on the last page and the Back button on the first. This
@@ -228,7 +223,6 @@ namespace com.torratia.common.controls
          }
       }
 
-      [MethodImpl(MethodImplOptions.NoInlining)]
       private void EmailWizard_Load(object sender, EventArgs e)
       {
          emailSetupWizard.Top = emailSetupWizard.Top - emailSetupWizard.ItemSize.Height;
@@ -345,7 +339,6 @@ namespace com.torratia.common.controls
          }
       }
 
-      [MethodImpl(MethodImplOptions.NoInlining)]
       private void StartNetworkTest()
       {
          richMessage.Text = "";
@@ -363,7 +356,6 @@ namespace com.torratia.common.controls
          backgroundWorker1.RunWorkerAsync();
       }
 
-      [MethodImpl(MethodImplOptions.NoInlining)]
       private void StartEmailSettingsSearch()
       {
          testControl1.SetupEmailSettingsTest(String.Format(com.torratia.common.controls.Properties.Resources.GetEmailSettingsSearchFormat(), basic_txtEmailAddress.Text));
@@ -378,7 +370,6 @@ namespace com.torratia.common.controls
          backgroundWorker2.RunWorkerAsync();
       }
 
-      [MethodImpl(MethodImplOptions.NoInlining)]
       private void StartSendReceiveTest(EmailSettingsEventArgs settings)
       {
          this.Cursor = Cursors.WaitCursor;
@@ -392,7 +383,6 @@ namespace com.torratia.common.controls
          backgroundWorker3.RunWorkerAsync(settings);
       }
 
-      [MethodImpl(MethodImplOptions.NoInlining)]
       private void NetworkTestWorker_DoWork(object sender, DoWorkEventArgs e)
       {
          TestNetworkEventArgs result = new TestNetworkEventArgs();
@@ -411,7 +401,6 @@ namespace com.torratia.common.controls
          }
       }
 
-      [MethodImpl(MethodImplOptions.NoInlining)]
       private void NetworkTestWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
       {
          // The cast depends on DoWork always setting Result, including on its catch path. The
@@ -435,7 +424,6 @@ namespace com.torratia.common.controls
          }
       }
 
-      [MethodImpl(MethodImplOptions.NoInlining)]
       private void EmailSettingsWorker_DoWork(object sender, DoWorkEventArgs e)
       {
          EmailSettingsEventArgs result = new EmailSettingsEventArgs();
@@ -471,7 +459,6 @@ namespace com.torratia.common.controls
          }
       }
 
-      [MethodImpl(MethodImplOptions.NoInlining)]
       private void EmailSettingsWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
       {
          this.Cursor = Cursors.Default;

@@ -7,7 +7,6 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using com.torratia.emaillibrary;
 using com.torratia.emaillistener;
-using System.Runtime.CompilerServices;
 
 
 namespace com.torratia.common.controls
@@ -20,7 +19,6 @@ namespace com.torratia.common.controls
 
     #region Signed
     #region Restart
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static bool PerformRestartActions(string clientID, out string errorMessage)
     {
       errorMessage = "";
@@ -116,7 +114,6 @@ namespace com.torratia.common.controls
     #region Uninstall all
     public static int NumberOfPlugs
     {
-      [MethodImpl(MethodImplOptions.NoInlining)]
       get
       {
         int iValue = -1;
@@ -132,7 +129,6 @@ namespace com.torratia.common.controls
       }
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static bool UnInstallAllPlugins(string clientID, out bool pendingRestart, out string errorMessage)
     {
 
@@ -173,7 +169,6 @@ namespace com.torratia.common.controls
     #endregion
 
     #region Uninstall
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static bool UnInstallPlugin(string plugInPath, string clientID, out bool pendingRestart, out string errorMessage)
     {
       pendingRestart = false;
@@ -274,7 +269,6 @@ namespace com.torratia.common.controls
     #endregion
 
     #region Encrypted plug-ins
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private static List<string> ExtractEncryptedPlugIns(string sanitizePlugIn, out string errorMessage)
     {
 
@@ -320,7 +314,6 @@ namespace com.torratia.common.controls
     #endregion
 
     #region Install
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static bool InstallPlugin(string plugIn, string clientID, out bool pendingRestart, out string errorMessage)
     {
       pendingRestart = false;
@@ -478,7 +471,6 @@ namespace com.torratia.common.controls
     #endregion
 
     #region File operations
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private static bool DeletePlugInFile(string plugIn, string clientCode, out bool pendingOperation, out string errorMessage)
     {
       pendingOperation = false;
@@ -527,7 +519,6 @@ namespace com.torratia.common.controls
       return deleted;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private static bool InstallPlugInFile(string plugIn, string fileName, string targetDir,
       string clientCode, out bool pendingOperation, out string errorMessage)
     {
@@ -573,7 +564,6 @@ namespace com.torratia.common.controls
       return true;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private static XmlDocument CreateInstructionDocument()
     {
       XmlDocument doc = new XmlDocument();
@@ -582,7 +572,6 @@ namespace com.torratia.common.controls
       return doc;
     }
 
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private static bool CopyInstallerXml(string plugIn, string clientCode, out string errorMessage)
     {
       errorMessage = "";
@@ -655,7 +644,6 @@ namespace com.torratia.common.controls
     /// <param name="plugIn"></param>
     /// <param name="errorMessage"></param>
     /// <returns></returns>
-    [MethodImpl(MethodImplOptions.NoInlining)]
     private static XmlDocument GetInstallerXml(string plugIn, out string errorMessage)
     {
       errorMessage = "";
