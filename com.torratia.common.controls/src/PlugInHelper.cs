@@ -269,7 +269,7 @@ namespace com.torratia.common.controls
     #endregion
 
     #region Encrypted plug-ins
-    private static List<string> ExtractEncryptedPlugIns(string sanitizePlugIn, out string errorMessage)
+    private static List<string> ExtractEncryptedPlugIns(string plugIn, out string errorMessage)
     {
 
       errorMessage = "";
@@ -285,7 +285,7 @@ namespace com.torratia.common.controls
         if (myZip.UnlockComponent(Constants.ChilkatCodeZIP))
         {
 
-          if (myZip.OpenZip(sanitizePlugIn))
+          if (myZip.OpenZip(plugIn))
           {
             for (int i = 0; i < myZip.NumEntries; i++)
             {
