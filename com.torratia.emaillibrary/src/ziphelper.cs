@@ -419,13 +419,13 @@ namespace com.torratia.emaillibrary
         /// Reads a zip file from disk and returns the named entry as UTF-8 text. An empty string
         /// means failure or an empty entry, so check errorMessage to tell them apart.
         /// </summary>
-        public static string UnZip(string filePath, string zipFileName, bool useBase64, out string errorMessage)
+        public static string UnZip(string filePath, string fileName, bool useBase64, out string errorMessage)
         {
             string buffer = "";
             if (File.Exists(filePath) == true)
             {
                 byte[] inputBytes = File.ReadAllBytes(filePath);
-                byte[] unZipBuffer = ZipHelper.UnZip(inputBytes, zipFileName, useBase64, out errorMessage);
+                byte[] unZipBuffer = ZipHelper.UnZip(inputBytes, fileName, useBase64, out errorMessage);
                 if (unZipBuffer == null)
                 {
                     return buffer;
@@ -687,12 +687,12 @@ namespace com.torratia.emaillibrary
                         if (useBase64 == true)
                         {
                             //Manually convert to base64
-                            FileStream Out = new FileStream(fileName, FileMode.Open);
+                            FileStream inStream = new FileStream(fileName, FileMode.Open);
                             // The whole file is read into memory, so its length must fit in an
                             // int.
-                            byte[] buffer = new byte[Out.Length];
-                            Out.Read(buffer, 0, (int)Out.Length);
-                            Out.Close();
+                            byte[] buffer = new byte[inStream.Length];
+                            inStream.Read(buffer, 0, (int)inStream.Length);
+                            inStream.Close();
                             string Base64String = Convert.ToBase64String(buffer);
                             if (renameFile.Length == 0)
                             {
@@ -904,15 +904,14 @@ namespace com.torratia.emaillibrary
                 stream.Position = 0;
                 stream.Read(buffer, 0, buffer.Length);
                 stream.Close();
-                // The name unzippedBuffer is misleading here: this buffer holds the zipped output.
-                byte[] unzippedBuffer = Zip(buffer, zipFileName, fileName, useBase64, out errorMessage);
-                if (unzippedBuffer == null)
+                byte[] zippedBuffer = Zip(buffer, zipFileName, fileName, useBase64, out errorMessage);
+                if (zippedBuffer == null)
                 {
                     return outputStream;
                 }
                 else
                 {
-                    outputStream = new MemoryStream(unzippedBuffer);
+                    outputStream = new MemoryStream(zippedBuffer);
                     outputStream.Position = 0;
                 }
             }
