@@ -410,7 +410,7 @@ namespace com.torratia.emaillibrary
 			String filterValueAsString = userSelectedFilterItem.Value.ToLower();
 
             //	Handle all filters
-			switch ((FilterListEnum)filterName)
+			switch (filterName)
             {
                 // Handle String.Compare types of filters
                 case FilterListEnum.Subject:
@@ -448,9 +448,8 @@ namespace com.torratia.emaillibrary
 					break;
 
 				case FilterListEnum.AttachmentContentType:
-                    string value1 = (string)emailObject;
                     // A content type is compared ignoring case, with the chosen operator.
-                    return CompareSubstringMatch(value1, filterValueAsString, comparison);
+                    return CompareSubstringMatch((string)emailObject, filterValueAsString, comparison);
 
 				case FilterListEnum.Date:
 					DateTime valueDateTime;
@@ -498,12 +497,10 @@ namespace com.torratia.emaillibrary
         {
             // Uses the == operator on EmailFilter and returns the first hit, or null if there is
             // none.
-            EmailFilter firstFilter = this.Find(delegate(EmailFilter emailFilter)
+            return this.Find(delegate(EmailFilter emailFilter)
             {
                 return (emailFilter == filter);
             });
-
-            return firstFilter;
         }
 
 		/// <summary>
