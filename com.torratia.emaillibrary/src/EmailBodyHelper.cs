@@ -356,40 +356,40 @@ namespace com.torratia.emaillibrary
         /// </summary>
         public override string ToString()
         {
-            string test = "";
-            test += html_root + "\r";
-            test += html_head + "\r";
+            string html = "";
+            html += html_root + "\r";
+            html += html_head + "\r";
             foreach (KeyValuePair<string, string> htmlHeadPart in htmlHeadParts)
             {
-                test += htmlHeadPart.Value + "\r";
+                html += htmlHeadPart.Value + "\r";
             }
-            test += "</head>\r";
-            test += html_body + "\r";
+            html += "</head>\r";
+            html += html_body + "\r";
             foreach (KeyValuePair<string, string> bodyPart in bodyParts)
             {
-                string id1 = "";
-                GetHTMLTagAttribute(bodyPart.Value, "id", out id1);
+                string partId = "";
+                GetHTMLTagAttribute(bodyPart.Value, "id", out partId);
                 bool bodyTag = false;
                 // A part whose key differs from its own id attribute (ignoring case) is wrapped in
                 // a div that uses the key as its id. This covers "ORIGINAL" text and parts added
                 // as bare HTML.
-                if (string.Compare(id1, bodyPart.Key, true) != 0)
+                if (string.Compare(partId, bodyPart.Key, true) != 0)
                 {
                     bodyTag = true;
                 }
                 if (bodyTag)
                 {
-                    test += string.Format("<div id={0}>", bodyPart.Key) + "\r";
+                    html += string.Format("<div id={0}>", bodyPart.Key) + "\r";
                 }
-                test += bodyPart.Value + "\r";
+                html += bodyPart.Value + "\r";
                 if (bodyTag)
                 {
-                    test += "</div>\r";
+                    html += "</div>\r";
                 }
             }
-            test += "</body>\r";
-            test += "</html>\r";
-            return test;
+            html += "</body>\r";
+            html += "</html>\r";
+            return html;
         }
 
         /// <summary>
