@@ -46,12 +46,12 @@ namespace com.torratia.emaillistener
                 // The filter matches only names ending in "action.dll", the same pattern
                 // LoadExtensions uses.
                 FileSystemWatcher folderChange = new FileSystemWatcher(ExtensionHandlerBase.PlugInFolderPath, "*action.dll");
-                folderChange.Changed += new FileSystemEventHandler(this.OnChargen);
-                folderChange.Created += new FileSystemEventHandler(this.OnChargen);
+                folderChange.Changed += new FileSystemEventHandler(this.OnPlugInChanged);
+                folderChange.Created += new FileSystemEventHandler(this.OnPlugInChanged);
                 // Deleted also calls ExtensionFromFile. Loading a missing file fails and returns
                 // false, and loaded types are never removed.
-                folderChange.Deleted += new FileSystemEventHandler(this.OnChargen);
-                folderChange.Renamed += new RenamedEventHandler(this.OnCharrename);
+                folderChange.Deleted += new FileSystemEventHandler(this.OnPlugInChanged);
+                folderChange.Renamed += new RenamedEventHandler(this.OnPlugInRenamed);
                 folderChange.EnableRaisingEvents = true;
             }
         }
@@ -284,7 +284,7 @@ namespace com.torratia.emaillistener
         /// </summary>
         /// <param name="source">File System Watcher.</param>
         /// <param name="e">Events Args</param>
-        private void OnChargen(object source, FileSystemEventArgs e)
+        private void OnPlugInChanged(object source, FileSystemEventArgs e)
         {
             // Changed often fires more than once for one write, and Created with it on another
             // thread; under the lock the mPluginActions check keeps a second load from

@@ -7,7 +7,7 @@ namespace com.torratia.emaillistener
         /// <summary>
         /// A file renamed to fit "*action.dll" is loaded like a new one.
         /// </summary>
-        private void OnCharrename(object source, RenamedEventArgs e)
+        private void OnPlugInRenamed(object source, RenamedEventArgs e)
         {
             lock (PlugInLoadLock)
             {
