@@ -92,8 +92,8 @@ namespace com.torratia.emaillistener
                         loadedExtensionTypes.Add(t);
                         System.Reflection.MethodInfo Method = t.GetMethod("Subscribe", new Type[] { typeof(Object) });
                         object MyExtension = Activator.CreateInstance(t);
-                        object[] SubcribeParameters = new object[] { processEmailHandler };
-                        Method.Invoke(MyExtension, SubcribeParameters);
+                        object[] SubscribeParameters = new object[] { processEmailHandler };
+                        Method.Invoke(MyExtension, SubscribeParameters);
 
                         var property = t.GetProperty("Name", new Type[0]);
                         // A second instance is created only to read Name; the subscribed instance

@@ -918,13 +918,12 @@ namespace com.torratia.emaillistener
 
                                                     case ActionValues.ActionListEnum.Print:
                                                         #region print
-                                                        string customActionTargetID = userSelectedActionItem.actionTargetID.ToString();
+                                                        string printActionTargetID = userSelectedActionItem.actionTargetID.ToString();
                                                         // NoActionTargetID means the whole message goes to
                                                         // the extension. Any other target is matched per
                                                         // attachment against its content type.
-                                                        if (string.Compare(customActionTargetID, FilterValues.NoActionTargetID) == 0)
+                                                        if (string.Compare(printActionTargetID, FilterValues.NoActionTargetID) == 0)
                                                         {
-                                                            string customValue = userSelectedActionItem.Value;
                                                             //at this time we are the only plugin available
                                                             if (this.EmailExtensionHandling != null)
                                                             {
@@ -1004,10 +1003,10 @@ namespace com.torratia.emaillistener
                                                         // Any other target saves only the attachments whose
                                                         // content type matches case-insensitively, with
                                                         // spaces left in.
-                                                        string printActionTargetID = userSelectedActionItem.actionTargetID.ToString();
+                                                        string saveActionTargetID = userSelectedActionItem.actionTargetID.ToString();
                                                         for (int attch = 0; attch < msg.NumAttachments; attch++)
                                                         {
-                                                            if (string.Compare(printActionTargetID, FilterValues.NoActionTargetID) == 0)
+                                                            if (string.Compare(saveActionTargetID, FilterValues.NoActionTargetID) == 0)
                                                             {
                                                                 this.ActionExtensionNotification(ActionValues.ActionListEnum.Save);
                                                                 emailLibraryHandler.SaveAttachment(msg.GetAttachmentData(attch), msg.GetAttachmentFilename(attch), msg.GetAttachmentContentType(attch), userSelectedActionItem.Value);
@@ -1015,7 +1014,7 @@ namespace com.torratia.emaillistener
                                                                 continue;
                                                             }
 
-                                                            if (string.Compare(printActionTargetID, msg.GetAttachmentContentType(attch), true) == 0)
+                                                            if (string.Compare(saveActionTargetID, msg.GetAttachmentContentType(attch), true) == 0)
                                                             {
                                                                 this.ActionExtensionNotification(ActionValues.ActionListEnum.Save);
                                                                 emailLibraryHandler.SaveAttachment(msg.GetAttachmentData(attch), msg.GetAttachmentFilename(attch), msg.GetAttachmentContentType(attch), userSelectedActionItem.Value);
@@ -1273,8 +1272,8 @@ namespace com.torratia.emaillistener
                 }
                 catch (Exception err)
                 {
-                    string emailXML = string.Format("Processing Email Error: {0}", err.ToString());
-                    WriteToLog(emailXML, Categories.EXCEPTION_CATEGORY, System.Diagnostics.EventLogEntryType.Error);
+                    string processingError = string.Format("Processing Email Error: {0}", err.ToString());
+                    WriteToLog(processingError, Categories.EXCEPTION_CATEGORY, System.Diagnostics.EventLogEntryType.Error);
 
                     this.CloseCurrentConnection?.Invoke(this, new EventArgs());
                     errorMessage = err.Message;

@@ -73,7 +73,7 @@ namespace com.torratia.emaillistener.extensions
         /// Returns true if any type is loaded so far, not only from this file. Load failures return
         /// false quietly; type-load failures are logged.
         /// </summary>
-        private bool LoadPlugIn(string assemplyPath)
+        private bool LoadPlugIn(string assemblyPath)
         {
             try
             {
@@ -81,7 +81,7 @@ namespace com.torratia.emaillistener.extensions
                
                 try
                 {
-                    asm = Assembly.LoadFile(assemplyPath);
+                    asm = Assembly.LoadFile(assemblyPath);
                 }
                 catch (Exception)
                 {

@@ -93,10 +93,10 @@ namespace com.torratia.emaillistener.extensions
                         loadedExtensionTypes.Add(t);
                         System.Reflection.MethodInfo Method = t.GetMethod("Subscribe", new Type[] { typeof(Object) });
                         object MyExtension = Activator.CreateInstance(t);
-                        object[] SubcribeParameters = new object[] { processEmailHandler };
+                        object[] SubscribeParameters = new object[] { processEmailHandler };
                         // Subscribe is looked up with a single object parameter and is handed
                         // the shared ProcessEmail.
-                        Method.Invoke(MyExtension, SubcribeParameters);
+                        Method.Invoke(MyExtension, SubscribeParameters);
 
                         object[] CurrentAttribute = t.GetCustomAttributes(typeof(PlugInAttribute), false);
 
