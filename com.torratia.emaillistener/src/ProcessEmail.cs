@@ -614,46 +614,46 @@ namespace com.torratia.emaillistener
                 eventInfo = typeof(ProcessEmail).GetEvent("GetEmail");
                 // RemoveEventHandler is given the whole combined delegate held by each event,
                 // which detaches every subscriber the plug-in added.
-                eventInfo.RemoveEventHandler(this, (Delegate)this.GetEmail);
+                eventInfo.RemoveEventHandler(this, this.GetEmail);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("GetEmailByMessage");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.GetEmailByMessage);
+                eventInfo.RemoveEventHandler(this, this.GetEmailByMessage);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("GetEmails");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.GetEmails);
+                eventInfo.RemoveEventHandler(this, this.GetEmails);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("GetStats");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.GetStats);
+                eventInfo.RemoveEventHandler(this, this.GetStats);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("GetTop");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.GetTop);
+                eventInfo.RemoveEventHandler(this, this.GetTop);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("DeleteEmail");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.DeleteEmail);
+                eventInfo.RemoveEventHandler(this, this.DeleteEmail);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("DeleteEmailByMessageID");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.DeleteEmailByMessageID);
+                eventInfo.RemoveEventHandler(this, this.DeleteEmailByMessageID);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("EmailAccountAssign");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.EmailAccountAssign);
+                eventInfo.RemoveEventHandler(this, this.EmailAccountAssign);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("CloseCurrentConnection");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.CloseCurrentConnection);
+                eventInfo.RemoveEventHandler(this, this.CloseCurrentConnection);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("SendEmail");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.SendEmail);
+                eventInfo.RemoveEventHandler(this, this.SendEmail);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("SendEmailAsync");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.SendEmailAsync);
+                eventInfo.RemoveEventHandler(this, this.SendEmailAsync);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("SendSavedEmailsAsync");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.SendSavedEmailsAsync);
+                eventInfo.RemoveEventHandler(this, this.SendSavedEmailsAsync);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("SendTestEmail");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.SendTestEmail);
+                eventInfo.RemoveEventHandler(this, this.SendTestEmail);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("ReceiveTestEmail");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.ReceiveTestEmail);
+                eventInfo.RemoveEventHandler(this, this.ReceiveTestEmail);
 
                 // The loaded plug-in types are forgotten, so the next Subscribe starts clean.
                 this.CurrentEmailAssembly = null;
@@ -810,7 +810,7 @@ namespace com.torratia.emaillistener
                                 // only, and those messages are fetched below.
                                 if (string.Compare(_managedServerType, "OUTLOOK", true) == 0)
                                 {
-                                    logMessage = string.Format("Assigning Outlook Message:{0} to 'msg'", ((Email)emails[cntr]).Subject);
+                                    logMessage = string.Format("Assigning Outlook Message:{0} to 'msg'", emails[cntr].Subject);
                                     WriteToLog(logMessage, Categories.EMAIL_DEBUG, System.Diagnostics.EventLogEntryType.Information);
 
                                     #region because we are using MAPI for outlook, we must set this to true....
@@ -819,21 +819,21 @@ namespace com.torratia.emaillistener
                                     bool nullMessage = msg == null;
                                     msg.EmailFullyRetrieved = true;
 
-                                    logMessage = string.Format("Outlook Message:{0} assigned to 'msg', msg==null is {1}", ((Email)emails[cntr]).Subject, nullMessage.ToString());
+                                    logMessage = string.Format("Outlook Message:{0} assigned to 'msg', msg==null is {1}", emails[cntr].Subject, nullMessage.ToString());
                                     WriteToLog(logMessage, Categories.EMAIL_DEBUG, System.Diagnostics.EventLogEntryType.Information);
                                     #endregion
 
                                 }
                                 else if (emails[cntr].EmailFullyRetrieved)
                                 {
-                                    logMessage = string.Format("Assigning Already Loaded Message:{0} to 'msg'", ((Email)emails[cntr]).Subject);
+                                    logMessage = string.Format("Assigning Already Loaded Message:{0} to 'msg'", emails[cntr].Subject);
                                     WriteToLog(logMessage, Categories.EMAIL_DEBUG, System.Diagnostics.EventLogEntryType.Information);
                                     msg = emails[cntr];
 
                                 }
                                 else
                                 {
-                                    logMessage = string.Format("Assigning Unloaded Message:{0} to 'msg'", ((Email)emails[cntr]).Subject);
+                                    logMessage = string.Format("Assigning Unloaded Message:{0} to 'msg'", emails[cntr].Subject);
                                     WriteToLog(logMessage, Categories.EMAIL_DEBUG, System.Diagnostics.EventLogEntryType.Information);
 
                                     msg = emails[cntr];
@@ -854,7 +854,7 @@ namespace com.torratia.emaillistener
 
                                         if (errorMessage.Length > 0) { break; }
                                     }
-                                    logMessage = string.Format("Checking Filters for message:{0}", ((Email)msg).Subject);
+                                    logMessage = string.Format("Checking Filters for message:{0}", msg.Subject);
                                     WriteToLog(logMessage, Categories.EMAIL_DEBUG, System.Diagnostics.EventLogEntryType.Information);
 
                                     if (emailLibraryHandler.Filters(accountID).MatchFound(msg, out emailFilters))
@@ -863,7 +863,7 @@ namespace com.torratia.emaillistener
 
                                         logMessage = string.Format("{0} filters found for Message with subject: {1}",
                                                         emailFilters.Count.ToString(),
-                                                        ((Email)msg).Subject);
+                                                        msg.Subject);
 
                                         WriteToLog(logMessage, Categories.EMAIL_DEBUG, System.Diagnostics.EventLogEntryType.Information);
 
@@ -1032,7 +1032,7 @@ namespace com.torratia.emaillistener
                                                         }
                                                         else
                                                         {
-                                                            logMessage = string.Format("MessageID == null for message:{0}", ((Email)msg).Subject);
+                                                            logMessage = string.Format("MessageID == null for message:{0}", msg.Subject);
                                                             WriteToLog(logMessage, Categories.EMAIL_CATEGORY, System.Diagnostics.EventLogEntryType.Warning);
                                                         }
                                                         #endregion
@@ -1194,7 +1194,7 @@ namespace com.torratia.emaillistener
                                     else
                                     {
                                         //no filters so just go back..
-                                        logMessage = string.Format("No filters found for Message with subject: {1}", emailFilters.Count.ToString(), ((Email)msg).Subject);
+                                        logMessage = string.Format("No filters found for Message with subject: {1}", emailFilters.Count.ToString(), msg.Subject);
                                         WriteToLog(logMessage, Categories.EMAIL_DEBUG, System.Diagnostics.EventLogEntryType.Information);
 
                                         if (this.HandlingEmailNotification != null)
