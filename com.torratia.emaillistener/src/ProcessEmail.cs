@@ -614,46 +614,46 @@ namespace com.torratia.emaillistener
                 eventInfo = typeof(ProcessEmail).GetEvent("GetEmail");
                 // RemoveEventHandler is given the whole combined delegate held by each event,
                 // which detaches every subscriber the plug-in added.
-                eventInfo.RemoveEventHandler(this, (Delegate)this.GetEmail);
+                eventInfo.RemoveEventHandler(this, this.GetEmail);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("GetEmailByMessage");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.GetEmailByMessage);
+                eventInfo.RemoveEventHandler(this, this.GetEmailByMessage);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("GetEmails");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.GetEmails);
+                eventInfo.RemoveEventHandler(this, this.GetEmails);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("GetStats");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.GetStats);
+                eventInfo.RemoveEventHandler(this, this.GetStats);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("GetTop");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.GetTop);
+                eventInfo.RemoveEventHandler(this, this.GetTop);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("DeleteEmail");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.DeleteEmail);
+                eventInfo.RemoveEventHandler(this, this.DeleteEmail);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("DeleteEmailByMessageID");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.DeleteEmailByMessageID);
+                eventInfo.RemoveEventHandler(this, this.DeleteEmailByMessageID);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("EmailAccountAssign");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.EmailAccountAssign);
+                eventInfo.RemoveEventHandler(this, this.EmailAccountAssign);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("CloseCurrentConnection");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.CloseCurrentConnection);
+                eventInfo.RemoveEventHandler(this, this.CloseCurrentConnection);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("SendEmail");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.SendEmail);
+                eventInfo.RemoveEventHandler(this, this.SendEmail);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("SendEmailAsync");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.SendEmailAsync);
+                eventInfo.RemoveEventHandler(this, this.SendEmailAsync);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("SendSavedEmailsAsync");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.SendSavedEmailsAsync);
+                eventInfo.RemoveEventHandler(this, this.SendSavedEmailsAsync);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("SendTestEmail");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.SendTestEmail);
+                eventInfo.RemoveEventHandler(this, this.SendTestEmail);
 
                 eventInfo = typeof(ProcessEmail).GetEvent("ReceiveTestEmail");
-                eventInfo.RemoveEventHandler(this, (Delegate)this.ReceiveTestEmail);
+                eventInfo.RemoveEventHandler(this, this.ReceiveTestEmail);
 
                 // The loaded plug-in types are forgotten, so the next Subscribe starts clean.
                 this.CurrentEmailAssembly = null;
@@ -810,7 +810,7 @@ namespace com.torratia.emaillistener
                                 // only, and those messages are fetched below.
                                 if (string.Compare(_managedServerType, "OUTLOOK", true) == 0)
                                 {
-                                    logMessage = string.Format("Assigning Outlook Message:{0} to 'msg'", ((Email)emails[cntr]).Subject);
+                                    logMessage = string.Format("Assigning Outlook Message:{0} to 'msg'", emails[cntr].Subject);
                                     WriteToLog(logMessage, Categories.EMAIL_DEBUG, System.Diagnostics.EventLogEntryType.Information);
 
                                     #region because we are using MAPI for outlook, we must set this to true....
@@ -819,21 +819,21 @@ namespace com.torratia.emaillistener
                                     bool nullMessage = msg == null;
                                     msg.EmailFullyRetrieved = true;
 
-                                    logMessage = string.Format("Outlook Message:{0} assigned to 'msg', msg==null is {1}", ((Email)emails[cntr]).Subject, nullMessage.ToString());
+                                    logMessage = string.Format("Outlook Message:{0} assigned to 'msg', msg==null is {1}", emails[cntr].Subject, nullMessage.ToString());
                                     WriteToLog(logMessage, Categories.EMAIL_DEBUG, System.Diagnostics.EventLogEntryType.Information);
                                     #endregion
 
                                 }
                                 else if (emails[cntr].EmailFullyRetrieved)
                                 {
-                                    logMessage = string.Format("Assigning Already Loaded Message:{0} to 'msg'", ((Email)emails[cntr]).Subject);
+                                    logMessage = string.Format("Assigning Already Loaded Message:{0} to 'msg'", emails[cntr].Subject);
                                     WriteToLog(logMessage, Categories.EMAIL_DEBUG, System.Diagnostics.EventLogEntryType.Information);
                                     msg = emails[cntr];
 
                                 }
                                 else
                                 {
-                                    logMessage = string.Format("Assigning Unloaded Message:{0} to 'msg'", ((Email)emails[cntr]).Subject);
+                                    logMessage = string.Format("Assigning Unloaded Message:{0} to 'msg'", emails[cntr].Subject);
                                     WriteToLog(logMessage, Categories.EMAIL_DEBUG, System.Diagnostics.EventLogEntryType.Information);
 
                                     msg = emails[cntr];
@@ -854,7 +854,7 @@ namespace com.torratia.emaillistener
 
                                         if (errorMessage.Length > 0) { break; }
                                     }
-                                    logMessage = string.Format("Checking Filters for message:{0}", ((Email)msg).Subject);
+                                    logMessage = string.Format("Checking Filters for message:{0}", msg.Subject);
                                     WriteToLog(logMessage, Categories.EMAIL_DEBUG, System.Diagnostics.EventLogEntryType.Information);
 
                                     if (emailLibraryHandler.Filters(accountID).MatchFound(msg, out emailFilters))
@@ -863,7 +863,7 @@ namespace com.torratia.emaillistener
 
                                         logMessage = string.Format("{0} filters found for Message with subject: {1}",
                                                         emailFilters.Count.ToString(),
-                                                        ((Email)msg).Subject);
+                                                        msg.Subject);
 
                                         WriteToLog(logMessage, Categories.EMAIL_DEBUG, System.Diagnostics.EventLogEntryType.Information);
 
@@ -918,13 +918,12 @@ namespace com.torratia.emaillistener
 
                                                     case ActionValues.ActionListEnum.Print:
                                                         #region print
-                                                        string customActionTargetID = userSelectedActionItem.actionTargetID.ToString();
+                                                        string printActionTargetID = userSelectedActionItem.actionTargetID.ToString();
                                                         // NoActionTargetID means the whole message goes to
                                                         // the extension. Any other target is matched per
                                                         // attachment against its content type.
-                                                        if (string.Compare(customActionTargetID, FilterValues.NoActionTargetID) == 0)
+                                                        if (string.Compare(printActionTargetID, FilterValues.NoActionTargetID) == 0)
                                                         {
-                                                            string customValue = userSelectedActionItem.Value;
                                                             //at this time we are the only plugin available
                                                             if (this.EmailExtensionHandling != null)
                                                             {
@@ -1004,10 +1003,10 @@ namespace com.torratia.emaillistener
                                                         // Any other target saves only the attachments whose
                                                         // content type matches case-insensitively, with
                                                         // spaces left in.
-                                                        string printActionTargetID = userSelectedActionItem.actionTargetID.ToString();
+                                                        string saveActionTargetID = userSelectedActionItem.actionTargetID.ToString();
                                                         for (int attch = 0; attch < msg.NumAttachments; attch++)
                                                         {
-                                                            if (string.Compare(printActionTargetID, FilterValues.NoActionTargetID) == 0)
+                                                            if (string.Compare(saveActionTargetID, FilterValues.NoActionTargetID) == 0)
                                                             {
                                                                 this.ActionExtensionNotification(ActionValues.ActionListEnum.Save);
                                                                 emailLibraryHandler.SaveAttachment(msg.GetAttachmentData(attch), msg.GetAttachmentFilename(attch), msg.GetAttachmentContentType(attch), userSelectedActionItem.Value);
@@ -1015,7 +1014,7 @@ namespace com.torratia.emaillistener
                                                                 continue;
                                                             }
 
-                                                            if (string.Compare(printActionTargetID, msg.GetAttachmentContentType(attch), true) == 0)
+                                                            if (string.Compare(saveActionTargetID, msg.GetAttachmentContentType(attch), true) == 0)
                                                             {
                                                                 this.ActionExtensionNotification(ActionValues.ActionListEnum.Save);
                                                                 emailLibraryHandler.SaveAttachment(msg.GetAttachmentData(attch), msg.GetAttachmentFilename(attch), msg.GetAttachmentContentType(attch), userSelectedActionItem.Value);
@@ -1033,7 +1032,7 @@ namespace com.torratia.emaillistener
                                                         }
                                                         else
                                                         {
-                                                            logMessage = string.Format("MessageID == null for message:{0}", ((Email)msg).Subject);
+                                                            logMessage = string.Format("MessageID == null for message:{0}", msg.Subject);
                                                             WriteToLog(logMessage, Categories.EMAIL_CATEGORY, System.Diagnostics.EventLogEntryType.Warning);
                                                         }
                                                         #endregion
@@ -1195,7 +1194,7 @@ namespace com.torratia.emaillistener
                                     else
                                     {
                                         //no filters so just go back..
-                                        logMessage = string.Format("No filters found for Message with subject: {1}", emailFilters.Count.ToString(), ((Email)msg).Subject);
+                                        logMessage = string.Format("No filters found for Message with subject: {1}", emailFilters.Count.ToString(), msg.Subject);
                                         WriteToLog(logMessage, Categories.EMAIL_DEBUG, System.Diagnostics.EventLogEntryType.Information);
 
                                         if (this.HandlingEmailNotification != null)
@@ -1273,8 +1272,8 @@ namespace com.torratia.emaillistener
                 }
                 catch (Exception err)
                 {
-                    string emailXML = string.Format("Processing Email Error: {0}", err.ToString());
-                    WriteToLog(emailXML, Categories.EXCEPTION_CATEGORY, System.Diagnostics.EventLogEntryType.Error);
+                    string processingError = string.Format("Processing Email Error: {0}", err.ToString());
+                    WriteToLog(processingError, Categories.EXCEPTION_CATEGORY, System.Diagnostics.EventLogEntryType.Error);
 
                     this.CloseCurrentConnection?.Invoke(this, new EventArgs());
                     errorMessage = err.Message;
