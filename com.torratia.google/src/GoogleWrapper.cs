@@ -537,7 +537,7 @@ namespace com.torratia.google
             // A missing local directory is reported before any network call is made.
             if (!Directory.Exists(directory))
             {
-                responseErrors.Add(string.Format("Directory '{0}' does not exist", (object)directory));
+                responseErrors.Add(string.Format("Directory '{0}' does not exist", directory));
                 errorMessages = responseErrors.ToArray();
                 return false;
             }
@@ -549,7 +549,7 @@ namespace com.torratia.google
                     parentFolders = FindFolder(parentFolder);
                     if (parentFolders.Length == 0)
                     {
-                        responseErrors.Add(string.Format("Unable to find parent folder '{0}'", (object)parentFolder));
+                        responseErrors.Add(string.Format("Unable to find parent folder '{0}'", parentFolder));
                         errorMessages = responseErrors.ToArray();
                         return false;
                     }
@@ -783,7 +783,7 @@ namespace com.torratia.google
                 // Parts are named "<id>_Part_<n>_<total>" with a 1-based n. For example, the
                 // second of five parts of id "abc" becomes "abc_Part_2_5.txt". Retrieval splits
                 // the title on '_' and expects exactly four pieces.
-                string fileName = string.Format("{0}_Part_{1}_{2}", (object)multiPartID, (object)num1, (object)strArray.Length);
+                string fileName = string.Format("{0}_Part_{1}_{2}", multiPartID, num1, strArray.Length);
                 attachmentFileParts.Add(new AttachmentFilePathObject(filePath, fileName + str));
                 ++num1;
             }
@@ -800,22 +800,22 @@ namespace com.torratia.google
             {
                 FileInfo fileInfo = new FileInfo(filePath);
                 XmlElement element3 = xmlDocument.CreateElement("attachment");
-                com.torratia.filetransfer.FileTransfer.AddAttachmentAttribute(xmlDocument, (XmlNode)element3, "name", fileInfo.Name);
-                com.torratia.filetransfer.FileTransfer.AddAttachmentAttribute(xmlDocument, (XmlNode)element3, "contentlength", fileInfo.Length.ToString());
-                element2.AppendChild((XmlNode)element3);
+                com.torratia.filetransfer.FileTransfer.AddAttachmentAttribute(xmlDocument, element3, "name", fileInfo.Name);
+                com.torratia.filetransfer.FileTransfer.AddAttachmentAttribute(xmlDocument, element3, "contentlength", fileInfo.Length.ToString());
+                element2.AppendChild(element3);
             }
             XmlElement element4 = xmlDocument.CreateElement("attachmentparts");
-            element1.AppendChild((XmlNode)element4);
+            element1.AppendChild(element4);
             foreach (AttachmentFilePathObject attachmentFilePathObject in attachmentFileParts)
             {
                 XmlElement element3 = xmlDocument.CreateElement("part");
-                com.torratia.filetransfer.FileTransfer.AddAttachmentAttribute(xmlDocument, (XmlNode)element3, "name", attachmentFilePathObject.FileName);
+                com.torratia.filetransfer.FileTransfer.AddAttachmentAttribute(xmlDocument, element3, "name", attachmentFilePathObject.FileName);
                
-                element4.AppendChild((XmlNode)element3);
+                element4.AppendChild(element3);
             }
 
             MemoryStream memoryStream = new MemoryStream();
-            xmlDocument.Save((Stream)memoryStream);
+            xmlDocument.Save(memoryStream);
             memoryStream.Position = 0L;
             byte[] buffer = new byte[memoryStream.Length];
             memoryStream.Position = 0L;
@@ -832,7 +832,7 @@ namespace com.torratia.google
 
             // The description file is added after the parts, so the uploaded order is every part
             // first and then the description.
-            attachmentFileParts.Add(new AttachmentFilePathObject(filePath1, (((object)multiPartID).ToString() + "_AttachmentInfo.txt")));
+            attachmentFileParts.Add(new AttachmentFilePathObject(filePath1, multiPartID.ToString() + "_AttachmentInfo.txt"));
             filePartPaths = attachmentFileParts.ToArray();
         }
 
@@ -851,7 +851,7 @@ namespace com.torratia.google
             if (!Directory.Exists(localDirectory))
             {
                 errorMessages = new string[1];
-                errorMessages[0] = string.Format("Local Directory {0} does not exist", (object)localDirectory);
+                errorMessages[0] = string.Format("Local Directory {0} does not exist", localDirectory);
                 return false;
             }
             bool flag = true;
@@ -861,7 +861,7 @@ namespace com.torratia.google
                 Document[] folders = this.FindFolder(googleFolder);
                 if (folders.Length == 0)
                 {
-                    responseErrors.Add(string.Format("Folder '{0}' not found", (object)googleFolder));
+                    responseErrors.Add(string.Format("Folder '{0}' not found", googleFolder));
                     flag = false;
                 }
                 else
@@ -876,7 +876,7 @@ namespace com.torratia.google
                             List<KeyValuePair<string, string>> finalFiles = new List<KeyValuePair<string, string>>();
                             // Each child is fetched by its title, so another folder elsewhere with
                             // the same title may be the one used.
-                            if (!this.RetrieveFiles(doc.Title, "", "", localDirectory, (string)null, overWrite, out finalFiles, encryptionKey, out errorMessage))
+                            if (!this.RetrieveFiles(doc.Title, "", "", localDirectory, null, overWrite, out finalFiles, encryptionKey, out errorMessage))
                             {
                                 flag = false;
                                 responseErrors.Add(errorMessage);
@@ -907,7 +907,7 @@ namespace com.torratia.google
             bool flag = false;
             if (!Directory.Exists(localDirectory))
             {
-                errorMessage = string.Format("Local Directory {0} does not exist", (object)localDirectory);
+                errorMessage = string.Format("Local Directory {0} does not exist", localDirectory);
                 return false;
             }
             try
@@ -934,7 +934,7 @@ namespace com.torratia.google
                             str2 = GetPathInDirectory(localDirectory, doc.Title);
                         }
                         Trace.WriteLine("Retrieving: " + doc.Title);
-                        Stream responseStream = (Stream)null;
+                        Stream responseStream = null;
                         int num = numberRetriesOnDocumentUpload;
                         while (num > 0)
                         {
@@ -1000,7 +1000,7 @@ namespace com.torratia.google
             errorMessage = "";
             if (!Directory.Exists(localDirectory))
             {
-                errorMessage = string.Format("Local Directory {0} does not exist", (object)localDirectory);
+                errorMessage = string.Format("Local Directory {0} does not exist", localDirectory);
                 return false;
             }
             try
@@ -1025,7 +1025,7 @@ namespace com.torratia.google
                             str2 += ".txt";
                         }
                         Trace.WriteLine("Retrieving: " + doc.Title);
-                        Stream responseStream = (Stream)null;
+                        Stream responseStream = null;
                         int num = numberRetriesOnDocumentUpload;
                         while (num > 0)
                         {
@@ -1070,7 +1070,7 @@ namespace com.torratia.google
                 // ones are listed in the message.
                 if (!FileTransfer.AreAllPartsPresent(multiPartID, out missingParts, false))
                 {
-                    errorMessage = string.Format("All Parts are not present '{0}' -  Missing:", (object)multiPartID);
+                    errorMessage = string.Format("All Parts are not present '{0}' -  Missing:", multiPartID);
                     int ctr = 0;
                     foreach (string str2 in missingParts)
                     {
@@ -1141,7 +1141,7 @@ namespace com.torratia.google
             finalFiles = new List<KeyValuePair<string, string>>();
             if (!Directory.Exists(localDirectory))
             {
-                errorMessage = string.Format("Local Directory {0} does not exist", (object)localDirectory);
+                errorMessage = string.Format("Local Directory {0} does not exist", localDirectory);
                 return false;
             }
             try
@@ -1155,7 +1155,7 @@ namespace com.torratia.google
                       folders = this.FindFolder(googleFolder);
                       if (folders.Length == 0)
                       {
-                          errorMessage = string.Format("Folder '{0}' not found.", (object)googleFolder);
+                          errorMessage = string.Format("Folder '{0}' not found.", googleFolder);
                           return false;
                       }
                 }
@@ -1201,7 +1201,7 @@ namespace com.torratia.google
                         str1 = GetPathInDirectory(localCacheDirectory, document.Title);
                     }
                     Trace.WriteLine("Retrieving: " + document.Title);
-                    Stream responseStream = (Stream)null;
+                    Stream responseStream = null;
                     int num = this.numberRetriesOnDocumentUpload;
                     while (num > 0)
                     {
@@ -1341,7 +1341,7 @@ namespace com.torratia.google
                 string expression = guid + "_AttachmentInfo.txt";
                 if (!File.Exists(Path.Combine(filePath, expression)))
                 {
-                    errorMessage = string.Format("Attachment File not found:{0}-exiting method", (object)expression);
+                    errorMessage = string.Format("Attachment File not found:{0}-exiting method", expression);
                     com.torratia.logginghandler.Logger.Write(errorMessage, com.torratia.logginghandler.Categories.CACHE_CATEGORY, 0, 0, TraceEventType.Information);
                     return false;
                 }
@@ -1368,7 +1368,7 @@ namespace com.torratia.google
                     // the join nor the split can be done.
                     if (xmlNode1 == null || xmlNode2 == null)
                     {
-                        errorMessage = string.Format("Attachment data not found in AttachmentInfo file: {0}", (object)Path.Combine(filePath, expression));
+                        errorMessage = string.Format("Attachment data not found in AttachmentInfo file: {0}", Path.Combine(filePath, expression));
                         com.torratia.logginghandler.Logger.Write(errorMessage, TraceEventType.Error);
                         return false;
                     }
@@ -2086,7 +2086,7 @@ namespace com.torratia.google
             DocumentsRequest dr = new DocumentsRequest(rs);
 
             movedDocument = dr.MoveDocumentTo(folder, document);
-            Trace.WriteLine(string.Format("'{0}' moved to folder '{1}'",(object)document.Title,(object)folder.Title));
+            Trace.WriteLine(string.Format("'{0}' moved to folder '{1}'",document.Title,folder.Title));
             return movedDocument;
         }
 
