@@ -634,17 +634,17 @@ namespace com.torratia.google
             {
                 //Concatenate to one File
                 string newfile = ZipHelper.GetTempFileName(".tot");
-                foreach (string s1 in filePaths)
+                foreach (string file in filePaths)
                 {
-                    string s2 = "";
-                    if (!ZipHelper.ConcatenateFiles(newfile, s1, out s2))
+                    string error = "";
+                    if (!ZipHelper.ConcatenateFiles(newfile, file, out error))
                     {
-                        com.torratia.logginghandler.Logger.Write(s2, new string[2]
+                        com.torratia.logginghandler.Logger.Write(error, new string[2]
                 {
                   com.torratia.logginghandler.Categories.CACHE_CATEGORY,
                   com.torratia.logginghandler.Categories.EXCEPTION_CATEGORY
                 }, 0, 0, TraceEventType.Error);
-                        throw new Exception(s2);
+                        throw new Exception(error);
                     }
                 }
                 tempPath = newfile;
@@ -658,12 +658,12 @@ namespace com.torratia.google
                 File.Copy(filePaths[0], tempPath, true);
             }
             //Zip The file
-            string s3 = "";
+            string zipError = "";
             // The zip holds one entry named "buffer.dat". Its contents are the concatenated input
             // bytes.
-            if (!ZipHelper.ZipFile(tempPath + ".zip", tempPath, "buffer.dat", false, out s3))
+            if (!ZipHelper.ZipFile(tempPath + ".zip", tempPath, "buffer.dat", false, out zipError))
             {
-                com.torratia.logginghandler.Logger.Write(s3, new string[2]
+                com.torratia.logginghandler.Logger.Write(zipError, new string[2]
                 {
                 com.torratia.logginghandler.Categories.CACHE_CATEGORY,
                 com.torratia.logginghandler.Categories.EXCEPTION_CATEGORY
@@ -693,10 +693,10 @@ namespace com.torratia.google
             {
                 //Encrypt
                 string encryptedPath = ZipHelper.GetTempFileName(".enc");
-                string s4 = "";
-                if (!EncryptionHelper.EncryptFile(tempPath, encryptedPath, encryptionKey, out s4))
+                string encryptError = "";
+                if (!EncryptionHelper.EncryptFile(tempPath, encryptedPath, encryptionKey, out encryptError))
                 {
-                    com.torratia.logginghandler.Logger.Write(s4, new string[2]
+                    com.torratia.logginghandler.Logger.Write(encryptError, new string[2]
                 {
                   com.torratia.logginghandler.Categories.CACHE_CATEGORY,
                   com.torratia.logginghandler.Categories.EXCEPTION_CATEGORY
@@ -719,12 +719,12 @@ namespace com.torratia.google
 
             List<string> newErrors = new List<string>();
             //Convert to String
-            string s5 = "";
+            string base64Error = "";
             // The payload is turned into base64 text before splitting, so every part is plain
             // text.
-            if (!ZipHelper.ToBase64File(tempPath + ".txt", tempPath, "", out s5))
+            if (!ZipHelper.ToBase64File(tempPath + ".txt", tempPath, "", out base64Error))
             {
-                com.torratia.logginghandler.Logger.Write(s5, new string[2]
+                com.torratia.logginghandler.Logger.Write(base64Error, new string[2]
                 {
                 com.torratia.logginghandler.Categories.CACHE_CATEGORY,
                 com.torratia.logginghandler.Categories.EXCEPTION_CATEGORY
@@ -747,16 +747,16 @@ namespace com.torratia.google
             tempPath += ".txt";
 
             //Divide File
-            string s6 = "";
+            string splitError = "";
 
             // Each part holds at most maxFilePartSize characters of the base64 text. The value is
             // cast to int for the split.
-            string[] strArray = com.torratia.filetransfer.FileTransfer.SplitFile(tempPath, multiPartID, "part.txt", (int)maxFilePartSize, ZipHelper.GetTempPath(), out s6);
-            // Any text in s6 counts as a split failure, and the method returns with filePartPaths
+            string[] partFiles = com.torratia.filetransfer.FileTransfer.SplitFile(tempPath, multiPartID, "part.txt", (int)maxFilePartSize, ZipHelper.GetTempPath(), out splitError);
+            // Any text in splitError counts as a split failure, and the method returns with filePartPaths
             // still null.
-            if (s6.Length > 0)
+            if (splitError.Length > 0)
             {
-                com.torratia.logginghandler.Logger.Write(s6, new string[2]
+                com.torratia.logginghandler.Logger.Write(splitError, new string[2]
             {
               com.torratia.logginghandler.Categories.CACHE_CATEGORY,
               com.torratia.logginghandler.Categories.EXCEPTION_CATEGORY
@@ -776,42 +776,42 @@ namespace com.torratia.google
             }
 
 
-            int num1 = 1;
-            foreach (string filePath in strArray)
+            int partNumber = 1;
+            foreach (string filePath in partFiles)
             {
-                string str = ".txt";
+                string ext = ".txt";
                 // Parts are named "<id>_Part_<n>_<total>" with a 1-based n. For example, the
                 // second of five parts of id "abc" becomes "abc_Part_2_5.txt". Retrieval splits
                 // the title on '_' and expects exactly four pieces.
-                string fileName = string.Format("{0}_Part_{1}_{2}", multiPartID, num1, strArray.Length);
-                attachmentFileParts.Add(new AttachmentFilePathObject(filePath, fileName + str));
-                ++num1;
+                string fileName = string.Format("{0}_Part_{1}_{2}", multiPartID, partNumber, partFiles.Length);
+                attachmentFileParts.Add(new AttachmentFilePathObject(filePath, fileName + ext));
+                ++partNumber;
             }
 
 
             //Create MIME File Information
 
             XmlDocument xmlDocument = new XmlDocument();
-            XmlElement element1 = xmlDocument.CreateElement("MultipartInfo");
-            xmlDocument.AppendChild(element1);
-            XmlElement element2 = xmlDocument.CreateElement("attachments");
-            element1.AppendChild(element2);
+            XmlElement root = xmlDocument.CreateElement("MultipartInfo");
+            xmlDocument.AppendChild(root);
+            XmlElement attachments = xmlDocument.CreateElement("attachments");
+            root.AppendChild(attachments);
             foreach (string filePath in filePaths)
             {
                 FileInfo fileInfo = new FileInfo(filePath);
-                XmlElement element3 = xmlDocument.CreateElement("attachment");
-                com.torratia.filetransfer.FileTransfer.AddAttachmentAttribute(xmlDocument, element3, "name", fileInfo.Name);
-                com.torratia.filetransfer.FileTransfer.AddAttachmentAttribute(xmlDocument, element3, "contentlength", fileInfo.Length.ToString());
-                element2.AppendChild(element3);
+                XmlElement attachment = xmlDocument.CreateElement("attachment");
+                com.torratia.filetransfer.FileTransfer.AddAttachmentAttribute(xmlDocument, attachment, "name", fileInfo.Name);
+                com.torratia.filetransfer.FileTransfer.AddAttachmentAttribute(xmlDocument, attachment, "contentlength", fileInfo.Length.ToString());
+                attachments.AppendChild(attachment);
             }
-            XmlElement element4 = xmlDocument.CreateElement("attachmentparts");
-            element1.AppendChild(element4);
+            XmlElement attachmentParts = xmlDocument.CreateElement("attachmentparts");
+            root.AppendChild(attachmentParts);
             foreach (AttachmentFilePathObject attachmentFilePathObject in attachmentFileParts)
             {
-                XmlElement element3 = xmlDocument.CreateElement("part");
-                com.torratia.filetransfer.FileTransfer.AddAttachmentAttribute(xmlDocument, element3, "name", attachmentFilePathObject.FileName);
+                XmlElement attachmentPart = xmlDocument.CreateElement("part");
+                com.torratia.filetransfer.FileTransfer.AddAttachmentAttribute(xmlDocument, attachmentPart, "name", attachmentFilePathObject.FileName);
                
-                element4.AppendChild(element3);
+                attachmentParts.AppendChild(attachmentPart);
             }
 
             MemoryStream memoryStream = new MemoryStream();
@@ -823,16 +823,16 @@ namespace com.torratia.google
             memoryStream.Close();
             // The description XML is stored base64 encoded. The join decodes it back to UTF-8
             // before parsing.
-            string s7 = Convert.ToBase64String(buffer);
+            string base64Content = Convert.ToBase64String(buffer);
 
 
-            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(s7);
-            string filePath1 = com.torratia.emaillibrary.ZipHelper.GetTempFileName("txt");
-            File.WriteAllBytes(filePath1, bytes);
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(base64Content);
+            string tempFile = com.torratia.emaillibrary.ZipHelper.GetTempFileName("txt");
+            File.WriteAllBytes(tempFile, bytes);
 
             // The description file is added after the parts, so the uploaded order is every part
             // first and then the description.
-            attachmentFileParts.Add(new AttachmentFilePathObject(filePath1, multiPartID.ToString() + "_AttachmentInfo.txt"));
+            attachmentFileParts.Add(new AttachmentFilePathObject(tempFile, multiPartID.ToString() + "_AttachmentInfo.txt"));
             filePartPaths = attachmentFileParts.ToArray();
         }
 
@@ -854,7 +854,7 @@ namespace com.torratia.google
                 errorMessages[0] = string.Format("Local Directory {0} does not exist", localDirectory);
                 return false;
             }
-            bool flag = true;
+            bool success = true;
             List<string> responseErrors = new List<string>();
             try
             {
@@ -862,7 +862,7 @@ namespace com.torratia.google
                 if (folders.Length == 0)
                 {
                     responseErrors.Add(string.Format("Folder '{0}' not found", googleFolder));
-                    flag = false;
+                    success = false;
                 }
                 else
                 {
@@ -878,14 +878,14 @@ namespace com.torratia.google
                             // the same title may be the one used.
                             if (!this.RetrieveFiles(doc.Title, "", "", localDirectory, null, overWrite, out finalFiles, encryptionKey, out errorMessage))
                             {
-                                flag = false;
+                                success = false;
                                 responseErrors.Add(errorMessage);
                             }
                         }
                     }
                 }
                 errorMessages = responseErrors.ToArray();
-                return flag;
+                return success;
             }
             catch (Exception ex)
             {
@@ -904,7 +904,7 @@ namespace com.torratia.google
         public bool RetrieveFile(string fileName, string localDirectory, string localName, out string errorMessage)
         {
             errorMessage = "";
-            bool flag = false;
+            bool retrieved = false;
             if (!Directory.Exists(localDirectory))
             {
                 errorMessage = string.Format("Local Directory {0} does not exist", localDirectory);
@@ -924,30 +924,30 @@ namespace com.torratia.google
                     // overwrites the same target file.
                     if (doc.Title.Contains(fileName))
                     {
-                        string str2 = "";
+                        string localPath = "";
                         if (localName.Length > 0)
                         {
-                            str2 = Path.Combine(localDirectory, localName);
+                            localPath = Path.Combine(localDirectory, localName);
                         }
                         else
                         {
-                            str2 = GetPathInDirectory(localDirectory, doc.Title);
+                            localPath = GetPathInDirectory(localDirectory, doc.Title);
                         }
                         Trace.WriteLine("Retrieving: " + doc.Title);
                         Stream responseStream = null;
-                        int num = numberRetriesOnDocumentUpload;
-                        while (num > 0)
+                        int triesLeft = numberRetriesOnDocumentUpload;
+                        while (triesLeft > 0)
                         {
                             try
                             {
                                 responseStream = this._request.Download(doc, Document.DownloadType.original);
                                 Trace.WriteLine("Success:" + doc.Title);
-                                num = 0;
+                                triesLeft = 0;
                             }
                             catch (Exception ex)
                             {
-                                --num;
-                                if (num <= 0)
+                                --triesLeft;
+                                if (triesLeft <= 0)
                                 {
                                     Trace.WriteLine("");
                                     errorMessage = "Unable to download document: " + doc.Title;
@@ -959,26 +959,26 @@ namespace com.torratia.google
                         }
                         // Both streams are closed when the copy ends or a read throws.
                         using (responseStream)
-                        using (FileStream fileStream = new FileStream(str2, FileMode.Create))
+                        using (FileStream fileStream = new FileStream(localPath, FileMode.Create))
                         {
                             int count = 2048;
                             byte[] buffer = new byte[count];
-                            int num2;
+                            int bytesRead;
                             // The last pass writes zero bytes, which ends the loop without changing
                             // the file.
                             do
                             {
-                                num2 = responseStream.Read(buffer, 0, count);
-                                fileStream.Write(buffer, 0, num2);
+                                bytesRead = responseStream.Read(buffer, 0, count);
+                                fileStream.Write(buffer, 0, bytesRead);
                             }
-                            while (num2 > 0);
+                            while (bytesRead > 0);
                             fileStream.Flush();
                             fileStream.Close();
                         }
-                        flag = true;
+                        retrieved = true;
                     }
                 }
-                return flag;
+                return retrieved;
             }
             catch (Exception ex)
             {
@@ -1015,30 +1015,30 @@ namespace com.torratia.google
                 {
                     if (doc.Title.Contains(multiPartID))
                     {
-                        string str2 = "";
+                        string partPath = "";
                         // Parts are saved under the temp path, which the join below reads from.
-                        str2 = GetPathInDirectory(ZipHelper.GetTempPath(), doc.Title);
+                        partPath = GetPathInDirectory(ZipHelper.GetTempPath(), doc.Title);
                         // As in RetrieveFiles, a title with no extension gets ".txt", the
                         // extension the join looks the parts up with.
-                        if (new FileInfo(str2).Extension.Length == 0)
+                        if (new FileInfo(partPath).Extension.Length == 0)
                         {
-                            str2 += ".txt";
+                            partPath += ".txt";
                         }
                         Trace.WriteLine("Retrieving: " + doc.Title);
                         Stream responseStream = null;
-                        int num = numberRetriesOnDocumentUpload;
-                        while (num > 0)
+                        int triesLeft = numberRetriesOnDocumentUpload;
+                        while (triesLeft > 0)
                         {
                             try
                             {
                                 responseStream = this._request.Download(doc, Document.DownloadType.original);
                                 Trace.WriteLine("Success:" + doc.Title);
-                                num = 0;
+                                triesLeft = 0;
                             }
                             catch (Exception ex)
                             {
-                                --num;
-                                if (num <= 0)
+                                --triesLeft;
+                                if (triesLeft <= 0)
                                 {
                                     Trace.WriteLine("");
                                     errorMessage = "Unable to download document: " + doc.Title;
@@ -1049,17 +1049,17 @@ namespace com.torratia.google
                             }
                         }
                         using (responseStream)
-                        using (FileStream fileStream = new FileStream(str2, FileMode.Create))
+                        using (FileStream fileStream = new FileStream(partPath, FileMode.Create))
                         {
                             int count = 2048;
                             byte[] buffer = new byte[count];
-                            int num2;
+                            int bytesRead;
                             do
                             {
-                                num2 = responseStream.Read(buffer, 0, count);
-                                fileStream.Write(buffer, 0, num2);
+                                bytesRead = responseStream.Read(buffer, 0, count);
+                                fileStream.Write(buffer, 0, bytesRead);
                             }
-                            while (num2 > 0);
+                            while (bytesRead > 0);
                             fileStream.Flush();
                             fileStream.Close();
                         }
@@ -1072,11 +1072,11 @@ namespace com.torratia.google
                 {
                     errorMessage = string.Format("All Parts are not present '{0}' -  Missing:", multiPartID);
                     int ctr = 0;
-                    foreach (string str2 in missingParts)
+                    foreach (string missingPart in missingParts)
                     {
                         if (ctr != 0)
                             errorMessage += ", ";
-                        errorMessage += str2;
+                        errorMessage += missingPart;
                         ++ctr;
                     }
                     return false;
@@ -1191,30 +1191,30 @@ namespace com.torratia.google
                     }
 
 
-                    string str1 = "";
+                    string partPath = "";
                     if(localCacheDirectory.Length == 0)
                     {
-                        str1 = GetPathInDirectory(ZipHelper.GetTempPath(), document.Title);
+                        partPath = GetPathInDirectory(ZipHelper.GetTempPath(), document.Title);
                     }
                     else
                     {
-                        str1 = GetPathInDirectory(localCacheDirectory, document.Title);
+                        partPath = GetPathInDirectory(localCacheDirectory, document.Title);
                     }
                     Trace.WriteLine("Retrieving: " + document.Title);
                     Stream responseStream = null;
-                    int num = this.numberRetriesOnDocumentUpload;
-                    while (num > 0)
+                    int triesLeft = this.numberRetriesOnDocumentUpload;
+                    while (triesLeft > 0)
                     {
                         try
                         {
                             responseStream = this._request.Download(document, Document.DownloadType.original);
                             Trace.WriteLine("Success:" + document.Title);
-                            num = 0;
+                            triesLeft = 0;
                         }
                         catch (Exception ex)
                         {
-                            --num;
-                            if (num <= 0)
+                            --triesLeft;
+                            if (triesLeft <= 0)
                             {
                                 Trace.WriteLine("");
                                 errorMessage = "Unable to download document: " + document.Title;
@@ -1226,23 +1226,23 @@ namespace com.torratia.google
                     }
                     // A downloaded title with no extension gets ".txt" appended. The file on disk
                     // then has a different name from the document title.
-                    FileInfo info = new FileInfo(str1);
+                    FileInfo info = new FileInfo(partPath);
                     if(info.Extension.Length == 0)
                     {
-                        str1 += ".txt";
+                        partPath += ".txt";
                     }
                     using (responseStream)
-                    using (FileStream fileStream = new FileStream(str1, FileMode.Create))
+                    using (FileStream fileStream = new FileStream(partPath, FileMode.Create))
                     {
                         int count = 2048;
                         byte[] buffer = new byte[count];
-                        int num2;
+                        int bytesRead;
                         do
                         {
-                            num2 = responseStream.Read(buffer, 0, count);
-                            fileStream.Write(buffer, 0, num2);
+                            bytesRead = responseStream.Read(buffer, 0, count);
+                            fileStream.Write(buffer, 0, bytesRead);
                         }
-                        while (num2 > 0);
+                        while (bytesRead > 0);
                         fileStream.Flush();
                         fileStream.Close();
                     }
@@ -1338,10 +1338,10 @@ namespace com.torratia.google
                 // The description file is expected in filePath under the name it is written with,
                 // "<guid>_AttachmentInfo.txt". If it is missing, the method returns false with a
                 // message, before anything is joined.
-                string expression = guid + "_AttachmentInfo.txt";
-                if (!File.Exists(Path.Combine(filePath, expression)))
+                string infoFileName = guid + "_AttachmentInfo.txt";
+                if (!File.Exists(Path.Combine(filePath, infoFileName)))
                 {
-                    errorMessage = string.Format("Attachment File not found:{0}-exiting method", expression);
+                    errorMessage = string.Format("Attachment File not found:{0}-exiting method", infoFileName);
                     com.torratia.logginghandler.Logger.Write(errorMessage, com.torratia.logginghandler.Categories.CACHE_CATEGORY, 0, 0, TraceEventType.Information);
                     return false;
                 }
@@ -1349,9 +1349,9 @@ namespace com.torratia.google
                     // With no resolver, external entities and DTDs named in the downloaded
                     // description are never fetched while it loads.
                     xmlDocument.XmlResolver = null;
-                    string str1 = File.ReadAllText(Path.Combine(filePath, expression));
+                    string base64Info = File.ReadAllText(Path.Combine(filePath, infoFileName));
 
-                    byte[] data = Convert.FromBase64String(str1);
+                    byte[] data = Convert.FromBase64String(base64Info);
 
                     UTF8Encoding utf = new UTF8Encoding();
                     string xml = utf.GetString(data);
@@ -1361,18 +1361,18 @@ namespace com.torratia.google
                     // that did not is left as it was.
                     xmlDocument.LoadXml(xml.Replace("=\r\n", "").Replace("=3D", "="));
 
-                    XmlNode xmlNode1 = xmlDocument.SelectSingleNode("//attachmentparts");
-                    XmlNode xmlNode2 = xmlDocument.SelectSingleNode("//attachments");
+                    XmlNode attachmentParts = xmlDocument.SelectSingleNode("//attachmentparts");
+                    XmlNode attachments = xmlDocument.SelectSingleNode("//attachments");
 
                     // Both the part list and the file list are required. Without either, neither
                     // the join nor the split can be done.
-                    if (xmlNode1 == null || xmlNode2 == null)
+                    if (attachmentParts == null || attachments == null)
                     {
-                        errorMessage = string.Format("Attachment data not found in AttachmentInfo file: {0}", Path.Combine(filePath, expression));
+                        errorMessage = string.Format("Attachment data not found in AttachmentInfo file: {0}", Path.Combine(filePath, infoFileName));
                         com.torratia.logginghandler.Logger.Write(errorMessage, TraceEventType.Error);
                         return false;
                     }
-                    int count = xmlNode1.ChildNodes.Count;
+                    int count = attachmentParts.ChildNodes.Count;
                     // The join appends to this file, so a file left over from an earlier run for
                     // the same id is removed first. Otherwise its contents would come before the
                     // new parts.
@@ -1387,7 +1387,7 @@ namespace com.torratia.google
                     // "part" nodes therefore has to match the order the pieces were split in.
                     for (int i = 1; i <= count; i++)
                     {
-                        string attFilePath = com.torratia.filetransfer.FileTransfer.GetAttachmentPartFilePath(xmlNode1, i, filePath);
+                        string attFilePath = com.torratia.filetransfer.FileTransfer.GetAttachmentPartFilePath(attachmentParts, i, filePath);
                         if (!com.torratia.emaillibrary.ZipHelper.ConcatenateTextFiles(newFile, attFilePath, out errorMessage))
                         {
                             return false;
@@ -1397,7 +1397,7 @@ namespace com.torratia.google
                     // concatenation above leaves them on disk, so the join can run again.
                     for (int i = 1; i <= count; i++)
                     {
-                        string attFilePath = com.torratia.filetransfer.FileTransfer.GetAttachmentPartFilePath(xmlNode1, i, filePath);
+                        string attFilePath = com.torratia.filetransfer.FileTransfer.GetAttachmentPartFilePath(attachmentParts, i, filePath);
                         try
                         {
                             if (deletePartFiles) File.Delete(attFilePath);
@@ -1411,7 +1411,7 @@ namespace com.torratia.google
                     //Delete the Attachment Info file
                     try
                     {
-                        File.Delete(Path.Combine(filePath, expression));
+                        File.Delete(Path.Combine(filePath, infoFileName));
                     }
                     catch
                     { }
@@ -1494,23 +1494,23 @@ namespace com.torratia.google
                     // 50 give slices [0,100) and [100,150). Reordering the list or the
                     // concatenation would mix their bytes.
                     int startIndex = 0;
-                    foreach (XmlNode node in xmlNode2)
+                    foreach (XmlNode node in attachments)
                     {
                         string name = node.Attributes["name"].Value;
                         // "contentlength" is parsed as an Int32, so an original file longer than
                         // Int32.MaxValue bytes cannot be described here.
-                        int int32 = Convert.ToInt32(node.Attributes["contentlength"].Value);
-                        string text = ZipHelper.GetTempFileName(".dat");
+                        int length = Convert.ToInt32(node.Attributes["contentlength"].Value);
+                        string extractedFile = ZipHelper.GetTempFileName(".dat");
 
-                        if (!ZipHelper.CopyFilePartFromFile(text, realFile, startIndex, int32, out errorMessage))
+                        if (!ZipHelper.CopyFilePartFromFile(extractedFile, realFile, startIndex, length, out errorMessage))
                         {
                             com.torratia.logginghandler.Logger.Write(errorMessage, TraceEventType.Error);
                             return false;
                         }
                         // The offset advances by each file's length so the next slice starts where
                         // this one ended.
-                        startIndex += int32;
-                        files.Add(new KeyValuePair<string, string>(text, name));
+                        startIndex += length;
+                        files.Add(new KeyValuePair<string, string>(extractedFile, name));
                     }
                     try
                     {
