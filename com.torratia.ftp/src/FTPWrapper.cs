@@ -317,37 +317,37 @@ namespace com.torratia.ftp
             try
             {
 
-                string infobucketFileName = guid + "_AttachmentInfo.txt";
-                if (!WINFile.Exists(Path.Combine(filePath, infobucketFileName)))
+                string infoFileName = guid + "_AttachmentInfo.txt";
+                if (!WINFile.Exists(Path.Combine(filePath, infoFileName)))
                 {
-                    errorMessage = string.Format("Attachment File not found:{0}-exiting method", infobucketFileName);
+                    errorMessage = string.Format("Attachment File not found:{0}-exiting method", infoFileName);
                     Logger.Write(errorMessage, Categories.CACHE_CATEGORY, 0, 0, TraceEventType.Information);
                     return false;
                 }
 
                 XmlDocument document = new XmlDocument();
-                string xml = WINFile.ReadAllText(Path.Combine(filePath, infobucketFileName));
+                string xml = WINFile.ReadAllText(Path.Combine(filePath, infoFileName));
                 byte[] infoInBytes = Convert.FromBase64String(xml);
                 UTF8Encoding encoder = new UTF8Encoding();
                 string xmlToLoad = encoder.GetString(infoInBytes);
 
                 document.LoadXml(xmlToLoad.Replace("=\r\n", "").Replace("=3D", "="));
 
-                XmlNode pSet = document.SelectSingleNode("//attachmentparts");
+                XmlNode attachmentParts = document.SelectSingleNode("//attachmentparts");
                 XmlNode attachments = document.SelectSingleNode("//attachments");
-                if (pSet == null || attachments == null)
+                if (attachmentParts == null || attachments == null)
                 {
-                    errorMessage = string.Format("Attachment data not found in AttachmentInfo file: {0}", Path.Combine(filePath, infobucketFileName));
+                    errorMessage = string.Format("Attachment data not found in AttachmentInfo file: {0}", Path.Combine(filePath, infoFileName));
                     Logger.Write(errorMessage, TraceEventType.Error);
                     return false;
                 }
 
-                int numberOfParts = pSet.ChildNodes.Count;
+                int numberOfParts = attachmentParts.ChildNodes.Count;
                 string multiPartBuffer = "";
                 for (int counter = 1; counter <= numberOfParts; counter++)
                 {
                     //get the uploaded attachment part file
-                    string partFilePath = FileTransfer.GetAttachmentPartFilePath(pSet, counter, filePath);
+                    string partFilePath = FileTransfer.GetAttachmentPartFilePath(attachmentParts, counter, filePath);
                     multiPartBuffer += WINFile.ReadAllText(partFilePath);
                 }
 
@@ -381,7 +381,7 @@ namespace com.torratia.ftp
                 }
                
 
-                long threadID = 0;
+                long offset = 0;
                 using (FileStream fs = File.Open(unzippedMultiPartFile, FileMode.Open))
                 {
                     fs.Position = 0;
@@ -398,7 +398,7 @@ namespace com.torratia.ftp
                             fstmp.Flush();
                             fstmp.Close();
                         }
-                        threadID += len;
+                        offset += len;
                         files.Add(new KeyValuePair<string, string>(tmpFile, name));
                     }
                     fs.Close();
@@ -443,37 +443,37 @@ namespace com.torratia.ftp
             try
             {
 
-                string infobucketFileName = guid + "_AttachmentInfo.txt";
-                if (!WINFile.Exists(Path.Combine(filePath, infobucketFileName)))
+                string infoFileName = guid + "_AttachmentInfo.txt";
+                if (!WINFile.Exists(Path.Combine(filePath, infoFileName)))
                 {
-                    errorMessage = string.Format("Attachment File not found:{0}-exiting method", infobucketFileName);
+                    errorMessage = string.Format("Attachment File not found:{0}-exiting method", infoFileName);
                     Logger.Write(errorMessage, Categories.CACHE_CATEGORY, 0, 0, TraceEventType.Information);
                     return false;
                 }
 
                 XmlDocument document = new XmlDocument();
-                string xml = WINFile.ReadAllText(Path.Combine(filePath, infobucketFileName));
+                string xml = WINFile.ReadAllText(Path.Combine(filePath, infoFileName));
                 byte[] infoInBytes = Convert.FromBase64String(xml);
                 UTF8Encoding encoder = new UTF8Encoding();
                 string xmlToLoad = encoder.GetString(infoInBytes);
 
                 document.LoadXml(xmlToLoad.Replace("=\r\n", "").Replace("=3D", "="));
 
-                XmlNode pSet = document.SelectSingleNode("//attachmentparts");
+                XmlNode attachmentParts = document.SelectSingleNode("//attachmentparts");
                 XmlNode attachments = document.SelectSingleNode("//attachments");
-                if (pSet == null || attachments == null)
+                if (attachmentParts == null || attachments == null)
                 {
-                    errorMessage = string.Format("Attachment data not found in AttachmentInfo file: {0}", Path.Combine(filePath, infobucketFileName));
+                    errorMessage = string.Format("Attachment data not found in AttachmentInfo file: {0}", Path.Combine(filePath, infoFileName));
                     Logger.Write(errorMessage, TraceEventType.Error);
                     return false;
                 }
 
-                int numberOfParts = pSet.ChildNodes.Count;
+                int numberOfParts = attachmentParts.ChildNodes.Count;
                 string tempFile = ZipHelper.GetTempFileName(guid, ".zip");
                 for (int counter = 1; counter <= numberOfParts; counter++)
                 {
                     //get the uploaded attachment part file
-                    string partFilePath = FileTransfer.GetAttachmentPartFilePath(pSet, counter, filePath);
+                    string partFilePath = FileTransfer.GetAttachmentPartFilePath(attachmentParts, counter, filePath);
                     if (!ZipHelper.ConcatenateFiles(tempFile, partFilePath, out errorMessage))
                     {
                         Logger.Write(errorMessage, new string[] { Categories.CACHE_CATEGORY, Categories.EXCEPTION_CATEGORY }, 0, 0, TraceEventType.Error);
@@ -510,18 +510,18 @@ namespace com.torratia.ftp
                     Logger.Write(errorMessage, new string[] { Categories.CACHE_CATEGORY, Categories.EXCEPTION_CATEGORY }, 0, 0, TraceEventType.Error);
                     return false;
                 }
-                int threadID = 0;
+                int offset = 0;
                 foreach (XmlNode attach in attachments)
                 {
                     string name = attach.Attributes["name"].Value;
                     int len = Convert.ToInt32(attach.Attributes["contentlength"].Value);
                     string tmpFile = ZipHelper.GetTempFileName(".dat");
-                    if (!ZipHelper.CopyFilePartFromFile(tmpFile, unzippedMultiPartFile, threadID, len, out errorMessage))
+                    if (!ZipHelper.CopyFilePartFromFile(tmpFile, unzippedMultiPartFile, offset, len, out errorMessage))
                     {
                         Logger.Write(errorMessage, TraceEventType.Error);
                         return false;
                     }
-                    threadID += len;
+                    offset += len;
                     files.Add(new KeyValuePair<string, string>(tmpFile, name));
                 }
 
@@ -659,15 +659,15 @@ namespace com.torratia.ftp
                 attachments.AppendChild(attachment);
             }
 
-            XmlElement pSet = document.CreateElement("attachmentparts");
-            root.AppendChild(pSet);
+            XmlElement attachmentParts = document.CreateElement("attachmentparts");
+            root.AppendChild(attachmentParts);
 
             foreach (AttachmentFilePathObject info in fileList)
             {
        
                 XmlElement attachmentPart = document.CreateElement("part");
                 FileTransfer.AddAttachmentAttribute(document, attachmentPart, "name", info.FileName);
-                pSet.AppendChild(attachmentPart);
+                attachmentParts.AppendChild(attachmentPart);
             }
 
             MemoryStream ms = new MemoryStream();
@@ -675,7 +675,7 @@ namespace com.torratia.ftp
             ms.Position = 0;
             byte[] docBytes = new byte[ms.Length];
             ms.Position = 0;
-            int readed = ms.Read(docBytes, 0, docBytes.Length);
+            int bytesRead = ms.Read(docBytes, 0, docBytes.Length);
             ms.Close();
 
             //XML Bytes should come in as Text
@@ -825,14 +825,14 @@ namespace com.torratia.ftp
                 attachments.AppendChild(attachment);
             }
 
-            XmlElement pSet = document.CreateElement("attachmentparts");
-            root.AppendChild(pSet);
+            XmlElement attachmentParts = document.CreateElement("attachmentparts");
+            root.AppendChild(attachmentParts);
 
             foreach (AttachmentFilePathObject info in fileList)
             {
                 XmlElement attachmentPart = document.CreateElement("part");
                 FileTransfer.AddAttachmentAttribute(document, attachmentPart, "name", info.FileName);
-                pSet.AppendChild(attachmentPart);
+                attachmentParts.AppendChild(attachmentPart);
             }
 
             MemoryStream ms = new MemoryStream();
@@ -840,7 +840,7 @@ namespace com.torratia.ftp
             ms.Position = 0;
             byte[] docBytes = new byte[ms.Length];
             ms.Position = 0;
-            int readed = ms.Read(docBytes, 0, docBytes.Length);
+            int bytesRead = ms.Read(docBytes, 0, docBytes.Length);
             ms.Close();
 
             //XML Bytes should come in as Text
