@@ -1794,9 +1794,9 @@ namespace com.torratia.google
 
                 Trace.WriteLine("Uploading file: " + documentName);
                 // Each upload is tried up to numberRetriesOnDocumentUpload times, 25 by default.
-                // Setting num to 0 after a success ends the loop.
-                int num = this.numberRetriesOnDocumentUpload;
-                while (num > 0)
+                // Setting triesLeft to 0 after a success ends the loop.
+                int triesLeft = this.numberRetriesOnDocumentUpload;
+                while (triesLeft > 0)
                 {
                     try
                     {
@@ -1811,12 +1811,12 @@ namespace com.torratia.google
                         {
                             this.UploadFileEvent(this, fileName);
                         }
-                        num = 0;
+                        triesLeft = 0;
                     }
                     catch (Exception ex)
                     {
-                        --num;
-                        if (num <= 0)
+                        --triesLeft;
+                        if (triesLeft <= 0)
                         {
                             Trace.WriteLine("");
                             Trace.WriteLine("Error:" + documentName);
