@@ -30,7 +30,7 @@ namespace com.torratia.ftp
 
         private string _ftpUser = "torratia";
 
-        private int _numberOfFilesToUpload = 0;
+        private int _numberOfFilesToDownload = 0;
 
         public static bool _abortProcessing = false;
 
@@ -125,7 +125,7 @@ namespace com.torratia.ftp
         {
             errorMessages = null;
             AttachmentFilePathObject[] fileParts = null;
-            filePartNames = new string[0]; ;
+            filePartNames = new string[0];
             if (multiPartID.Length == 0)
             {
                 multiPartID = Guid.NewGuid().ToString("N");
@@ -1031,7 +1031,7 @@ namespace com.torratia.ftp
                 return false;
             }
 
-            this._numberOfFilesToUpload = this.NumFilesAndDirs;
+            this._numberOfFilesToDownload = this.NumFilesAndDirs;
 
 
             if (!Directory.Exists(localDirectory))
