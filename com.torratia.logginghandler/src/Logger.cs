@@ -51,19 +51,19 @@ namespace com.torratia.logginghandler
                 // next read rebuild the default.
                 if (_tracelogpath.Length == 0)
                 {
-                    string path1 = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "TorraTia.com");
-                    string path2 = "torratia";
+                    string logFolder = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "TorraTia.com");
+                    string logName = "torratia";
                     // GetEntryAssembly can return null when no managed entry point exists, which
                     // throws here and leaves the fallback name "torratia" in place.
                     try
                     {
-                        path2 = System.Reflection.Assembly.GetEntryAssembly().GetName().Name;
+                        logName = System.Reflection.Assembly.GetEntryAssembly().GetName().Name;
 
                     }
                     catch { }
                     // Example: an entry assembly named App gives
                     // ApplicationData\TorraTia.com\App_trace.log.
-                    _tracelogpath = Path.Combine(path1, path2 + "_trace.log");
+                    _tracelogpath = Path.Combine(logFolder, logName + "_trace.log");
                 }
                 return _tracelogpath;
             }
@@ -76,15 +76,15 @@ namespace com.torratia.logginghandler
             {
                 if (_errorlogpath.Length == 0)
                 {
-                    string path1 = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "TorraTia.com");
-                    string path2 = "torratia";
+                    string logFolder = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "TorraTia.com");
+                    string logName = "torratia";
                     try
                     {
-                        path2 = System.Reflection.Assembly.GetEntryAssembly().GetName().Name;
+                        logName = System.Reflection.Assembly.GetEntryAssembly().GetName().Name;
 
                     }
                     catch { }
-                    _errorlogpath = Path.Combine(path1, path2 + "_exception.log");
+                    _errorlogpath = Path.Combine(logFolder, logName + "_exception.log");
                 }
                 return _errorlogpath;
             }
