@@ -90,7 +90,7 @@ namespace com.torratia.outlook.email
                     {
                         strServerAddress = savedEmail.EmailMessage.From;
                     }
-                    OutlookHanlder.SendEmailAsync(MapEmailMessage(savedEmail), strServerAddress, out strError);
+                    OutlookHandler.SendEmailAsync(MapEmailMessage(savedEmail), strServerAddress, out strError);
                 }
             }
             catch (Exception ex)
@@ -105,7 +105,7 @@ namespace com.torratia.outlook.email
             List<string> AccountNameList = new List<string>();
             try
             {
-                AccountNameList = OutlookHanlder.GetProfileAccountNames();
+                AccountNameList = OutlookHandler.GetProfileAccountNames();
             }
             catch (Exception ex)
             {
@@ -122,7 +122,7 @@ namespace com.torratia.outlook.email
         void emailProcessor_SendTestEmail(object sender, TestEmailEventArgs testEmailEventArgs)
         {
             SavedEmail savedEmail = new SavedEmail(testEmailEventArgs.Message);
-            OutlookHanlder.SendTestEmail(MapEmailMessage(savedEmail), testEmailEventArgs);
+            OutlookHandler.SendTestEmail(MapEmailMessage(savedEmail), testEmailEventArgs);
         }
         void emailProcessor_CloseCurrentConnection(object sender, System.EventArgs e)
         {
@@ -428,7 +428,7 @@ namespace com.torratia.outlook.email
             {
                 fileName = Path.GetRandomFileName();
             }
-            string AttachFile = Path.Combine(OutlookHanlder.OutlookHandlerTempFolder, fileName);
+            string AttachFile = Path.Combine(OutlookHandler.OutlookHandlerTempFolder, fileName);
             // Any earlier file with the same name is removed so it is not reused. A locked file is
             // left as is, and the error is ignored.
             if (File.Exists(AttachFile))
@@ -462,7 +462,7 @@ namespace com.torratia.outlook.email
         /// <returns></returns>
         public OutlookProvider.OutlookEmailWrapper MapEmailMessage(TorraTiaMailMessage message)
         {
-            MailItem objMsg = OutlookHanlder.CreateEmail();
+            MailItem objMsg = OutlookHandler.CreateEmail();
             OutlookProvider.OutlookEmailWrapper outlookEmailWrapper = new OutlookProvider.OutlookEmailWrapper();
 
 
@@ -640,7 +640,7 @@ namespace com.torratia.outlook.email
         /// The handler is created lazily on first use, and its events are wired only at that point,
         /// so they are never subscribed twice.
         /// </summary>
-        private OutlookProvider.OutlookHandler OutlookHanlder
+        private OutlookProvider.OutlookHandler OutlookHandler
         {
             get
             {
@@ -667,13 +667,13 @@ namespace com.torratia.outlook.email
 
         public void DeleteEmail(TorraTiaMailMessage message, string accountEmailAddress, out string errorMessage)
         {
-            OutlookHanlder.DeleteEmail(MapEmailMessage(message), accountEmailAddress, out errorMessage);            
+            OutlookHandler.DeleteEmail(MapEmailMessage(message), accountEmailAddress, out errorMessage);            
         }
 
 
         public void DeleteEmail(string messageID, string accountEmailAddress, out string errorMessage)
         {
-            OutlookHanlder.DeleteEmail(messageID, accountEmailAddress, out errorMessage);            
+            OutlookHandler.DeleteEmail(messageID, accountEmailAddress, out errorMessage);            
         }
 
         public override void DeleteEmail(string messageID, out string errorMessage)
@@ -693,7 +693,7 @@ namespace com.torratia.outlook.email
             TorraTiaMailMessage mail = null;
             try
             {
-                OutlookProvider.OutlookEmailWrapper outlookEmailWrapper = OutlookHanlder.GetEmail(message.MessageNum);
+                OutlookProvider.OutlookEmailWrapper outlookEmailWrapper = OutlookHandler.GetEmail(message.MessageNum);
             }
             catch (Exception ex)
             {
@@ -708,7 +708,7 @@ namespace com.torratia.outlook.email
             errorMessage = "";
             try
             {
-                OutlookProvider.OutlookEmailWrapper outlookEmailWrapper = OutlookHanlder.GetEmail(messageNum);
+                OutlookProvider.OutlookEmailWrapper outlookEmailWrapper = OutlookHandler.GetEmail(messageNum);
             }
             catch (Exception ex)
             {
@@ -741,7 +741,7 @@ namespace com.torratia.outlook.email
             errorMessage = "";
             try
             {
-                List<OutlookProvider.OutlookEmailWrapper> lstOutlookEmailWrapper = OutlookHanlder.GetEmails(accountEmailAddresss, out errorMessage);
+                List<OutlookProvider.OutlookEmailWrapper> lstOutlookEmailWrapper = OutlookHandler.GetEmails(accountEmailAddresss, out errorMessage);
                 // Messages are mapped only when the handler reported no error. Otherwise an empty
                 // list is returned along with the error text.
                 if ( errorMessage.Length == 0 )
@@ -772,7 +772,7 @@ namespace com.torratia.outlook.email
             EmailStats n = new EmailStats();
             try
             {
-                n.numberOfEmailsInMailBox = OutlookHanlder.IncomingEmailCount;
+                n.numberOfEmailsInMailBox = OutlookHandler.IncomingEmailCount;
                 // Mailbox size is always reported as zero. Only the item count comes from Outlook.
                 n.mailBoxSize = 0;
                 n.StatsRead = true;
@@ -809,7 +809,7 @@ namespace com.torratia.outlook.email
 
         public override void ReceiveTestEmail(TestEmailEventArgs testEmailEventArgs)
         {
-            OutlookHanlder.ReceiveTestEmail(testEmailEventArgs);
+            OutlookHandler.ReceiveTestEmail(testEmailEventArgs);
         }
 
         #endregion
