@@ -134,13 +134,13 @@ namespace com.torratia.outlook.email
             EmailAccountAssign(serverAddress, serverPort, useSSL, userName, userPassword, readTimeOutSeconds, numDaysBack, out errorMessage);
         }
 
-        void emailProcessor_DeleteEmail(object sender, TorraTiaMailMessage messageID, out string errorMessage)
+        void emailProcessor_DeleteEmail(object sender, TorraTiaMailMessage message, out string errorMessage)
         {
             errorMessage = "";
             // The account address comes from the ProcessEmail that raised the event, not from this
             // plug-in's own state.
             ProcessEmail emailProcessor = (ProcessEmail)sender;
-            DeleteEmail(messageID, emailProcessor.EmailAddress, out errorMessage);
+            DeleteEmail(message, emailProcessor.EmailAddress, out errorMessage);
         }
 
         void emailProcessor_DeleteEmailByMessageID(object sender, string messageID, out string errorMessage)
@@ -338,12 +338,12 @@ namespace com.torratia.outlook.email
                 #region Reply to address
                 try
                 {
-                    Recipients replyRecipents = message.ReplyRecipients;
-                    if (replyRecipents.Count > 0)
+                    Recipients replyRecipients = message.ReplyRecipients;
+                    if (replyRecipients.Count > 0)
                     {
                         // Outlook interop collections are one-based, so index 1 is the first reply
                         // recipient. Only that first address is used, even when there are more.
-                        mail.ReplyTo = replyRecipents[1].Address;
+                        mail.ReplyTo = replyRecipients[1].Address;
                     }
                 }
                 catch { }
@@ -735,20 +735,20 @@ namespace com.torratia.outlook.email
             return GetEmails("", emailReadStatus, out errorMessage);            
         }
 
-        public List<TorraTiaMailMessage> GetEmails(string accountEmailAddresss, EmailReadStatusType emailReadStatus, out string errorMessage)
+        public List<TorraTiaMailMessage> GetEmails(string accountEmailAddress, EmailReadStatusType emailReadStatus, out string errorMessage)
         {
             List<TorraTiaMailMessage> mails = new List<TorraTiaMailMessage>();
             errorMessage = "";
             try
             {
-                List<OutlookProvider.OutlookEmailWrapper> lstOutlookEmailWrapper = OutlookHandler.GetEmails(accountEmailAddresss, out errorMessage);
+                List<OutlookProvider.OutlookEmailWrapper> lstOutlookEmailWrapper = OutlookHandler.GetEmails(accountEmailAddress, out errorMessage);
                 // Messages are mapped only when the handler reported no error. Otherwise an empty
                 // list is returned along with the error text.
                 if ( errorMessage.Length == 0 )
                 {
-                    foreach (OutlookProvider.OutlookEmailWrapper n in lstOutlookEmailWrapper)
+                    foreach (OutlookProvider.OutlookEmailWrapper wrapper in lstOutlookEmailWrapper)
                     {
-                        mails.Add(MapEmailMessage(n));
+                        mails.Add(MapEmailMessage(wrapper));
                     }
                 }
             }
@@ -769,19 +769,19 @@ namespace com.torratia.outlook.email
         public override EmailStats GetStats(out string errorMessage)
         {
             errorMessage = "";
-            EmailStats n = new EmailStats();
+            EmailStats stats = new EmailStats();
             try
             {
-                n.numberOfEmailsInMailBox = OutlookHandler.IncomingEmailCount;
+                stats.numberOfEmailsInMailBox = OutlookHandler.IncomingEmailCount;
                 // Mailbox size is always reported as zero. Only the item count comes from Outlook.
-                n.mailBoxSize = 0;
-                n.StatsRead = true;
+                stats.mailBoxSize = 0;
+                stats.StatsRead = true;
             }
             catch (Exception ex)
             {
                 errorMessage = ex.ToString();
             }
-            return n;
+            return stats;
         }
 
 
