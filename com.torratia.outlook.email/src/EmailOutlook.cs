@@ -412,7 +412,6 @@ namespace com.torratia.outlook.email
             }
             catch (Exception objE)
             {
-                String error = objE.Message;
                 emailProcessor.WriteToLog("MapEmailMessage(Outlook.MailItem):" + objE, Categories.EMAIL_DEBUG, System.Diagnostics.EventLogEntryType.Error);
             }
             return mail;
@@ -613,7 +612,6 @@ namespace com.torratia.outlook.email
             }
             catch (Exception objE)
             {
-                String error = objE.Message;
                 emailProcessor.WriteToLog("MapEmailMessage(IncomingMailMessage):" + objE, Categories.EMAIL_DEBUG, System.Diagnostics.EventLogEntryType.Error);
             }
             finally
@@ -693,7 +691,7 @@ namespace com.torratia.outlook.email
             TorraTiaMailMessage mail = null;
             try
             {
-                OutlookProvider.OutlookEmailWrapper outlookEmailWrapper = OutlookHandler.GetEmail(message.MessageNum);
+                OutlookHandler.GetEmail(message.MessageNum);
             }
             catch (Exception ex)
             {
@@ -708,7 +706,7 @@ namespace com.torratia.outlook.email
             errorMessage = "";
             try
             {
-                OutlookProvider.OutlookEmailWrapper outlookEmailWrapper = OutlookHandler.GetEmail(messageNum);
+                OutlookHandler.GetEmail(messageNum);
             }
             catch (Exception ex)
             {
