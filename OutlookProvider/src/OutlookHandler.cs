@@ -159,7 +159,7 @@ namespace OutlookProvider
 
         #region Email Functions
 
-        private void SaveAsMTM(Outlook.MailItem emailItem)
+        private void SaveAsMsg(Outlook.MailItem emailItem)
         {
             try
             {
