@@ -90,7 +90,7 @@ namespace com.torratia.outlook.email
                     {
                         strServerAddress = savedEmail.EmailMessage.From;
                     }
-                    OutlookHanlder.SendEmailAsync(MapEmailMessage(savedEmail), strServerAddress, out strError);
+                    OutlookHandler.SendEmailAsync(MapEmailMessage(savedEmail), strServerAddress, out strError);
                 }
             }
             catch (Exception ex)
@@ -105,7 +105,7 @@ namespace com.torratia.outlook.email
             List<string> AccountNameList = new List<string>();
             try
             {
-                AccountNameList = OutlookHanlder.GetProfileAccountNames();
+                AccountNameList = OutlookHandler.GetProfileAccountNames();
             }
             catch (Exception ex)
             {
@@ -122,7 +122,7 @@ namespace com.torratia.outlook.email
         void emailProcessor_SendTestEmail(object sender, TestEmailEventArgs testEmailEventArgs)
         {
             SavedEmail savedEmail = new SavedEmail(testEmailEventArgs.Message);
-            OutlookHanlder.SendTestEmail(MapEmailMessage(savedEmail), testEmailEventArgs);
+            OutlookHandler.SendTestEmail(MapEmailMessage(savedEmail), testEmailEventArgs);
         }
         void emailProcessor_CloseCurrentConnection(object sender, System.EventArgs e)
         {
@@ -134,13 +134,13 @@ namespace com.torratia.outlook.email
             EmailAccountAssign(serverAddress, serverPort, useSSL, userName, userPassword, readTimeOutSeconds, numDaysBack, out errorMessage);
         }
 
-        void emailProcessor_DeleteEmail(object sender, TorraTiaMailMessage messageID, out string errorMessage)
+        void emailProcessor_DeleteEmail(object sender, TorraTiaMailMessage message, out string errorMessage)
         {
             errorMessage = "";
             // The account address comes from the ProcessEmail that raised the event, not from this
             // plug-in's own state.
             ProcessEmail emailProcessor = (ProcessEmail)sender;
-            DeleteEmail(messageID, emailProcessor.EmailAddress, out errorMessage);
+            DeleteEmail(message, emailProcessor.EmailAddress, out errorMessage);
         }
 
         void emailProcessor_DeleteEmailByMessageID(object sender, string messageID, out string errorMessage)
@@ -338,12 +338,12 @@ namespace com.torratia.outlook.email
                 #region Reply to address
                 try
                 {
-                    Recipients replyRecipents = message.ReplyRecipients;
-                    if (replyRecipents.Count > 0)
+                    Recipients replyRecipients = message.ReplyRecipients;
+                    if (replyRecipients.Count > 0)
                     {
                         // Outlook interop collections are one-based, so index 1 is the first reply
                         // recipient. Only that first address is used, even when there are more.
-                        mail.ReplyTo = replyRecipents[1].Address;
+                        mail.ReplyTo = replyRecipients[1].Address;
                     }
                 }
                 catch { }
@@ -412,7 +412,6 @@ namespace com.torratia.outlook.email
             }
             catch (Exception objE)
             {
-                String error = objE.Message;
                 emailProcessor.WriteToLog("MapEmailMessage(Outlook.MailItem):" + objE, Categories.EMAIL_DEBUG, System.Diagnostics.EventLogEntryType.Error);
             }
             return mail;
@@ -428,7 +427,7 @@ namespace com.torratia.outlook.email
             {
                 fileName = Path.GetRandomFileName();
             }
-            string AttachFile = Path.Combine(OutlookHanlder.OutlookHandlerTempFolder, fileName);
+            string AttachFile = Path.Combine(OutlookHandler.OutlookHandlerTempFolder, fileName);
             // Any earlier file with the same name is removed so it is not reused. A locked file is
             // left as is, and the error is ignored.
             if (File.Exists(AttachFile))
@@ -462,7 +461,7 @@ namespace com.torratia.outlook.email
         /// <returns></returns>
         public OutlookProvider.OutlookEmailWrapper MapEmailMessage(TorraTiaMailMessage message)
         {
-            MailItem objMsg = OutlookHanlder.CreateEmail();
+            MailItem objMsg = OutlookHandler.CreateEmail();
             OutlookProvider.OutlookEmailWrapper outlookEmailWrapper = new OutlookProvider.OutlookEmailWrapper();
 
 
@@ -613,7 +612,6 @@ namespace com.torratia.outlook.email
             }
             catch (Exception objE)
             {
-                String error = objE.Message;
                 emailProcessor.WriteToLog("MapEmailMessage(IncomingMailMessage):" + objE, Categories.EMAIL_DEBUG, System.Diagnostics.EventLogEntryType.Error);
             }
             finally
@@ -640,7 +638,7 @@ namespace com.torratia.outlook.email
         /// The handler is created lazily on first use, and its events are wired only at that point,
         /// so they are never subscribed twice.
         /// </summary>
-        private OutlookProvider.OutlookHandler OutlookHanlder
+        private OutlookProvider.OutlookHandler OutlookHandler
         {
             get
             {
@@ -667,13 +665,13 @@ namespace com.torratia.outlook.email
 
         public void DeleteEmail(TorraTiaMailMessage message, string accountEmailAddress, out string errorMessage)
         {
-            OutlookHanlder.DeleteEmail(MapEmailMessage(message), accountEmailAddress, out errorMessage);            
+            OutlookHandler.DeleteEmail(MapEmailMessage(message), accountEmailAddress, out errorMessage);            
         }
 
 
         public void DeleteEmail(string messageID, string accountEmailAddress, out string errorMessage)
         {
-            OutlookHanlder.DeleteEmail(messageID, accountEmailAddress, out errorMessage);            
+            OutlookHandler.DeleteEmail(messageID, accountEmailAddress, out errorMessage);            
         }
 
         public override void DeleteEmail(string messageID, out string errorMessage)
@@ -693,7 +691,7 @@ namespace com.torratia.outlook.email
             TorraTiaMailMessage mail = null;
             try
             {
-                OutlookProvider.OutlookEmailWrapper outlookEmailWrapper = OutlookHanlder.GetEmail(message.MessageNum);
+                OutlookHandler.GetEmail(message.MessageNum);
             }
             catch (Exception ex)
             {
@@ -708,7 +706,7 @@ namespace com.torratia.outlook.email
             errorMessage = "";
             try
             {
-                OutlookProvider.OutlookEmailWrapper outlookEmailWrapper = OutlookHanlder.GetEmail(messageNum);
+                OutlookHandler.GetEmail(messageNum);
             }
             catch (Exception ex)
             {
@@ -735,20 +733,20 @@ namespace com.torratia.outlook.email
             return GetEmails("", emailReadStatus, out errorMessage);            
         }
 
-        public List<TorraTiaMailMessage> GetEmails(string accountEmailAddresss, EmailReadStatusType emailReadStatus, out string errorMessage)
+        public List<TorraTiaMailMessage> GetEmails(string accountEmailAddress, EmailReadStatusType emailReadStatus, out string errorMessage)
         {
             List<TorraTiaMailMessage> mails = new List<TorraTiaMailMessage>();
             errorMessage = "";
             try
             {
-                List<OutlookProvider.OutlookEmailWrapper> lstOutlookEmailWrapper = OutlookHanlder.GetEmails(accountEmailAddresss, out errorMessage);
+                List<OutlookProvider.OutlookEmailWrapper> lstOutlookEmailWrapper = OutlookHandler.GetEmails(accountEmailAddress, out errorMessage);
                 // Messages are mapped only when the handler reported no error. Otherwise an empty
                 // list is returned along with the error text.
                 if ( errorMessage.Length == 0 )
                 {
-                    foreach (OutlookProvider.OutlookEmailWrapper n in lstOutlookEmailWrapper)
+                    foreach (OutlookProvider.OutlookEmailWrapper wrapper in lstOutlookEmailWrapper)
                     {
-                        mails.Add(MapEmailMessage(n));
+                        mails.Add(MapEmailMessage(wrapper));
                     }
                 }
             }
@@ -769,19 +767,19 @@ namespace com.torratia.outlook.email
         public override EmailStats GetStats(out string errorMessage)
         {
             errorMessage = "";
-            EmailStats n = new EmailStats();
+            EmailStats stats = new EmailStats();
             try
             {
-                n.numberOfEmailsInMailBox = OutlookHanlder.IncomingEmailCount;
+                stats.numberOfEmailsInMailBox = OutlookHandler.IncomingEmailCount;
                 // Mailbox size is always reported as zero. Only the item count comes from Outlook.
-                n.mailBoxSize = 0;
-                n.StatsRead = true;
+                stats.mailBoxSize = 0;
+                stats.StatsRead = true;
             }
             catch (Exception ex)
             {
                 errorMessage = ex.ToString();
             }
-            return n;
+            return stats;
         }
 
 
@@ -809,7 +807,7 @@ namespace com.torratia.outlook.email
 
         public override void ReceiveTestEmail(TestEmailEventArgs testEmailEventArgs)
         {
-            OutlookHanlder.ReceiveTestEmail(testEmailEventArgs);
+            OutlookHandler.ReceiveTestEmail(testEmailEventArgs);
         }
 
         #endregion
