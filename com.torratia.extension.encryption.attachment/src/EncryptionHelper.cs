@@ -133,8 +133,7 @@ namespace com.torratia.extension.encryption.attachment
                 byte[] key = m.ComputeHash(Encoding.UTF8.GetBytes(encryptionKey));
                 m.Clear();
 
-                string oPutFile = outputFile;
-                os = new FileStream(oPutFile, FileMode.Create);
+                os = new FileStream(outputFile, FileMode.Create);
                 TripleDESCryptoServiceProvider tdes = new TripleDESCryptoServiceProvider();
                 tdes.Key = key;
                 tdes.Mode = CipherMode.ECB;
@@ -223,11 +222,11 @@ namespace com.torratia.extension.encryption.attachment
         /// <summary>
         /// Decrypt a Byte array
         /// </summary>
-        /// <param name="toEncryptArray">Bytes to decrypt</param>
+        /// <param name="toDecryptArray">Bytes to decrypt</param>
         /// <param name="key">Encryption key</param>
         /// <param name="useHashing">Should the hashing algorithm be used</param>
         /// <returns></returns>
-        public static byte[] Decrypt(byte[] toEncryptArray, string key, bool useHashing)
+        public static byte[] Decrypt(byte[] toDecryptArray, string key, bool useHashing)
         {
             byte[] keyArray;
             if (useHashing)
@@ -243,7 +242,7 @@ namespace com.torratia.extension.encryption.attachment
             tdes.Mode = CipherMode.ECB;
             tdes.Padding = PaddingMode.PKCS7;
             ICryptoTransform cTransform = tdes.CreateDecryptor();
-            byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+            byte[] resultArray = cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
             tdes.Clear();            
 
             return resultArray;
@@ -286,14 +285,14 @@ namespace com.torratia.extension.encryption.attachment
         /// <summary>
         /// Derypt a string
         /// </summary>
-        /// <param name="toEncryptString">String to be decrypted</param>
+        /// <param name="toDecryptString">String to be decrypted</param>
         /// <param name="key">encryption key</param>
         /// <param name="useHashing">Should the hashing algorithm be used</param>
         /// <returns></returns>
-        public static string Decrypt(string toEncryptString, string key, bool useHashing)
+        public static string Decrypt(string toDecryptString, string key, bool useHashing)
         {
             byte[] keyArray;
-            byte[] toEncryptArray = Convert.FromBase64String(toEncryptString);            
+            byte[] toDecryptArray = Convert.FromBase64String(toDecryptString);            
 
             if (useHashing)
             {
@@ -309,7 +308,7 @@ namespace com.torratia.extension.encryption.attachment
             tdes.Mode = CipherMode.ECB;
             tdes.Padding = PaddingMode.PKCS7;
             ICryptoTransform cTransform = tdes.CreateDecryptor();
-            byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+            byte[] resultArray = cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
             tdes.Clear();
 
             return UTF8Encoding.UTF8.GetString(resultArray);
