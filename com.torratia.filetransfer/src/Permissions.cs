@@ -26,10 +26,10 @@ namespace com.torratia.filetransfer
             Dir_Create = 15
         }
 
-        static string sSampleRootDirKeyRootPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + @"\TorraTia.com";
-        public static string PermissionOptions = System.IO.Path.Combine(sSampleRootDirKeyRootPath, @"FileTransferPermissionsOptions.xml");
-        public static string FileTransferPermissions = System.IO.Path.Combine(sSampleRootDirKeyRootPath, @"FileTransferPermissions.dat");
-        public static string FileTransferSettings = System.IO.Path.Combine(sSampleRootDirKeyRootPath, @"FileTransferSettings.dat");
+        static string sSettingsFolderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData) + @"\TorraTia.com";
+        public static string PermissionOptions = System.IO.Path.Combine(sSettingsFolderPath, @"FileTransferPermissionsOptions.xml");
+        public static string FileTransferPermissions = System.IO.Path.Combine(sSettingsFolderPath, @"FileTransferPermissions.dat");
+        public static string FileTransferSettings = System.IO.Path.Combine(sSettingsFolderPath, @"FileTransferSettings.dat");
         private static PropertyData sData = new PropertyData();
 
 
@@ -255,7 +255,6 @@ namespace com.torratia.filetransfer
                     directoriesRow.EndEdit();
                     sData.Directories.AddDirectoriesRow(directoriesRow);
 
-                    int directoryRowID = directoriesRow.ID;
                     AddPermission(directoriesRow, (int)TransferPermissionType.File_Retrieve);
                     AddPermission(directoriesRow, (int)TransferPermissionType.File_Post);
                     AddPermission(directoriesRow, (int)TransferPermissionType.File_Delete);
@@ -284,14 +283,14 @@ namespace com.torratia.filetransfer
             }
         }
 
-        static void AddPermission(PropertyData.DirectoriesRow newDirOjbectRow, int permissionID)
+        static void AddPermission(PropertyData.DirectoriesRow directoriesRow, int permissionID)
         {
             try
             {
                 PropertyData.EmailAddressPermissionsRow emailPermissionsRow = sData.EmailAddressPermissions.NewEmailAddressPermissionsRow();
                 emailPermissionsRow.BeginEdit();
-                emailPermissionsRow.DirectoriesRow = newDirOjbectRow;
-                emailPermissionsRow.DirectoryID = newDirOjbectRow.ID;
+                emailPermissionsRow.DirectoriesRow = directoriesRow;
+                emailPermissionsRow.DirectoryID = directoriesRow.ID;
                 emailPermissionsRow.PermissionID = permissionID;
                 emailPermissionsRow.EndEdit();
                 sData.EmailAddressPermissions.AddEmailAddressPermissionsRow(emailPermissionsRow);
@@ -445,7 +444,7 @@ namespace com.torratia.filetransfer
                 PropertyData.PermissionRow permissionRow;
                 permissionRow = sData.Permission.NewPermissionRow();
                 permissionRow.BeginEdit();
-                permissionRow.ID = 0;
+                permissionRow.ID = (int)TransferPermissionType.File_Retrieve;
                 permissionRow.Description = "Retrieve";
                 permissionRow.FileDirectoryType = FileDirectoryType.File.ToString();
                 permissionRow.EndEdit();
@@ -453,7 +452,7 @@ namespace com.torratia.filetransfer
 
                 permissionRow = sData.Permission.NewPermissionRow();
                 permissionRow.BeginEdit();
-                permissionRow.ID = 1;
+                permissionRow.ID = (int)TransferPermissionType.File_Post;
                 permissionRow.Description = "Post";
                 permissionRow.FileDirectoryType = FileDirectoryType.File.ToString();
                 permissionRow.EndEdit();
@@ -461,7 +460,7 @@ namespace com.torratia.filetransfer
 
                 permissionRow = sData.Permission.NewPermissionRow();
                 permissionRow.BeginEdit();
-                permissionRow.ID = 2;
+                permissionRow.ID = (int)TransferPermissionType.File_Delete;
                 permissionRow.Description = "Delete";
                 permissionRow.FileDirectoryType = FileDirectoryType.File.ToString();
                 permissionRow.EndEdit();
@@ -469,7 +468,7 @@ namespace com.torratia.filetransfer
 
                 permissionRow = sData.Permission.NewPermissionRow();
                 permissionRow.BeginEdit();
-                permissionRow.ID = 3;
+                permissionRow.ID = (int)TransferPermissionType.File_Rename;
                 permissionRow.Description = "Rename";
                 permissionRow.FileDirectoryType = FileDirectoryType.File.ToString();
                 permissionRow.EndEdit();
@@ -477,7 +476,7 @@ namespace com.torratia.filetransfer
 
                 permissionRow = sData.Permission.NewPermissionRow();
                 permissionRow.BeginEdit();
-                permissionRow.ID = 4;
+                permissionRow.ID = (int)TransferPermissionType.File_Copy;
                 permissionRow.Description = "Copy/Move";
                 permissionRow.FileDirectoryType = FileDirectoryType.File.ToString();
                 permissionRow.EndEdit();
@@ -485,7 +484,7 @@ namespace com.torratia.filetransfer
 
                 permissionRow = sData.Permission.NewPermissionRow();
                 permissionRow.BeginEdit();
-                permissionRow.ID = 5;
+                permissionRow.ID = (int)TransferPermissionType.File_Find;
                 permissionRow.Description = "Find";
                 permissionRow.FileDirectoryType = FileDirectoryType.File.ToString();
                 permissionRow.EndEdit();
@@ -505,7 +504,7 @@ namespace com.torratia.filetransfer
                 PropertyData.PermissionRow permissionRow;
                 permissionRow = sData.Permission.NewPermissionRow();
                 permissionRow.BeginEdit();
-                permissionRow.ID = 10;
+                permissionRow.ID = (int)TransferPermissionType.Dir_Retrieve;
                 permissionRow.Description = "Retrieve";
                 permissionRow.FileDirectoryType = FileDirectoryType.Directory.ToString();
                 permissionRow.EndEdit();
@@ -513,7 +512,7 @@ namespace com.torratia.filetransfer
 
                 permissionRow = sData.Permission.NewPermissionRow();
                 permissionRow.BeginEdit();
-                permissionRow.ID = 11;
+                permissionRow.ID = (int)TransferPermissionType.Dir_Post;
                 permissionRow.Description = "Post";
                 permissionRow.FileDirectoryType = FileDirectoryType.Directory.ToString();
                 permissionRow.EndEdit();
@@ -521,7 +520,7 @@ namespace com.torratia.filetransfer
 
                 permissionRow = sData.Permission.NewPermissionRow();
                 permissionRow.BeginEdit();
-                permissionRow.ID = 12;
+                permissionRow.ID = (int)TransferPermissionType.Dir_Delete;
                 permissionRow.Description = "Delete";
                 permissionRow.FileDirectoryType = FileDirectoryType.Directory.ToString();
                 permissionRow.EndEdit();
@@ -529,7 +528,7 @@ namespace com.torratia.filetransfer
 
                 permissionRow = sData.Permission.NewPermissionRow();
                 permissionRow.BeginEdit();
-                permissionRow.ID = 13;
+                permissionRow.ID = (int)TransferPermissionType.Dir_Rename;
                 permissionRow.Description = "Rename";
                 permissionRow.FileDirectoryType = FileDirectoryType.Directory.ToString();
                 permissionRow.EndEdit();
@@ -537,7 +536,7 @@ namespace com.torratia.filetransfer
 
                 permissionRow = sData.Permission.NewPermissionRow();
                 permissionRow.BeginEdit();
-                permissionRow.ID = 14;
+                permissionRow.ID = (int)TransferPermissionType.Dir_Copy;
                 permissionRow.Description = "Copy/Move";
                 permissionRow.FileDirectoryType = FileDirectoryType.Directory.ToString();
                 permissionRow.EndEdit();
@@ -545,7 +544,7 @@ namespace com.torratia.filetransfer
 
                 permissionRow = sData.Permission.NewPermissionRow();
                 permissionRow.BeginEdit();
-                permissionRow.ID = 15;
+                permissionRow.ID = (int)TransferPermissionType.Dir_Create;
                 permissionRow.Description = "Create";
                 permissionRow.FileDirectoryType = FileDirectoryType.Directory.ToString();
                 permissionRow.EndEdit();
