@@ -391,7 +391,7 @@ namespace com.torratia.filetransfer.custom.windows
         }
         #endregion
 
-        #region CurrentEmaillAddress
+        #region CurrentEmailAddress
         /// <summary>
         /// When nothing is selected, this getter has the side effect of selecting the first item.
         /// It returns null only when the panel is empty.
@@ -903,7 +903,7 @@ namespace com.torratia.filetransfer.custom.windows
         /// The new directory is attached to the current address row. If that row is missing, an
         /// "ALL" address row is created first so that the directory always has a parent.
         /// </summary>
-        private int AddAllDirectoryRecord(PropertyData.DirectoriesRow directory)
+        private int AddDirectoryRecord(PropertyData.DirectoriesRow directory)
         {
             PropertyData.EmailAddressRow emailRow =
                 _PropertyData.EmailAddress.FindByEmailAccountIDID(CurrentEmailAccountID, CurrentEmailAddressID);
@@ -1231,7 +1231,7 @@ namespace com.torratia.filetransfer.custom.windows
             directory.Directory = "";
             directory.EndEdit();
 
-            int directoryID = AddAllDirectoryRecord(directory);
+            int directoryID = AddDirectoryRecord(directory);
 
             DirectoryItem directoryItem = new DirectoryItem(this, directoryID);
 
@@ -1244,7 +1244,7 @@ namespace com.torratia.filetransfer.custom.windows
         }
         #endregion
 
-        #region ValidateEmailAddresses
+        #region ValidateEmailAddress
         /// <summary>
         /// In all-senders mode no specific address is needed, so this always returns true.
         /// Otherwise the selected address is validated and written to its row.
@@ -1427,9 +1427,7 @@ namespace com.torratia.filetransfer.custom.windows
         /// </summary>
         private void _cmdGenerateKey_Click(object sender, EventArgs e)
         {
-            string temp = System.Guid.NewGuid().ToString();
-
-            _txtEncryptionKey.Text = temp.Replace("-", "");
+            _txtEncryptionKey.Text = System.Guid.NewGuid().ToString().Replace("-", "");
         }
         #endregion
 
