@@ -1,6 +1,3 @@
-using System.Runtime.CompilerServices;
-
-
 namespace com.torratia.filetransfer.requestobjects
 {
 	/// <summary>
@@ -8,7 +5,6 @@ namespace com.torratia.filetransfer.requestobjects
 	/// </summary>
 	public class FileDeleteRequest : RequestBase
 	{
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public FileDeleteRequest(string name)
 		{
 			// Name is stored as given; null or empty is not rejected here.
