@@ -70,9 +70,9 @@ namespace com.torratia.filetransfer
         /// <summary>
         /// Replys from extension
         /// </summary>
-        /// <param name="e">Object that called the event</param>
+        /// <param name="sender">Object that called the event</param>
         /// <param name="ai">Event Args</param>
-        private void DoReply(object e, ReplyArgs ai)
+        private void DoReply(object sender, ReplyArgs ai)
         {
             try
             {
