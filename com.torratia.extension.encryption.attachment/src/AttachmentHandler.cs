@@ -35,12 +35,12 @@ namespace com.torratia.extension.encryption.attachment
                     ms = new MemoryStream();
                     if (item.ContentStream == null)
                     {
-                        string file;
-                        if (ZipHelper.FileToBuffer(item.AttachmentFileLocation, out buffer, out file) == false)
+                        string error;
+                        if (ZipHelper.FileToBuffer(item.AttachmentFileLocation, out buffer, out error) == false)
                         {
                             string msg1 = string.Format("Error in Encrypting/Decrypting {0}", EmailHelper.RemoveTempPortionFromAttachmentName(item.RawName));
                             item.AttachmentException = new Exception(msg1);
-                            _host.WriteToLog(file + ":" + msg1, EventLogEntryType.Error);
+                            _host.WriteToLog(error + ":" + msg1, EventLogEntryType.Error);
                             continue;
                         }
                         newBuffer = buffer;
