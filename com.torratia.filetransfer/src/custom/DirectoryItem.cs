@@ -120,9 +120,9 @@ namespace com.torratia.filetransfer.custom
 				// unchecks all others. That keeps a single default home folder. Setting Checked
 				// here raises CheckedChanged, which reaches SetDirectoryToHome again only for the
 				// newly checked row.
-				_security.DirectorySetToHome += _directorySetToHome = delegate (object sender, int DirectoryID) 
+				_security.DirectorySetToHome += _directorySetToHome = delegate (object sender, int homeDirectoryID) 
 				{ 
-					if (DirectoryID != _directoryID)
+					if (homeDirectoryID != _directoryID)
 					{
 						cbIsHome.Checked = false;
 					}
@@ -133,9 +133,9 @@ namespace com.torratia.filetransfer.custom
 				
 				// A row whose ID differs from the one announced deselects itself, so at most one
 				// row stays highlighted. The matching row is left as it is.
-				_security.DirectorySelected += _directorySelected = delegate (object sender, int DirectoryID) 
+				_security.DirectorySelected += _directorySelected = delegate (object sender, int selectedDirectoryID) 
 				{ 
-					if (DirectoryID != _directoryID)
+					if (selectedDirectoryID != _directoryID)
 					{
 						this.SelectItem(false);
 					}
