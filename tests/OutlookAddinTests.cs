@@ -495,7 +495,7 @@ namespace BackEnd.Tests
             Environment.SetEnvironmentVariable("TORRATIA_UPDATE_LIST", list);
             List<string> messages = AnswerMessageBoxes(delegate
             {
-                Call(AddinHost.AddIn, "StartEventValidationService");
+                Call(AddinHost.AddIn, "CheckForUpdates");
                 WaitFor(() => answered.Count > 0);
             }, DialogResult.No);
             Environment.SetEnvironmentVariable("TORRATIA_UPDATE_LIST", null);

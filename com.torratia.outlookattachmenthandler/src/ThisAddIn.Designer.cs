@@ -88,15 +88,15 @@ namespace com.torratia.outlookattachmenthandler {
             }
         }
         
-        private void ObjFTP_UploadFileEvent(object sender, string SourceFileName) {
+        private void ObjGoogle_UploadFileEvent(object sender, string SourceFileName) {
             if (UploadFileEvent != null) {
                 UploadFileEvent(this, SourceFileName);
             }
         }
 
         private BackgroundWorker GetDownloadWorker() {
-            if (backgroundWorker1 != null) {
-                return backgroundWorker1;
+            if (ftpDownloadWorker != null) {
+                return ftpDownloadWorker;
             }
             BackgroundWorker newWorker = new BackgroundWorker();
             newWorker.WorkerSupportsCancellation = true;
@@ -249,9 +249,9 @@ namespace com.torratia.outlookattachmenthandler {
             System.ComponentModel.BackgroundWorker newWorker = new System.ComponentModel.BackgroundWorker();
             newWorker.WorkerSupportsCancellation = true;
             newWorker.WorkerReportsProgress = true;
-            newWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(BackgroundWorker1_DoWork);
-            newWorker.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(BackgroundWorker1_ProgressChanged);
-            newWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(backgroundWorker1_RunWorkerCompleted);
+            newWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(SendWorker_DoWork);
+            newWorker.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(SendWorker_ProgressChanged);
+            newWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(SendWorker_RunWorkerCompleted);
             _uploadWorkers.Add(newWorker);
             return newWorker;
         }
@@ -282,7 +282,7 @@ namespace com.torratia.outlookattachmenthandler {
             newWorker.WorkerReportsProgress = true;
             newWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(UploadWorker_DoWork);
             newWorker.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(UploadWorker_ProgressChanged);
-            newWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(backgroundWorker1_RunWorkerCompleted);
+            newWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(SendWorker_RunWorkerCompleted);
             return newWorker;
         }
 
@@ -296,7 +296,7 @@ namespace com.torratia.outlookattachmenthandler {
             return newWorker;
         }
 
-        private void backgroundWorker1_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e) {
+        private void SendWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e) {
             try {
                 if (e.Error != null) {
                     if (e.Error.GetType() == typeof(System.Runtime.InteropServices.COMException)) {
@@ -395,7 +395,7 @@ namespace com.torratia.outlookattachmenthandler {
                 if ((sGoogleEmailAddress.Length > 0 && sGooglePassword.Length > 0)) {
                     _googleWrapper.Login(sGoogleEmailAddress, sGooglePassword, out msg);
                 }
-                _googleWrapper.UploadFileEvent += new com.torratia.fileuploaddownload.common.UploadFileEventHandler(ObjFTP_UploadFileEvent);
+                _googleWrapper.UploadFileEvent += new com.torratia.fileuploaddownload.common.UploadFileEventHandler(ObjGoogle_UploadFileEvent);
                 _googleWrapper.UploadFileExceptionEvent += new com.torratia.fileuploaddownload.common.UploadFileExceptionEventHandler(ObjGoogle_UploadFileExceptionEvent);
                 _googleWrapper.UploadFileTotalPartsCountEvent += new com.torratia.fileuploaddownload.common.UploadFileTotalPartsCountEventHandler(ObjGoogle_UploadFileTotalPartsCountEvent);
                 _googleWrapper.CloudProgressEvent += new com.torratia.fileuploaddownload.common.FileProgressEventHandler(ObjGoogle_ProgressEvent);

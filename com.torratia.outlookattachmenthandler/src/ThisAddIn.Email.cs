@@ -633,14 +633,14 @@ namespace com.torratia.outlookattachmenthandler
         public void ProcessFTPDownload(ServerRow ftpServerRow, TorraTiaAttachment torraTiaAttachment, string downloadDirectory)
         {
             this.ShowStatusPane = true;
-            backgroundWorker1 = this.GetDownloadWorker();
+            ftpDownloadWorker = this.GetDownloadWorker();
 
             DownloadWorkerEventArgs mDownloadWorkerEventArgs = new DownloadWorkerEventArgs();
             mDownloadWorkerEventArgs.FTPServerRow = ftpServerRow;
             mDownloadWorkerEventArgs.TorraTiaAttachmentDetails = torraTiaAttachment;
             mDownloadWorkerEventArgs.DownloadDirectory = downloadDirectory;
 
-            backgroundWorker1.RunWorkerAsync(mDownloadWorkerEventArgs);
+            ftpDownloadWorker.RunWorkerAsync(mDownloadWorkerEventArgs);
         }
         
         #endregion

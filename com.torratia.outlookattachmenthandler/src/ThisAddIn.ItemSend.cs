@@ -32,7 +32,7 @@ namespace com.torratia.outlookattachmenthandler
         /// </summary>
         /// <param name="item">The mail item being sent.</param>
         /// <param name="cancel">Set to true to cancel the original send.</param>
-        private void ButtonMailCompose_Click(object item, ref bool cancel)
+        private void Application_ItemSend(object item, ref bool cancel)
         {
             try
             {
@@ -217,7 +217,7 @@ namespace com.torratia.outlookattachmenthandler
                                     return;
                                 }
 
-                                if (!CheckCassiniLogin(Settings.Default.LastFTPServerSelectedID, out errorResult))
+                                if (!CheckFTPLogin(Settings.Default.LastFTPServerSelectedID, out errorResult))
                                 {
                                     MessageBox.Show(errorResult, "FTP Server Authentication",
                                         MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -386,15 +386,15 @@ namespace com.torratia.outlookattachmenthandler
             }
         }
 
-        private bool CheckCassiniLogin(int serverId, out string message)
+        private bool CheckFTPLogin(int serverId, out string message)
         {
             message = "";
             try
             {
                 // The wrapper is created only to test the connection and is disposed of at once.
                 // Success means creation left no message.
-                FTPWrapper _provider = CreateFTPUploadWrapper(out message);
-                _provider.Dispose();
+                FTPWrapper ftp = CreateFTPUploadWrapper(out message);
+                ftp.Dispose();
 
                 return ((message.Length == 0) ? true : false);
             }

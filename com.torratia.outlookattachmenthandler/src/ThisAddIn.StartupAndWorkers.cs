@@ -29,7 +29,7 @@ namespace com.torratia.outlookattachmenthandler
         private string defaultEncryptionKey;
         private long googlePartSize;
         private long maximumEmailSize;
-        private BackgroundWorker backgroundWorker1;
+        private BackgroundWorker ftpDownloadWorker;
         private bool bAddInCanbeDisplayed;
 
         /// <summary>Whether a transfer is under way for the status display.</summary>
@@ -39,9 +39,9 @@ namespace com.torratia.outlookattachmenthandler
 
         private void InternalStartup()
         {
-            this.Application.ItemSend += new Outlook.ApplicationEvents_11_ItemSendEventHandler(ButtonMailCompose_Click);
+            this.Application.ItemSend += new Outlook.ApplicationEvents_11_ItemSendEventHandler(Application_ItemSend);
             ClassLoaded = true;
-            StartEventValidationService();
+            CheckForUpdates();
         }
 
         private void InitializeControls()
@@ -164,7 +164,7 @@ namespace com.torratia.outlookattachmenthandler
         #region Workers
 
         /// <summary>Google Docs send: the parts are cached and uploaded, then the mail is sent on completion.</summary>
-        private void BackgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
+        private void SendWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             SendEmailEventArgs args = (SendEmailEventArgs)e.Argument;
             string message;
@@ -283,7 +283,7 @@ namespace com.torratia.outlookattachmenthandler
             _uploadWorkers.RemoveAll(w => !w.IsBusy);
         }
 
-        private void BackgroundWorker1_ProgressChanged(object sender, ProgressChangedEventArgs e)
+        private void SendWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
         }
 

@@ -151,7 +151,7 @@ namespace com.torratia.outlookattachmenthandler {
         }
 
 		
-		private void StartEventValidationService() {
+		private void CheckForUpdates() {
 		    try {
                 _updateChecker = new UpdateCheckerClient();
                 _updateChecker.NewVersionAvailableEvent += new NewVersionAvailableCompletedEventHandler(updateChecker_NewVersionAvailable);
