@@ -157,7 +157,7 @@ namespace BackEnd.Tests
         {
             Form window;
             object read = Open(received, Outlook.OlFormRegionMode.olFormRegionRead, out window).Single();
-            TorraTiaAttachment attachment = (TorraTiaAttachment)Field(read, "sbea");
+            TorraTiaAttachment attachment = (TorraTiaAttachment)Field(read, "torraTiaAttachment");
             string folder = Path.Combine(AddinHost.Store, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             bool ftp = attachment.FileOperationType == FileOperationEnum.FTP;

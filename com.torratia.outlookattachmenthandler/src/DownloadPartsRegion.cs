@@ -284,7 +284,7 @@ namespace com.torratia.outlookattachmenthandler
 
         #endregion
 
-        private TorraTiaAttachment sbea = null;
+        private TorraTiaAttachment torraTiaAttachment = null;
 
         private com.torratia.common.controls.data.FTPServers.ServerRow SelectedServer = null;
 
@@ -298,7 +298,7 @@ namespace com.torratia.outlookattachmenthandler
             private Microsoft.Office.Tools.Outlook.FormRegionManifest manifest;
 
             // The attachment read for the item being initialized, handed to the region made for it.
-            private TorraTiaAttachment sbea = null;
+            private TorraTiaAttachment torraTiaAttachment = null;
 
             [System.Diagnostics.DebuggerNonUserCode()]
             public DownloadPartsRegionFactory()
@@ -322,7 +322,7 @@ namespace com.torratia.outlookattachmenthandler
             {
                 DownloadPartsRegion form = new DownloadPartsRegion(formRegion);
                 form.Factory = this;
-                form.sbea = this.sbea;
+                form.torraTiaAttachment = this.torraTiaAttachment;
                 return form;
             }
 
@@ -367,7 +367,7 @@ namespace com.torratia.outlookattachmenthandler
                 {
                     email = (MailItem)e.OutlookItem;
 
-                    this.sbea = new TorraTiaAttachment();
+                    this.torraTiaAttachment = new TorraTiaAttachment();
 
                     foreach (Outlook.Attachment attachment in email.Attachments)
                     {
@@ -378,7 +378,7 @@ namespace com.torratia.outlookattachmenthandler
                             string tempPath = ZipHelper.GetTempFileName(".torratia");
                             attachment.SaveAsFile(tempPath);
                             string error = "";
-                            if (!this.sbea.ReadTorraTiaAttachment(tempPath, out error))
+                            if (!this.torraTiaAttachment.ReadTorraTiaAttachment(tempPath, out error))
                             {
                                 Logger.Write(error, System.Diagnostics.TraceEventType.Error);
                                 foundPart = false;
@@ -409,7 +409,7 @@ namespace com.torratia.outlookattachmenthandler
                     return;
                 }
 
-                if (this.sbea.FileOperationType == FileOperationEnum.EmailParts)
+                if (this.torraTiaAttachment.FileOperationType == FileOperationEnum.EmailParts)
                 {
                     e.Cancel = true;
                 }
@@ -437,9 +437,9 @@ namespace com.torratia.outlookattachmenthandler
 
                 //get the ftp server
                 com.torratia.common.controls.data.FTPServers ftpServers = new com.torratia.common.controls.data.FTPServers();
-                if (sbea.FTPServerXML.Length > 0)
+                if (torraTiaAttachment.FTPServerXML.Length > 0)
                 {
-                    System.IO.StringReader stringReader = new System.IO.StringReader(sbea.FTPServerXML);
+                    System.IO.StringReader stringReader = new System.IO.StringReader(torraTiaAttachment.FTPServerXML);
                     ftpServers.ReadXml(stringReader);
                     if (ftpServers.Server.Rows.Count == 1)
                     {
@@ -447,7 +447,7 @@ namespace com.torratia.outlookattachmenthandler
                     }
                 }
 
-                foreach (KeyValuePair<string, long> kvp in sbea.Files)
+                foreach (KeyValuePair<string, long> kvp in torraTiaAttachment.Files)
                 {
                     this.listFileNames.Items.Add(kvp.Key);
                 }
@@ -476,7 +476,7 @@ namespace com.torratia.outlookattachmenthandler
 
         private void PopulateInfo()
         {
-            switch (sbea.FileOperationType)
+            switch (torraTiaAttachment.FileOperationType)
             {
                 case FileOperationEnum.EmailParts:
                     this.lblStorageType.Text = "Email Parts";
@@ -489,10 +489,10 @@ namespace com.torratia.outlookattachmenthandler
                     break;
             }
 
-            this.lblNumberOfParts.Text = sbea.FilePartNames.Length.ToString();
+            this.lblNumberOfParts.Text = torraTiaAttachment.FilePartNames.Length.ToString();
 
             long bytesSum = 0;
-            foreach (KeyValuePair<string, long> kvp in sbea.Files)
+            foreach (KeyValuePair<string, long> kvp in torraTiaAttachment.Files)
             {
                 bytesSum += kvp.Value;
             }
@@ -515,7 +515,7 @@ namespace com.torratia.outlookattachmenthandler
                 }
                 else
                 {
-                    if (this.txtEncryptionKey.Text != sbea.EncryptionKey)
+                    if (this.txtEncryptionKey.Text != torraTiaAttachment.EncryptionKey)
                     {
                         MessageBox.Show("The encryption key entered does not match the key used by the sender.", "Encryption Key Incorrect", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         return;
@@ -536,14 +536,14 @@ namespace com.torratia.outlookattachmenthandler
                 return;
             string folderSelected = folderSelectDialog.SelectedPath;
 
-            if (sbea.FileOperationType == FileOperationEnum.FTP)
+            if (torraTiaAttachment.FileOperationType == FileOperationEnum.FTP)
             {
 
-                Globals.ThisAddIn.ProcessFTPDownload(this.SelectedServer, sbea, folderSelected);            
+                Globals.ThisAddIn.ProcessFTPDownload(this.SelectedServer, torraTiaAttachment, folderSelected);            
             }
-            else if (sbea.FileOperationType == FileOperationEnum.GoogleDocs)
+            else if (torraTiaAttachment.FileOperationType == FileOperationEnum.GoogleDocs)
             {
-                Globals.ThisAddIn.ProcessCloudDownload(sbea, folderSelected);  
+                Globals.ThisAddIn.ProcessCloudDownload(torraTiaAttachment, folderSelected);  
             }
         }
 
@@ -551,17 +551,17 @@ namespace com.torratia.outlookattachmenthandler
         {
             StringBuilder sb = new StringBuilder();
 
-            if (sbea.FileOperationType == FileOperationEnum.FTP)
+            if (torraTiaAttachment.FileOperationType == FileOperationEnum.FTP)
             {
                 sb.Append("FTP Server: " + SelectedServer.DisplayName);
             }
-            else if (sbea.FileOperationType == FileOperationEnum.GoogleDocs)
+            else if (torraTiaAttachment.FileOperationType == FileOperationEnum.GoogleDocs)
             {
                 sb.Append("Google Docs");
             }
 
             sb.Append(Environment.NewLine);
-            foreach (KeyValuePair<string, long> kvp in sbea.Files)
+            foreach (KeyValuePair<string, long> kvp in torraTiaAttachment.Files)
             {
                 sb.Append("File Name: " + kvp.Key + " Size: " + Common.FormatSize(kvp.Value));
                 sb.Append(Environment.NewLine);
@@ -574,12 +574,12 @@ namespace com.torratia.outlookattachmenthandler
         {
             get
             {
-                if (sbea == null)
+                if (torraTiaAttachment == null)
                 {
                     return false;
                 }
 
-                if (sbea.EncryptionKey.Length > 0)
+                if (torraTiaAttachment.EncryptionKey.Length > 0)
                 {
                     return true;
                 }
