@@ -31,7 +31,7 @@ namespace com.torratia.outlookattachmenthandler
         public delegate void FileOperationModeEventHandler(object sender, FileOperationEnum fileOperationMode);
         public event FileOperationModeEventHandler FileOperationModeChanged;
         FileOperationEnum _fileOperationMode;
-        private BackgroundWorker _testFTPWorker;
+        private BackgroundWorker _testWorker;
         private delegate void SetButtonEnableDisableCallback(bool bFlag);
 
         /// <summary>
@@ -413,7 +413,7 @@ namespace com.torratia.outlookattachmenthandler
             this.cmdTestGoogle.TabIndex = 30;
             this.cmdTestGoogle.Text = "Test";
             this.cmdTestGoogle.UseVisualStyleBackColor = true;
-            this.cmdTestGoogle.Click += new System.EventHandler(this.cmdTest_Click);
+            this.cmdTestGoogle.Click += new System.EventHandler(this.cmdTestGoogle_Click);
             // 
             // txtGoogleUserID
             // 
@@ -991,9 +991,9 @@ namespace com.torratia.outlookattachmenthandler
             SetupFTPServerInformation(OutlookAttachmentHandler.Properties.Settings.Default.LastFTPServerSelectedID);
             // One worker serves both the Google and FTP tests. The test buttons are disabled while
             // it runs, so RunWorkerAsync is not called twice at once.
-            _testFTPWorker = new BackgroundWorker();
-            _testFTPWorker.DoWork += new DoWorkEventHandler(TestFTPDownloadWorker_DoWork);
-            _testFTPWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(TestFTPDownloadWorker_RunWorkerCompleted);
+            _testWorker = new BackgroundWorker();
+            _testWorker.DoWork += new DoWorkEventHandler(TestWorker_DoWork);
+            _testWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(TestWorker_RunWorkerCompleted);
         }
 
         private void SetupFTPServerInformation(int selectedId)
@@ -1122,7 +1122,7 @@ namespace com.torratia.outlookattachmenthandler
                 cboUploadTarget.Enabled = bFlag;
             }
         }
-        private void cmdTest_Click(object sender, EventArgs e)
+        private void cmdTestGoogle_Click(object sender, EventArgs e)
         {
             // The Google test needs a saved account, which only the Edit dialog fills in.
             if (txtGoogleUserID.Text.Length == 0) {
@@ -1132,9 +1132,9 @@ namespace com.torratia.outlookattachmenthandler
 
             Cursor.Current = Cursors.WaitCursor;
             SetButtonEnableDisableCallbackMethod(false);
-            _testFTPWorker.RunWorkerAsync(FileOperationEnum.GOOGLE);
+            _testWorker.RunWorkerAsync(FileOperationEnum.GOOGLE);
         }
-        private void TestFTPDownloadWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void TestWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Buttons are re-enabled before any message is shown. This happens on both the success
             // and the error path.
@@ -1160,7 +1160,7 @@ namespace com.torratia.outlookattachmenthandler
         }
 
         [System.Diagnostics.DebuggerNonUserCode()]
-        private void TestFTPDownloadWorker_DoWork(object sender, DoWorkEventArgs e)
+        private void TestWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             FileOperationEnum oResult = (FileOperationEnum)e.Argument;
             // The argument is echoed as the result so the completed handler can tell a Google test
@@ -1310,7 +1310,7 @@ namespace com.torratia.outlookattachmenthandler
 
             Cursor.Current = Cursors.WaitCursor;
             SetButtonEnableDisableCallbackMethod(false);
-            _testFTPWorker.RunWorkerAsync(FileOperationEnum.FTP);
+            _testWorker.RunWorkerAsync(FileOperationEnum.FTP);
 
         }
 
