@@ -16,7 +16,7 @@ using Outlook = Microsoft.Office.Interop.Outlook;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// The Outlook add-in (011) started once per run, as the example host starts it, in a stand-in
+    /// The Outlook add-in started once per run, as the example host starts it, in a stand-in
     /// Outlook whose store and Google Docs folder are temp folders.
     /// </summary>
     public static class AddinHost

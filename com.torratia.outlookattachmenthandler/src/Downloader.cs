@@ -6,7 +6,7 @@ using System.Windows.Forms;
 namespace com.torratia.applicationdownloader
 {
     /// <summary>
-    /// Downloads a file in the background in 001's download window (Updater). The dialog ends with
+    /// Downloads a file in the background in the Updater download window. The dialog ends with
     /// OK once the file is saved, and with Abort when the download fails or is cancelled.
     /// </summary>
     public class Downloader : com.torratia.common.controls.windows.Updater

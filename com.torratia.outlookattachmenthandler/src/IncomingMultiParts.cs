@@ -357,8 +357,8 @@ namespace com.torratia.outlookattachmenthandler
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "Incoming TorraTia Multipart Emails";
             this.TopMost = true;
-            this.Load += new System.EventHandler(this.IncomingAttachments_Load);
-            this.Resize += new System.EventHandler(this.IncomingAttachments_Resize);
+            this.Load += new System.EventHandler(this.IncomingMultiParts_Load);
+            this.Resize += new System.EventHandler(this.IncomingMultiParts_Resize);
             ((System.ComponentModel.ISupportInitialize)(this.gridMultiParts)).EndInit();
             this.panelButtons.ResumeLayout(false);
             this.panelLoading.ResumeLayout(false);
@@ -370,7 +370,7 @@ namespace com.torratia.outlookattachmenthandler
 
         #endregion
 
-        #region private band 1
+        #region private
 
         private void backgroundWorker_ProgressChanged(Object sender, ProgressChangedEventArgs e)
         {
@@ -741,7 +741,7 @@ namespace com.torratia.outlookattachmenthandler
 
         #endregion
 
-        #region public band 1
+        #region public
         /// <summary>
         /// Returns all of the Mail Items selected in the
         /// MultiPart form
@@ -843,11 +843,11 @@ namespace com.torratia.outlookattachmenthandler
 
         #endregion
 
-        private void IncomingAttachments_Load(object sender, EventArgs e)
+        private void IncomingMultiParts_Load(object sender, EventArgs e)
         {
         }
 
-        private void IncomingAttachments_Resize(object sender, EventArgs e)
+        private void IncomingMultiParts_Resize(object sender, EventArgs e)
         {
             this.panelButtons.Left = (this.Width - this.panelButtons.Width)/2;
             this.loadingImage.Left = (this.panelLoading.Width - this.loadingImage.Width) / 2;

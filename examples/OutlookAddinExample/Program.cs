@@ -1,4 +1,4 @@
-// Example host for the Outlook add-in (011). It does Outlook's part on the Outlook stand-in: it
+// Example host for the Outlook add-in. It does Outlook's part on the Outlook stand-in: it
 // starts ThisAddIn, opens a new mail in a compose window with the add-in's compose region, and
 // opens the newest Inbox mail carrying a .torratia attachment with the add-in's read region;
 // its small main window stays open while mail goes out in the background.
