@@ -910,7 +910,7 @@ namespace com.torratia.outlookattachmenthandler
                         strMessage += f + "\r";
                     }
                     // Drops the trailing "\r" added after the last file name.
-                    strMessage = strMessage.Remove(strMessage.Length - 1, 1); ;
+                    strMessage = strMessage.Remove(strMessage.Length - 1, 1);
                     MessageBox.Show(strMessage, "Access Denied", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 }
             }
@@ -1061,7 +1061,7 @@ namespace com.torratia.outlookattachmenthandler
                 object oCell = gridFiles.Rows[e.RowIndex].Cells[e.ColumnIndex];
 
                 if (oCell is DBNull)
-                    return; ;
+                    return;
 
                 DataGridViewButtonCell cell = (DataGridViewButtonCell)oCell;
 
@@ -1323,7 +1323,7 @@ namespace com.torratia.outlookattachmenthandler
         {
             BrowseForFiles();
         }
-        private void ShowAttachmentMissingPasswordWarningIfNeeded()
+        private void ShowExtraEncryptionWarningIfNeeded()
         {
 
             // The warning is shown until the user once answers Yes; the flag is then saved, so it
@@ -1351,13 +1351,13 @@ namespace com.torratia.outlookattachmenthandler
             // The check runs only when a key was typed, so leaving an empty box does not set the
             // one-time flag.
             if (txtGoogleEncryptionKey.Text.Length > 0)
-                ShowAttachmentMissingPasswordWarningIfNeeded();
+                ShowExtraEncryptionWarningIfNeeded();
         }
 
         private void txtFTPEncryptionKey_Leave(object sender, EventArgs e)
         {
             if (txtFTPEncryptionKey.Text.Length > 0)
-                ShowAttachmentMissingPasswordWarningIfNeeded();
+                ShowExtraEncryptionWarningIfNeeded();
 
         }
         #endregion
