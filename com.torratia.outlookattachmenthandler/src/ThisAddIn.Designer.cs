@@ -28,7 +28,6 @@ namespace com.torratia.outlookattachmenthandler {
         private void GoogleDownloadWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
             try {
                 if (e.Error != null) {
-                    Exception objEx = e.Error;
                     if (String.Compare(e.Error.Message, "Aborted", true) == 0) {
                         if (UploadFileExceptionEvent != null) {
                             UploadFileExceptionEvent(this, "", new Exception("Aborted"));
@@ -37,7 +36,7 @@ namespace com.torratia.outlookattachmenthandler {
                     else if (e.Error.GetType() == typeof(System.Runtime.InteropServices.COMException)) {
                     }
                     else {
-                        Logger.Write(objEx.ToString(), System.Diagnostics.TraceEventType.Error);
+                        Logger.Write(e.Error.ToString(), System.Diagnostics.TraceEventType.Error);
                         if (UploadFileExceptionEvent != null) {
                             UploadFileExceptionEvent(this, "", new Exception("Error Downloading Files"));
                         }
@@ -110,7 +109,6 @@ namespace com.torratia.outlookattachmenthandler {
         private void DownloadWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
             try {
                 if (e.Error != null) {
-                    Exception objEx = e.Error;
                     if (String.Compare(e.Error.Message, "Aborted", true) == 0) {
                         if (UploadFileExceptionEvent != null) {
                             UploadFileExceptionEvent(this, "", new Exception("Aborted"));
@@ -119,7 +117,7 @@ namespace com.torratia.outlookattachmenthandler {
                     else if (e.Error.GetType() == typeof(System.Runtime.InteropServices.COMException)) {
                     }
                     else {
-                        Logger.Write(objEx.ToString(), System.Diagnostics.TraceEventType.Error);
+                        Logger.Write(e.Error.ToString(), System.Diagnostics.TraceEventType.Error);
                         if (UploadFileExceptionEvent != null) {
                             UploadFileExceptionEvent(this, "", new Exception("Error Downloading Files"));
                         }

@@ -299,7 +299,7 @@ namespace com.torratia.outlookattachmenthandler
                         emailBodyHelper.Dissassemble(copyMail.HTMLBody, out errorMessage);
                         if (errorMessage.Length > 0)
                         {
-                            throw new System.Exception(errorMessage.ToString());
+                            throw new System.Exception(errorMessage);
                         }
 
                         // The notice goes at position 0 so it appears above the user's text in the

@@ -212,7 +212,7 @@ namespace com.torratia.outlookattachmenthandler {
 		private void DoUpdate(string downloadPath) {
 			try {
 				string tempFolder = com.torratia.emaillibrary.ZipHelper.GetTempPath();
-				string path = System.IO.Path.Combine(tempFolder, string.Format("TorraTiaOutlook2007Plugin.exe"));
+				string path = System.IO.Path.Combine(tempFolder, "TorraTiaOutlook2007Plugin.exe");
 				
 				com.torratia.applicationdownloader.Downloader newDownload = new com.torratia.applicationdownloader.Downloader();
                 newDownload.ProductName = "TorraTia Attachment Handler";
