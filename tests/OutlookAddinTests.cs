@@ -16,7 +16,7 @@ using Outlook = Microsoft.Office.Interop.Outlook;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// The Outlook add-in (011) started once per run, as the example host starts it, in a stand-in
+    /// The Outlook add-in started once per run, as the example host starts it, in a stand-in
     /// Outlook whose store and Google Docs folder are temp folders.
     /// </summary>
     public static class AddinHost
@@ -157,7 +157,7 @@ namespace BackEnd.Tests
         {
             Form window;
             object read = Open(received, Outlook.OlFormRegionMode.olFormRegionRead, out window).Single();
-            TorraTiaAttachment attachment = (TorraTiaAttachment)Field(read, "sbea");
+            TorraTiaAttachment attachment = (TorraTiaAttachment)Field(read, "torraTiaAttachment");
             string folder = Path.Combine(AddinHost.Store, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             bool ftp = attachment.FileOperationType == FileOperationEnum.FTP;
@@ -495,7 +495,7 @@ namespace BackEnd.Tests
             Environment.SetEnvironmentVariable("TORRATIA_UPDATE_LIST", list);
             List<string> messages = AnswerMessageBoxes(delegate
             {
-                Call(AddinHost.AddIn, "StartEventValidationService");
+                Call(AddinHost.AddIn, "CheckForUpdates");
                 WaitFor(() => answered.Count > 0);
             }, DialogResult.No);
             Environment.SetEnvironmentVariable("TORRATIA_UPDATE_LIST", null);
