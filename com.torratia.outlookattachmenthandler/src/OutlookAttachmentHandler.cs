@@ -13,7 +13,6 @@ namespace com.torratia.outlookattachmenthandler
     {
         internal com.torratia.outlookattachmenthandler.AttachmentRegion AttachmentRegion1
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
                 foreach (object item in base.Items)
@@ -30,7 +29,6 @@ namespace com.torratia.outlookattachmenthandler
 
         internal com.torratia.outlookattachmenthandler.DownloadPartsRegion DownloadPartsRegion1
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
                 foreach (object item in base.Items)
@@ -44,7 +42,6 @@ namespace com.torratia.outlookattachmenthandler
             }
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public WindowFormRegionCollection()
         {
         }
@@ -56,12 +53,10 @@ namespace com.torratia.outlookattachmenthandler
     /// </summary>
     public sealed class ConvertImage : AxHost
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private ConvertImage()
             : base((string)null)
         {
         }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static stdole.IPictureDisp Convert(System.Drawing.Image image)
         {
             // Toolbar button images must be IPictureDisp, so a System.Drawing.Image is converted
@@ -76,7 +71,6 @@ namespace com.torratia.outlookattachmenthandler
         public List<AttachmentFilePathObject> AttachmentFilePathList;
         public string EncryptionKey;
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public SendEmailEventArgs()
         {
             // Starts with an empty list so handlers can add or enumerate paths without a null

@@ -18,7 +18,6 @@ namespace com.torratia.common.controls.data {
         private global::System.Data.SchemaSerializationMode _schemaSerializationMode = global::System.Data.SchemaSerializationMode.IncludeSchema;
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public FTPServers() {
             this.BeginInit();
             this.InitClass();
@@ -29,7 +28,6 @@ namespace com.torratia.common.controls.data {
         }
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected FTPServers(global::System.Runtime.Serialization.SerializationInfo info, global::System.Runtime.Serialization.StreamingContext context) : 
                 base(info, context, false) {
             if ((this.IsBinarySerialized(info, context) == true)) {
@@ -70,7 +68,6 @@ namespace com.torratia.common.controls.data {
         [global::System.ComponentModel.Browsable(false)]
         [global::System.ComponentModel.DesignerSerializationVisibility(global::System.ComponentModel.DesignerSerializationVisibility.Content)]
         public ServerDataTable Server {
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return this.tableServer;
             }
@@ -80,11 +77,9 @@ namespace com.torratia.common.controls.data {
         [global::System.ComponentModel.BrowsableAttribute(true)]
         [global::System.ComponentModel.DesignerSerializationVisibilityAttribute(global::System.ComponentModel.DesignerSerializationVisibility.Visible)]
         public override global::System.Data.SchemaSerializationMode SchemaSerializationMode {
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return this._schemaSerializationMode;
             }
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set {
                 this._schemaSerializationMode = value;
             }
@@ -93,7 +88,6 @@ namespace com.torratia.common.controls.data {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.ComponentModel.DesignerSerializationVisibilityAttribute(global::System.ComponentModel.DesignerSerializationVisibility.Hidden)]
         public new global::System.Data.DataTableCollection Tables {
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return base.Tables;
             }
@@ -102,14 +96,12 @@ namespace com.torratia.common.controls.data {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.ComponentModel.DesignerSerializationVisibilityAttribute(global::System.ComponentModel.DesignerSerializationVisibility.Hidden)]
         public new global::System.Data.DataRelationCollection Relations {
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get {
                 return base.Relations;
             }
         }
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void InitializeDerivedDataSet() {
             this.BeginInit();
             this.InitClass();
@@ -117,7 +109,6 @@ namespace com.torratia.common.controls.data {
         }
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override global::System.Data.DataSet Clone() {
             FTPServers cln = ((FTPServers)(base.Clone()));
             cln.InitVars();
@@ -126,19 +117,16 @@ namespace com.torratia.common.controls.data {
         }
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override bool ShouldSerializeTables() {
             return false;
         }
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override bool ShouldSerializeRelations() {
             return false;
         }
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void ReadXmlSerializable(global::System.Xml.XmlReader reader) {
             if ((this.DetermineSchemaSerializationMode(reader) == global::System.Data.SchemaSerializationMode.IncludeSchema)) {
                 this.Reset();
@@ -163,7 +151,6 @@ namespace com.torratia.common.controls.data {
         }
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override global::System.Xml.Schema.XmlSchema GetSchemaSerializable() {
             global::System.IO.MemoryStream stream = new global::System.IO.MemoryStream();
             this.WriteXmlSchema(new global::System.Xml.XmlTextWriter(stream, null));
@@ -172,13 +159,11 @@ namespace com.torratia.common.controls.data {
         }
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal void InitVars() {
             this.InitVars(true);
         }
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal void InitVars(bool initTable) {
             this.tableServer = ((ServerDataTable)(base.Tables["Server"]));
             if ((initTable == true)) {
@@ -189,7 +174,6 @@ namespace com.torratia.common.controls.data {
         }
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void InitClass() {
             this.DataSetName = "FTPServers";
             this.Prefix = "";
@@ -201,13 +185,11 @@ namespace com.torratia.common.controls.data {
         }
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool ShouldSerializeServer() {
             return false;
         }
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void SchemaChanged(object sender, global::System.ComponentModel.CollectionChangeEventArgs e) {
             if ((e.Action == global::System.ComponentModel.CollectionChangeAction.Remove)) {
                 this.InitVars();
@@ -215,7 +197,6 @@ namespace com.torratia.common.controls.data {
         }
         
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static global::System.Xml.Schema.XmlSchemaComplexType GetTypedDataSetSchema(global::System.Xml.Schema.XmlSchemaSet xs) {
             FTPServers ds = new FTPServers();
             global::System.Xml.Schema.XmlSchemaComplexType type = new global::System.Xml.Schema.XmlSchemaComplexType();
@@ -310,7 +291,6 @@ namespace com.torratia.common.controls.data {
             private global::System.Data.DataColumn columnRootDirectory;
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public ServerDataTable() {
                 this.TableName = "Server";
                 this.BeginInit();
@@ -319,7 +299,6 @@ namespace com.torratia.common.controls.data {
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal ServerDataTable(global::System.Data.DataTable table) {
                 this.TableName = table.TableName;
                 if ((table.CaseSensitive != table.DataSet.CaseSensitive)) {
@@ -336,7 +315,6 @@ namespace com.torratia.common.controls.data {
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             protected ServerDataTable(global::System.Runtime.Serialization.SerializationInfo info, global::System.Runtime.Serialization.StreamingContext context) : 
                     base(info, context) {
                 this.InitVars();
@@ -344,7 +322,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public global::System.Data.DataColumn IDColumn {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.columnID;
                 }
@@ -352,7 +329,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public global::System.Data.DataColumn HostColumn {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.columnHost;
                 }
@@ -360,7 +336,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public global::System.Data.DataColumn PortColumn {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.columnPort;
                 }
@@ -368,7 +343,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public global::System.Data.DataColumn ServerTypeColumn {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.columnServerType;
                 }
@@ -376,7 +350,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public global::System.Data.DataColumn LogonTypeColumn {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.columnLogonType;
                 }
@@ -384,7 +357,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public global::System.Data.DataColumn UserIDColumn {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.columnUserID;
                 }
@@ -392,7 +364,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public global::System.Data.DataColumn PasswordColumn {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.columnPassword;
                 }
@@ -400,7 +371,6 @@ namespace com.torratia.common.controls.data {
 
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public global::System.Data.DataColumn AccountColumn {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.columnAccount;
                 }
@@ -408,7 +378,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public global::System.Data.DataColumn TransferModeColumn {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.columnTransferMode;
                 }
@@ -416,7 +385,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public global::System.Data.DataColumn DisplayNameColumn {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.columnDisplayName;
                 }
@@ -424,7 +392,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public global::System.Data.DataColumn MaxFileSizeColumn {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.columnMaxFileSize;
                 }
@@ -432,7 +399,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public global::System.Data.DataColumn ProxyHostNameColumn {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.columnProxyHostName;
                 }
@@ -440,7 +406,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public global::System.Data.DataColumn ProxyPortColumn {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.columnProxyPort;
                 }
@@ -448,7 +413,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public global::System.Data.DataColumn ProxyUsernameColumn {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.columnProxyUsername;
                 }
@@ -456,7 +420,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public global::System.Data.DataColumn ProxyPasswordColumn {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.columnProxyPassword;
                 }
@@ -464,7 +427,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public global::System.Data.DataColumn ProxySocksVersionColumn {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.columnProxySocksVersion;
                 }
@@ -472,7 +434,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public global::System.Data.DataColumn ProxyMethodColumn {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.columnProxyMethod;
                 }
@@ -480,7 +441,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public global::System.Data.DataColumn UseHostAddressPassiveColumn {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.columnUseHostAddressPassive;
                 }
@@ -488,7 +448,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public global::System.Data.DataColumn RootDirectoryColumn {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.columnRootDirectory;
                 }
@@ -497,7 +456,6 @@ namespace com.torratia.common.controls.data {
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             [global::System.ComponentModel.Browsable(false)]
             public int Count {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.Rows.Count;
                 }
@@ -505,7 +463,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public ServerRow this[int index] {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return ((ServerRow)(this.Rows[index]));
                 }
@@ -520,13 +477,11 @@ namespace com.torratia.common.controls.data {
             public event ServerRowChangeEventHandler ServerRowDeleted;
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public void AddServerRow(ServerRow row) {
                 this.Rows.Add(row);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public ServerRow AddServerRow(
                         string Host, 
                         int Port, 
@@ -573,14 +528,12 @@ namespace com.torratia.common.controls.data {
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public ServerRow FindByID(int ID) {
                 return ((ServerRow)(this.Rows.Find(new object[] {
                             ID})));
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public override global::System.Data.DataTable Clone() {
                 ServerDataTable cln = ((ServerDataTable)(base.Clone()));
                 cln.InitVars();
@@ -588,13 +541,11 @@ namespace com.torratia.common.controls.data {
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             protected override global::System.Data.DataTable CreateInstance() {
                 return new ServerDataTable();
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal void InitVars() {
                 this.columnID = base.Columns["ID"];
                 this.columnHost = base.Columns["Host"];
@@ -618,7 +569,6 @@ namespace com.torratia.common.controls.data {
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             private void InitClass() {
                 this.columnID = new global::System.Data.DataColumn("ID", typeof(int), null, global::System.Data.MappingType.Element);
                 base.Columns.Add(this.columnID);
@@ -666,25 +616,21 @@ namespace com.torratia.common.controls.data {
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public ServerRow NewServerRow() {
                 return ((ServerRow)(this.NewRow()));
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             protected override global::System.Data.DataRow NewRowFromBuilder(global::System.Data.DataRowBuilder builder) {
                 return new ServerRow(builder);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             protected override global::System.Type GetRowType() {
                 return typeof(ServerRow);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             protected override void OnRowChanged(global::System.Data.DataRowChangeEventArgs e) {
                 base.OnRowChanged(e);
                 if ((this.ServerRowChanged != null)) {
@@ -693,7 +639,6 @@ namespace com.torratia.common.controls.data {
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             protected override void OnRowChanging(global::System.Data.DataRowChangeEventArgs e) {
                 base.OnRowChanging(e);
                 if ((this.ServerRowChanging != null)) {
@@ -702,7 +647,6 @@ namespace com.torratia.common.controls.data {
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             protected override void OnRowDeleted(global::System.Data.DataRowChangeEventArgs e) {
                 base.OnRowDeleted(e);
                 if ((this.ServerRowDeleted != null)) {
@@ -711,7 +655,6 @@ namespace com.torratia.common.controls.data {
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             protected override void OnRowDeleting(global::System.Data.DataRowChangeEventArgs e) {
                 base.OnRowDeleting(e);
                 if ((this.ServerRowDeleting != null)) {
@@ -720,13 +663,11 @@ namespace com.torratia.common.controls.data {
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public void RemoveServerRow(ServerRow row) {
                 this.Rows.Remove(row);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public static global::System.Xml.Schema.XmlSchemaComplexType GetTypedTableSchema(global::System.Xml.Schema.XmlSchemaSet xs) {
                 global::System.Xml.Schema.XmlSchemaComplexType type = new global::System.Xml.Schema.XmlSchemaComplexType();
                 global::System.Xml.Schema.XmlSchemaSequence sequence = new global::System.Xml.Schema.XmlSchemaSequence();
@@ -798,7 +739,6 @@ namespace com.torratia.common.controls.data {
             private ServerDataTable tableServer;
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal ServerRow(global::System.Data.DataRowBuilder rb) : 
                     base(rb) {
                 this.tableServer = ((ServerDataTable)(this.Table));
@@ -806,11 +746,9 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public int ID {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return ((int)(this[this.tableServer.IDColumn]));
                 }
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 set {
                     this[this.tableServer.IDColumn] = value;
                 }
@@ -818,7 +756,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public string Host {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     try {
                         return ((string)(this[this.tableServer.HostColumn]));
@@ -827,7 +764,6 @@ namespace com.torratia.common.controls.data {
                         throw new global::System.Data.StrongTypingException("The value for column \'Host\' in table \'Server\' is DBNull.", e);
                     }
                 }
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 set {
                     this[this.tableServer.HostColumn] = value;
                 }
@@ -835,7 +771,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public int Port {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     try {
                         return ((int)(this[this.tableServer.PortColumn]));
@@ -844,7 +779,6 @@ namespace com.torratia.common.controls.data {
                         throw new global::System.Data.StrongTypingException("The value for column \'Port\' in table \'Server\' is DBNull.", e);
                     }
                 }
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 set {
                     this[this.tableServer.PortColumn] = value;
                 }
@@ -852,7 +786,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public string ServerType {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     try {
                         return ((string)(this[this.tableServer.ServerTypeColumn]));
@@ -861,7 +794,6 @@ namespace com.torratia.common.controls.data {
                         throw new global::System.Data.StrongTypingException("The value for column \'ServerType\' in table \'Server\' is DBNull.", e);
                     }
                 }
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 set {
                     this[this.tableServer.ServerTypeColumn] = value;
                 }
@@ -869,7 +801,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public string LogonType {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     try {
                         return ((string)(this[this.tableServer.LogonTypeColumn]));
@@ -878,7 +809,6 @@ namespace com.torratia.common.controls.data {
                         throw new global::System.Data.StrongTypingException("The value for column \'LogonType\' in table \'Server\' is DBNull.", e);
                     }
                 }
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 set {
                     this[this.tableServer.LogonTypeColumn] = value;
                 }
@@ -886,7 +816,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public string UserID {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     try {
                         return ((string)(this[this.tableServer.UserIDColumn]));
@@ -895,7 +824,6 @@ namespace com.torratia.common.controls.data {
                         throw new global::System.Data.StrongTypingException("The value for column \'UserID\' in table \'Server\' is DBNull.", e);
                     }
                 }
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 set {
                     this[this.tableServer.UserIDColumn] = value;
                 }
@@ -903,7 +831,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public string Password {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     try {
                         return ((string)(this[this.tableServer.PasswordColumn]));
@@ -912,7 +839,6 @@ namespace com.torratia.common.controls.data {
                         throw new global::System.Data.StrongTypingException("The value for column \'Password\' in table \'Server\' is DBNull.", e);
                     }
                 }
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 set {
                     this[this.tableServer.PasswordColumn] = value;
                 }
@@ -920,7 +846,6 @@ namespace com.torratia.common.controls.data {
 
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public string Account {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     try {
                         return ((string)(this[this.tableServer.AccountColumn]));
@@ -929,7 +854,6 @@ namespace com.torratia.common.controls.data {
                         throw new global::System.Data.StrongTypingException("The value for column \'Account\' in table \'Server\' is DBNull.", e);
                     }
                 }
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 set {
                     this[this.tableServer.AccountColumn] = value;
                 }
@@ -937,7 +861,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public string TransferMode {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     try {
                         return ((string)(this[this.tableServer.TransferModeColumn]));
@@ -946,7 +869,6 @@ namespace com.torratia.common.controls.data {
                         throw new global::System.Data.StrongTypingException("The value for column \'TransferMode\' in table \'Server\' is DBNull.", e);
                     }
                 }
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 set {
                     this[this.tableServer.TransferModeColumn] = value;
                 }
@@ -954,7 +876,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public string DisplayName {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     try {
                         return ((string)(this[this.tableServer.DisplayNameColumn]));
@@ -963,7 +884,6 @@ namespace com.torratia.common.controls.data {
                         throw new global::System.Data.StrongTypingException("The value for column \'DisplayName\' in table \'Server\' is DBNull.", e);
                     }
                 }
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 set {
                     this[this.tableServer.DisplayNameColumn] = value;
                 }
@@ -971,7 +891,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public string MaxFileSize {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     try {
                         return ((string)(this[this.tableServer.MaxFileSizeColumn]));
@@ -980,7 +899,6 @@ namespace com.torratia.common.controls.data {
                         throw new global::System.Data.StrongTypingException("The value for column \'MaxFileSize\' in table \'Server\' is DBNull.", e);
                     }
                 }
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 set {
                     this[this.tableServer.MaxFileSizeColumn] = value;
                 }
@@ -988,7 +906,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public string ProxyHostName {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     try {
                         return ((string)(this[this.tableServer.ProxyHostNameColumn]));
@@ -997,7 +914,6 @@ namespace com.torratia.common.controls.data {
                         throw new global::System.Data.StrongTypingException("The value for column \'ProxyHostName\' in table \'Server\' is DBNull.", e);
                     }
                 }
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 set {
                     this[this.tableServer.ProxyHostNameColumn] = value;
                 }
@@ -1005,7 +921,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public int ProxyPort {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     try {
                         return ((int)(this[this.tableServer.ProxyPortColumn]));
@@ -1014,7 +929,6 @@ namespace com.torratia.common.controls.data {
                         throw new global::System.Data.StrongTypingException("The value for column \'ProxyPort\' in table \'Server\' is DBNull.", e);
                     }
                 }
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 set {
                     this[this.tableServer.ProxyPortColumn] = value;
                 }
@@ -1022,7 +936,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public string ProxyUsername {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     try {
                         return ((string)(this[this.tableServer.ProxyUsernameColumn]));
@@ -1031,7 +944,6 @@ namespace com.torratia.common.controls.data {
                         throw new global::System.Data.StrongTypingException("The value for column \'ProxyUsername\' in table \'Server\' is DBNull.", e);
                     }
                 }
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 set {
                     this[this.tableServer.ProxyUsernameColumn] = value;
                 }
@@ -1039,7 +951,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public string ProxyPassword {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     try {
                         return ((string)(this[this.tableServer.ProxyPasswordColumn]));
@@ -1048,7 +959,6 @@ namespace com.torratia.common.controls.data {
                         throw new global::System.Data.StrongTypingException("The value for column \'ProxyPassword\' in table \'Server\' is DBNull.", e);
                     }
                 }
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 set {
                     this[this.tableServer.ProxyPasswordColumn] = value;
                 }
@@ -1056,7 +966,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public int ProxySocksVersion {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     try {
                         return ((int)(this[this.tableServer.ProxySocksVersionColumn]));
@@ -1065,7 +974,6 @@ namespace com.torratia.common.controls.data {
                         throw new global::System.Data.StrongTypingException("The value for column \'ProxySocksVersion\' in table \'Server\' is DBNull.", e);
                     }
                 }
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 set {
                     this[this.tableServer.ProxySocksVersionColumn] = value;
                 }
@@ -1073,7 +981,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public int ProxyMethod {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     try {
                         return ((int)(this[this.tableServer.ProxyMethodColumn]));
@@ -1082,7 +989,6 @@ namespace com.torratia.common.controls.data {
                         throw new global::System.Data.StrongTypingException("The value for column \'ProxyMethod\' in table \'Server\' is DBNull.", e);
                     }
                 }
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 set {
                     this[this.tableServer.ProxyMethodColumn] = value;
                 }
@@ -1090,7 +996,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public string UseHostAddressPassive {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     try {
                         return ((string)(this[this.tableServer.UseHostAddressPassiveColumn]));
@@ -1099,7 +1004,6 @@ namespace com.torratia.common.controls.data {
                         throw new global::System.Data.StrongTypingException("The value for column \'UseHostAddressPassive\' in table \'Server\' is DBNull.", e);
                     }
                 }
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 set {
                     this[this.tableServer.UseHostAddressPassiveColumn] = value;
                 }
@@ -1107,7 +1011,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public string RootDirectory {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     try {
                         return ((string)(this[this.tableServer.RootDirectoryColumn]));
@@ -1116,224 +1019,187 @@ namespace com.torratia.common.controls.data {
                         throw new global::System.Data.StrongTypingException("The value for column \'RootDirectory\' in table \'Server\' is DBNull.", e);
                     }
                 }
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 set {
                     this[this.tableServer.RootDirectoryColumn] = value;
                 }
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public bool IsHostNull() {
                 return this.IsNull(this.tableServer.HostColumn);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public void SetHostNull() {
                 this[this.tableServer.HostColumn] = global::System.Convert.DBNull;
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public bool IsPortNull() {
                 return this.IsNull(this.tableServer.PortColumn);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public void SetPortNull() {
                 this[this.tableServer.PortColumn] = global::System.Convert.DBNull;
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public bool IsServerTypeNull() {
                 return this.IsNull(this.tableServer.ServerTypeColumn);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public void SetServerTypeNull() {
                 this[this.tableServer.ServerTypeColumn] = global::System.Convert.DBNull;
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public bool IsLogonTypeNull() {
                 return this.IsNull(this.tableServer.LogonTypeColumn);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public void SetLogonTypeNull() {
                 this[this.tableServer.LogonTypeColumn] = global::System.Convert.DBNull;
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public bool IsUserIDNull() {
                 return this.IsNull(this.tableServer.UserIDColumn);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public void SetUserIDNull() {
                 this[this.tableServer.UserIDColumn] = global::System.Convert.DBNull;
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public bool IsPasswordNull() {
                 return this.IsNull(this.tableServer.PasswordColumn);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public void SetPasswordNull() {
                 this[this.tableServer.PasswordColumn] = global::System.Convert.DBNull;
             }
 
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public bool IsAccountNull() {
                 return this.IsNull(this.tableServer.AccountColumn);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public void SetAccountNull() {
                 this[this.tableServer.AccountColumn] = global::System.Convert.DBNull;
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public bool IsTransferModeNull() {
                 return this.IsNull(this.tableServer.TransferModeColumn);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public void SetTransferModeNull() {
                 this[this.tableServer.TransferModeColumn] = global::System.Convert.DBNull;
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public bool IsDisplayNameNull() {
                 return this.IsNull(this.tableServer.DisplayNameColumn);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public void SetDisplayNameNull() {
                 this[this.tableServer.DisplayNameColumn] = global::System.Convert.DBNull;
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public bool IsMaxFileSizeNull() {
                 return this.IsNull(this.tableServer.MaxFileSizeColumn);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public void SetMaxFileSizeNull() {
                 this[this.tableServer.MaxFileSizeColumn] = global::System.Convert.DBNull;
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public bool IsProxyHostNameNull() {
                 return this.IsNull(this.tableServer.ProxyHostNameColumn);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public void SetProxyHostNameNull() {
                 this[this.tableServer.ProxyHostNameColumn] = global::System.Convert.DBNull;
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public bool IsProxyPortNull() {
                 return this.IsNull(this.tableServer.ProxyPortColumn);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public void SetProxyPortNull() {
                 this[this.tableServer.ProxyPortColumn] = global::System.Convert.DBNull;
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public bool IsProxyUsernameNull() {
                 return this.IsNull(this.tableServer.ProxyUsernameColumn);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public void SetProxyUsernameNull() {
                 this[this.tableServer.ProxyUsernameColumn] = global::System.Convert.DBNull;
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public bool IsProxyPasswordNull() {
                 return this.IsNull(this.tableServer.ProxyPasswordColumn);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public void SetProxyPasswordNull() {
                 this[this.tableServer.ProxyPasswordColumn] = global::System.Convert.DBNull;
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public bool IsProxySocksVersionNull() {
                 return this.IsNull(this.tableServer.ProxySocksVersionColumn);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public void SetProxySocksVersionNull() {
                 this[this.tableServer.ProxySocksVersionColumn] = global::System.Convert.DBNull;
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public bool IsProxyMethodNull() {
                 return this.IsNull(this.tableServer.ProxyMethodColumn);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public void SetProxyMethodNull() {
                 this[this.tableServer.ProxyMethodColumn] = global::System.Convert.DBNull;
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public bool IsUseHostAddressPassiveNull() {
                 return this.IsNull(this.tableServer.UseHostAddressPassiveColumn);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public void SetUseHostAddressPassiveNull() {
                 this[this.tableServer.UseHostAddressPassiveColumn] = global::System.Convert.DBNull;
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public bool IsRootDirectoryNull() {
                 return this.IsNull(this.tableServer.RootDirectoryColumn);
             }
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public void SetRootDirectoryNull() {
                 this[this.tableServer.RootDirectoryColumn] = global::System.Convert.DBNull;
             }
@@ -1350,7 +1216,6 @@ namespace com.torratia.common.controls.data {
             private global::System.Data.DataRowAction eventAction;
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public ServerRowChangeEvent(ServerRow row, global::System.Data.DataRowAction action) {
                 this.eventRow = row;
                 this.eventAction = action;
@@ -1358,7 +1223,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public ServerRow Row {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.eventRow;
                 }
@@ -1366,7 +1230,6 @@ namespace com.torratia.common.controls.data {
             
             [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
             public global::System.Data.DataRowAction Action {
-                [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get {
                     return this.eventAction;
                 }
