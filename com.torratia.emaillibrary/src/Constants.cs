@@ -7,7 +7,7 @@ namespace com.torratia.emaillibrary
     /// </summary>
     public static class Constants
     {
-        /// <summary>The zip component's unlock code: the placeholder the first commit uses.</summary>
+        /// <summary>The zip component's unlock code: a placeholder.</summary>
         public static string ChilkatCodeZIP = "YOUR_CHILKAT_UNLOCK_CODE";
         public static string FileTransferSubject = "TorraTia File Request";
         public static string OutlookFileTransferSubject = "TorraTia Outlook File Request";
